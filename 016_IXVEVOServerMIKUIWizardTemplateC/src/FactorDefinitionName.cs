@@ -1,0 +1,28 @@
+namespace IXVEVO.Server.MIK.UIWizardTemplate.ClientSecurity
+{
+    class FactorDefinitionName
+    {
+        /// <summary>
+        /// Static but not readonly, so any code can reassign these process-wide.
+        /// </summary>
+        public static string Password = "DP_Password";
+        public static string FingerPrint = "DP_Fingerprint";
+        public static string SmartCard = "DP_SmartCard";
+        public static string SpareKey = "DP_SpareKey";
+        public static string ContactlessCard = "DP_ContactlessCard";
+        public static string PIN = "DP_PIN";
+        public static string ProximityCard = "DP_ProximityCard";
+        public static string Bluetooth = "DP_Bluetooth";
+        public static string VirtualSmartCard = "DP_VirtualCard";
+        public static string RSASecureID = "DP_RSA";
+        /// <summary>
+        /// This is the one value that differs from FactorDeclarationName.IAPin, so the two classes
+        /// cannot be swapped for that factor.
+        /// </summary>
+        public static string IAPin = "PtdFactor";
+        public static string IABluetooth = "SecureBT";
+        public static string IAFingerPrint = "SecureFP";
+        public static string IAFaceID = "Face";
+        public static string Face = "DP_Face";
+    }
+}
