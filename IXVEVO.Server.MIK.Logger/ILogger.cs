@@ -1,0 +1,24 @@
+using System;
+using System.Runtime.CompilerServices;
+
+namespace IXVEVO.Server.MIK.Logger
+{
+    /// <summary>
+    /// The log every part of MIK writes to. The caller-info arguments are filled by the compiler
+    /// where the caller leaves them out; some callers pass them by hand.
+    /// </summary>
+    public interface ILogger
+    {
+        void Error(string message, [CallerMemberName] string memberName = "", [CallerFilePath] string sourceFilePath = "", [CallerLineNumber] int sourceLineNumber = 0);
+
+        void Error(string message, Exception exception);
+
+        void Error(Exception exception, [CallerMemberName] string memberName = "", [CallerFilePath] string sourceFilePath = "", [CallerLineNumber] int sourceLineNumber = 0);
+
+        void Info(string message, [CallerMemberName] string memberName = "", [CallerFilePath] string sourceFilePath = "", [CallerLineNumber] int sourceLineNumber = 0);
+
+        void Debug(string message);
+
+        void Warn(Exception exception);
+    }
+}

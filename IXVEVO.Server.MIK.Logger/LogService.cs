@@ -1,0 +1,69 @@
+using System;
+using System.IO;
+
+namespace IXVEVO.Server.MIK.Logger
+{
+    /// <summary>
+    /// Hands out the one logger of the process. It appends a line with time, level and text to
+    /// MIK.log in the "IXVEVO MIK" folder of the temp folder.
+    /// </summary>
+    public class LogService : ILogger
+    {
+        private static readonly LogService instance = new LogService();
+        private readonly object writeLock = new object();
+
+        public string LogFilePath { get; private set; }
+
+        private LogService()
+        {
+            LogFilePath = Path.Combine(Path.GetTempPath(), "IXVEVO MIK", "MIK.log");
+        }
+
+        public static ILogger GetInstance()
+        {
+            return instance;
+        }
+
+        public void Error(string message, string memberName = "", string sourceFilePath = "", int sourceLineNumber = 0)
+        {
+            Write("ERROR", message, memberName, sourceFilePath, sourceLineNumber);
+        }
+
+        public void Error(string message, Exception exception)
+        {
+            Write("ERROR", message + " " + exception, null, null, 0);
+        }
+
+        public void Error(Exception exception, string memberName = "", string sourceFilePath = "", int sourceLineNumber = 0)
+        {
+            Write("ERROR", Convert.ToString(exception), memberName, sourceFilePath, sourceLineNumber);
+        }
+
+        public void Info(string message, string memberName = "", string sourceFilePath = "", int sourceLineNumber = 0)
+        {
+            Write("INFO", message, memberName, sourceFilePath, sourceLineNumber);
+        }
+
+        public void Debug(string message)
+        {
+            Write("DEBUG", message, null, null, 0);
+        }
+
+        public void Warn(Exception exception)
+        {
+            Write("WARN", Convert.ToString(exception), null, null, 0);
+        }
+
+        private void Write(string level, string message, string memberName, string sourceFilePath, int sourceLineNumber)
+        {
+            string where = string.IsNullOrEmpty(memberName) ? string.Empty
+                : string.Format(" [{0} {1}:{2}]", memberName, Path.GetFileName(sourceFilePath ?? string.Empty), sourceLineNumber);
+            string line = string.Format("{0:yyyy-MM-dd HH:mm:ss.fff} {1} {2}{3}{4}", DateTime.Now, level, message, where, Environment.NewLine);
+            lock (writeLock)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(LogFilePath));
+                File.AppendAllText(LogFilePath, line);
+            }
+        }
+    }
+}
