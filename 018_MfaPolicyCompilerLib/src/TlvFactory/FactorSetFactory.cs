@@ -28,8 +28,8 @@ namespace MfaPolicyCompilerLib.TlvFactory
         }
 
         /// <summary>
-        /// Continuous is read without a null check. ContinuousFactory reads its fields, so a set
-        /// without a Continuous element throws here.
+        /// Continuous is read without a null check. A set written without a Continuous element
+        /// holds the default one that FactorSetType starts with.
         /// </summary>
         private void AddContinuousToTlv(TlvDictionary tlv, FactorSetType factorSet)
         {
