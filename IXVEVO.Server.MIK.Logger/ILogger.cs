@@ -11,11 +11,15 @@ namespace IXVEVO.Server.MIK.Logger
     {
         void Error(string message, [CallerMemberName] string memberName = "", [CallerFilePath] string sourceFilePath = "", [CallerLineNumber] int sourceLineNumber = 0);
 
-        void Error(string message, Exception exception);
+        void Error(string message, Exception exception, [CallerMemberName] string memberName = "");
 
         void Error(Exception exception, [CallerMemberName] string memberName = "", [CallerFilePath] string sourceFilePath = "", [CallerLineNumber] int sourceLineNumber = 0);
 
         void Info(string message, [CallerMemberName] string memberName = "", [CallerFilePath] string sourceFilePath = "", [CallerLineNumber] int sourceLineNumber = 0);
+
+        void Info(string message, Exception exception, [CallerMemberName] string memberName = "");
+
+        void Info(string message, Exception exception, [CallerMemberName] string memberName = "", [CallerFilePath] string sourceFilePath = "", [CallerLineNumber] int sourceLineNumber = 0);
 
         void Debug(string message);
 

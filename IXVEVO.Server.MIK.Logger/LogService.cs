@@ -29,9 +29,9 @@ namespace IXVEVO.Server.MIK.Logger
             Write("ERROR", message, memberName, sourceFilePath, sourceLineNumber);
         }
 
-        public void Error(string message, Exception exception)
+        public void Error(string message, Exception exception, string memberName = "")
         {
-            Write("ERROR", message + " " + exception, null, null, 0);
+            Write("ERROR", message + " " + exception, memberName, null, 0);
         }
 
         public void Error(Exception exception, string memberName = "", string sourceFilePath = "", int sourceLineNumber = 0)
@@ -42,6 +42,16 @@ namespace IXVEVO.Server.MIK.Logger
         public void Info(string message, string memberName = "", string sourceFilePath = "", int sourceLineNumber = 0)
         {
             Write("INFO", message, memberName, sourceFilePath, sourceLineNumber);
+        }
+
+        public void Info(string message, Exception exception, string memberName = "")
+        {
+            Write("INFO", message + " " + exception, memberName, null, 0);
+        }
+
+        public void Info(string message, Exception exception, string memberName = "", string sourceFilePath = "", int sourceLineNumber = 0)
+        {
+            Write("INFO", message + " " + exception, memberName, sourceFilePath, sourceLineNumber);
         }
 
         public void Debug(string message)
