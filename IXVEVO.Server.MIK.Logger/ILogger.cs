@@ -17,8 +17,6 @@ namespace IXVEVO.Server.MIK.Logger
 
         void Info(string message, [CallerMemberName] string memberName = "", [CallerFilePath] string sourceFilePath = "", [CallerLineNumber] int sourceLineNumber = 0);
 
-        void Info(string message, Exception exception, [CallerMemberName] string memberName = "");
-
         void Info(string message, Exception exception, [CallerMemberName] string memberName = "", [CallerFilePath] string sourceFilePath = "", [CallerLineNumber] int sourceLineNumber = 0);
 
         void Debug(string message);

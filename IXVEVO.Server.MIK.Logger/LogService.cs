@@ -44,11 +44,6 @@ namespace IXVEVO.Server.MIK.Logger
             Write("INFO", message, memberName, sourceFilePath, sourceLineNumber);
         }
 
-        public void Info(string message, Exception exception, string memberName = "")
-        {
-            Write("INFO", message + " " + exception, memberName, null, 0);
-        }
-
         public void Info(string message, Exception exception, string memberName = "", string sourceFilePath = "", int sourceLineNumber = 0)
         {
             Write("INFO", message + " " + exception, memberName, sourceFilePath, sourceLineNumber);

@@ -3,10 +3,9 @@ using com.hp.dfm.biosalias;
 using IXVEVO.Server.MIK.Logger;
 using IXVEVO.Server.MIK.Common;
 using Microsoft.ConfigurationManagement.ApplicationManagement;
-using Microsoft.ConfigurationManagement.ApplicationManagement.MsiInstaller;
 using Microsoft.ConfigurationManagement.ManagementProvider;
 
-namespace IXVEVO.Server.MIK.SDK
+namespace IXVEVO.Server.MIK.SDKCore
 {
     /// <summary>
     /// Hardware inventory setup for the BCU plugin log, configured only by the values set in the

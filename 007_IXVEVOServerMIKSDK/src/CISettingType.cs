@@ -1,4 +1,4 @@
-namespace IXVEVO.Server.MIK.SDK
+namespace IXVEVO.Server.MIK.SDKCore
 {
     /// <summary>
     /// Values are explicit; WorkWisePlugin builds its settings with SCRIPT.

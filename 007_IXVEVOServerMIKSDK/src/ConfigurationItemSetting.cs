@@ -5,7 +5,7 @@ using Microsoft.ConfigurationManagement.DesiredConfigurationManagement;
 using Microsoft.ConfigurationManagement.DesiredConfigurationManagement.Configurations;
 using Microsoft.ConfigurationManagement.DesiredConfigurationManagement.ExpressionOperators;
 
-namespace IXVEVO.Server.MIK.SDK
+namespace IXVEVO.Server.MIK.SDKCore
 {
     /// <summary>
     /// Uses a self-referencing generic so that GetCISetting returns the concrete subclass type
@@ -51,13 +51,13 @@ namespace IXVEVO.Server.MIK.SDK
         public string discoveryScriptContents;
         public string remediationScriptContents;
 
-        public ScriptCISetting(string settingName, CISettingType settingType, DataType dataType, string discoveryScriptContents, string remediationScriptContents)
+        public ScriptCISetting(string strPropertyName, CISettingType cisettingtype, DataType datatype, string discoveryContent, string remediationContent)
         {
-            this.settingName = settingName;
-            this.settingType = settingType;
-            this.dataType = dataType;
-            this.discoveryScriptContents = discoveryScriptContents;
-            this.remediationScriptContents = remediationScriptContents;
+            this.settingName = strPropertyName;
+            this.settingType = cisettingtype;
+            this.dataType = datatype;
+            this.discoveryScriptContents = discoveryContent;
+            this.remediationScriptContents = remediationContent;
         }
     }
 
@@ -77,6 +77,15 @@ namespace IXVEVO.Server.MIK.SDK
             this.expressionOperator = expressionOperator;
             this.propertyValue = propertyValue;
         }
+
+        /// <summary>
+        /// The form the newer plugins call: the leading type names the kind of rule they build;
+        /// the rule compares the same way.
+        /// </summary>
+        public CIComplianceRule(System.Type ruleType, string complianceName, ExpressionOperator expressionOperator, object propertyValue)
+            : this(complianceName, expressionOperator, propertyValue)
+        {
+        }
     }
 
     /// <summary>
@@ -85,10 +94,10 @@ namespace IXVEVO.Server.MIK.SDK
     /// </summary>
     public class CIProperty<T> where T : CISetting<T>
     {
-        public CISetting<T> ciSetting;
+        public T ciSetting;
         public CIComplianceRule ciComplianceRule;
 
-        public CIProperty(CISetting<T> ciSetting, CIComplianceRule ciComplianceRule)
+        public CIProperty(T ciSetting, CIComplianceRule ciComplianceRule)
         {
             this.ciSetting = ciSetting;
             this.ciComplianceRule = ciComplianceRule;

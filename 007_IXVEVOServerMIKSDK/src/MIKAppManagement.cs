@@ -3,6 +3,7 @@ using Microsoft.ConfigurationManagement.ManagementProvider.WqlQueryEngine;
 using System;
 using System.Collections.Generic;
 using IXVEVO.Server.MIK.Logger;
+using IXVEVO.Server.MIK.SDKCore;
 namespace IXVEVO.Server.MIK.SDK
 {
     /// <summary>

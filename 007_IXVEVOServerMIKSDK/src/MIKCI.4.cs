@@ -22,7 +22,7 @@ using Microsoft.ConfigurationManagement.AdminConsole.AppManFoundation.Settings.D
 using System.Security.AccessControl;
 using IXVEVO.Server.MIK.SDK.Plugins;
 
-namespace IXVEVO.Server.MIK.SDK
+namespace IXVEVO.Server.MIK.SDKCore
 {
     public partial class MIKCI : MIKClientSettings
     {

@@ -17,7 +17,7 @@ using System.Collections.Concurrent;
 using com.hp.dfm.biosalias;
 
 
-namespace IXVEVO.Server.MIK.SDK
+namespace IXVEVO.Server.MIK.SDKCore
 {
     public partial class MIKCI : MIKClientSettings
     {

@@ -27,15 +27,13 @@ using IXVEVO.Server.MIK.Logger;
 using IXVEVO.Server.MIK.Common;
 using IXVEVO.Server.MIK.SDK.Plugins;
 
-using BIOSInterfacedK;
 using System.Xml.Serialization;
 using System.Security.AccessControl;
 
-using Mfa.Signer;
 using System.Security.Policy;
 
 #endregion Imported namespaces
-namespace IXVEVO.Server.MIK.SDK
+namespace IXVEVO.Server.MIK.SDKCore
 {
     public partial class MIKCI : MIKClientSettings
     {

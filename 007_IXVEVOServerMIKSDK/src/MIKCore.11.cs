@@ -21,7 +21,7 @@ using IXVEVO.Server.MIK.SDK.Plugins;
 using IXVEVO.Server.MIK.Logger;
 using IXVEVO.Server.MIK.Common;
 
-namespace IXVEVO.Server.MIK.SDK
+namespace IXVEVO.Server.MIK.SDKCore
 {
     public partial class MIKCore
     {

@@ -3,13 +3,12 @@ using System.Collections.Generic;
 using System.Security.Cryptography.X509Certificates;
 using IXVEVO.Server.MIK.Common;
 using IXVEVO.Server.MIK.Logger;
-using IXVEVO.Server.MIK.SDK.Certificates;
 using IXVEVO.Server.MIK.SDK.Plugins;
 using System.Management;
 using System.Xml.Serialization;
 using System.Net.NetworkInformation;
 
-namespace IXVEVO.Server.MIK.SDK
+namespace IXVEVO.Server.MIK.SDKCore
 {
     public partial class MIKCore
     {

@@ -13,14 +13,13 @@ using System.Security.Cryptography.X509Certificates;
 using System.Xml.Serialization;
 using Microsoft.ConfigurationManagement.ApplicationManagement.Extender;
 using IXVEVO.Server.MIK.SDK.Plugins;
-using IXVEVO.Server.MIK.SDK.Models;
 using IXVEVO.Server.MIK.Logger;
 using Microsoft.ConfigurationManagement.DesiredConfigurationManagement.ExpressionOperators;
 using Microsoft.ConfigurationManagement.DesiredConfigurationManagement.Rules;
 using Microsoft.ConfigurationManagement.DesiredConfigurationManagement.Expressions.ComplexConstants;
 using com.hp.dfm.biosalias;
 
-namespace IXVEVO.Server.MIK.SDK
+namespace IXVEVO.Server.MIK.SDKCore
 {
     public partial class MIKCore
     {

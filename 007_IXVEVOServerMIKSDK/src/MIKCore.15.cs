@@ -10,7 +10,7 @@ using System;
 using System.Collections.Generic;
 using System.Management;
 
-namespace IXVEVO.Server.MIK.SDK
+namespace IXVEVO.Server.MIK.SDKCore
 {
 	/// <summary>
 	/// MIK Core class

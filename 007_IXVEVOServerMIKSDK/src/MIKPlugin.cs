@@ -11,9 +11,9 @@ using Microsoft.SystemsManagementServer.DesiredConfigurationManagement.Expressio
 using Microsoft.ConfigurationManagement.DesiredConfigurationManagement.ExpressionOperators;
 using System.IO;
 
-namespace IXVEVO.Server.MIK.SDK
+namespace IXVEVO.Server.MIK.SDKCore
 {
-    public abstract class MIKPlugin
+    public abstract partial class MIKPlugin
     {
         /// <summary>
         /// INTERNAL PROPERTIES/VARIABLES

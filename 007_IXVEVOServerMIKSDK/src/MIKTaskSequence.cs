@@ -10,6 +10,7 @@ using Microsoft.ConfigurationManagement.ManagementProvider.WqlQueryEngine;
 using Microsoft.ConfigurationManagement.ManagementProvider;
 using Microsoft.ConfigurationManagement.ApplicationManagement;
 using IXVEVO.Server.MIK.Logger;
+using IXVEVO.Server.MIK.SDKCore;
 
 
 namespace IXVEVO.Server.MIK.SDK

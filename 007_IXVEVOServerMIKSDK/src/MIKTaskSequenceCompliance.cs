@@ -2,7 +2,8 @@ using System.Collections.Generic;
 using IXVEVO.Server.MIK.Logger;
 using Microsoft.ConfigurationManagement.AdminConsole.AppModelEx;
 using Microsoft.ConfigurationManagement.ManagementProvider;
-using IXVEVO.Server.MIK.SDK.Helper;
+using IXVEVO.Server.MIK.SDKCore.Helper;
+using IXVEVO.Server.MIK.SDKCore;
 
 namespace IXVEVO.Server.MIK.SDK
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using IXVEVO.Server.MIK.SDK;
 using Microsoft.ConfigurationManagement.ManagementProvider;
 using Microsoft.ConfigurationManagement.AdminConsole.AppModelEx;
+using IXVEVO.Server.MIK.SDKCore;
 
 namespace IXVEVO.Server.MIK.SDK
 {
@@ -15,9 +16,9 @@ namespace IXVEVO.Server.MIK.SDK
         protected ILogger log;
         protected MIKSCCM mikSCCM;
         private string pluginName;
-        private Dictionary<string, object> pluginDictionary;
+        private Dictionary<string, dynamic> pluginDictionary;
         protected Dictionary<string, string> providerInfoDictionary; 
-        private SDK.FeatureType sFeatureType;
+        private SDKCore.FeatureType sFeatureType;
         private string description;
         private string pluginID;
         /// <summary>
@@ -66,7 +67,7 @@ namespace IXVEVO.Server.MIK.SDK
             }
         }
 
-        public Dictionary<string, object> sPluginPropertiesDictionary
+        public Dictionary<string, dynamic> sPluginPropertiesDictionary
         {
             get
             {
@@ -79,7 +80,7 @@ namespace IXVEVO.Server.MIK.SDK
         }
 
 
-        public SDK.FeatureType featureType
+        public SDKCore.FeatureType featureType
         {
             get
             {

@@ -16,7 +16,7 @@ namespace IXVEVO.Server.MIK.SDKCore
     /// Baseline plugin whose public retrieve and create calls forward to virtual Baseline methods
     /// that subclasses override.
     /// </summary>
-    internal class MIKBaselinePlugin : SDK.PluginBase
+    internal abstract class MIKBaselinePlugin : SDK.PluginBase
     {
         public Dictionary<string, ProviderInfo> propertyProviderMapperDictionary = null;
         public Dictionary<string, string> propertyTypeMapperDictionary = null;

@@ -19,7 +19,7 @@ namespace IXVEVO.Server.MIK.SDKCore
     /// connection held by MIKSCCM. Every public entry point checks m_bIsConnected first and returns
     /// a failure value instead of throwing when there is no connection.
     /// </summary>
-    public class MIKCI : MIKClientSettings
+    public partial class MIKCI : MIKClientSettings
     {
         /// <summary>
         /// This field is static but is set in every constructor, so all instances share the logger
@@ -995,7 +995,7 @@ namespace IXVEVO.Server.MIK.SDKCore
         /// Loads one configuration item by scope, logical name and version. It returns null when
         /// there is no connection or when the lookup throws.
         /// </summary>
-        public Microsoft.ConfigurationManagement.DesiredConfigurationManagement.ConfigurationItem GetConfigurationItem(String authoringScopeID, String logicalName, int packageVersion)
+        public Microsoft.ConfigurationManagement.DesiredConfigurationManagement.ConfigurationItem GetConfigurationItem(String authoringScopeID, String logicalName, int packageVersion = 0)
         {
             log.Info(String.Format("Inside {0} function", System.Reflection.MethodBase.GetCurrentMethod().Name));
 

@@ -178,7 +178,7 @@ namespace IXVEVO.Server.MIK.SDKCore
         /// CreatePluginSettings failed, because only the success branch checks for a PluginID;
         /// callers should check tsID as well as the result.
         /// </summary>
-        public IXVEVO.Server.MIK.SDK.MIKResult CreateTSPolicy(IXVEVO.Server.MIK.SDK.FeatureType featureType, string pluginName, Dictionary<string, object> recievedPropertiesDictionary, out string tsID)
+        public IXVEVO.Server.MIK.SDKCore.MIKResult CreateTSPolicy(IXVEVO.Server.MIK.SDKCore.FeatureType featureType, string pluginName, Dictionary<string, object> recievedPropertiesDictionary, out string tsID)
         {
             //Clone Dictionary, this is required to make sure the user data in the dictionary is not changed.
             tsID = null;
@@ -186,7 +186,7 @@ namespace IXVEVO.Server.MIK.SDKCore
             // empty clone is refused before any plugin is built.
             Dictionary<string, object> cloneReceivedProperties = IXVEVO.Server.MIK.Common.Utils.CloneDictionary(recievedPropertiesDictionary);
             if (cloneReceivedProperties.Count == 0)
-                return IXVEVO.Server.MIK.SDK.MIKResult.FAILED_TO_CREATE_POLICY;
+                return IXVEVO.Server.MIK.SDKCore.MIKResult.FAILED_TO_CREATE_POLICY;
 
 
             log.Info("Plugin Properties =");
@@ -196,7 +196,7 @@ namespace IXVEVO.Server.MIK.SDKCore
             {
                 log.Info(string.Format("\t{0} => {1}", entry.Key, entry.Value));
             }
-            IXVEVO.Server.MIK.SDK.MIKResult result = IXVEVO.Server.MIK.SDK.MIKResult.SUCCESS;
+            IXVEVO.Server.MIK.SDKCore.MIKResult result = IXVEVO.Server.MIK.SDKCore.MIKResult.SUCCESS;
 
 
             IXVEVO.Server.MIK.SDK.IPluginBase iPluginBase = MIKPluginFactory.GetTSPlugin(this.mikSCCM2, featureType, pluginName);
@@ -204,11 +204,11 @@ namespace IXVEVO.Server.MIK.SDKCore
             {
 
                 log.Error(string.Format("Unable to instantiate plugin class for feature type \"{0}\"", featureType.ToString()));
-                return IXVEVO.Server.MIK.SDK.MIKResult.UNABLE_TO_INSTANTIATE_CLASS;
+                return IXVEVO.Server.MIK.SDKCore.MIKResult.UNABLE_TO_INSTANTIATE_CLASS;
             }
 
             result = iPluginBase.CreatePluginSettings(cloneReceivedProperties, "", "");
-            if (result == IXVEVO.Server.MIK.SDK.MIKResult.SUCCESS)
+            if (result == IXVEVO.Server.MIK.SDKCore.MIKResult.SUCCESS)
             {
                 // PluginID is read only after saving, since it is checked as the package
                 // identifier for the saved settings; an empty ID after saving is treated as a
@@ -218,11 +218,11 @@ namespace IXVEVO.Server.MIK.SDKCore
                 if (string.IsNullOrEmpty(iPluginBase.PluginID))
                 {
                     log.Error(string.Format("Unable to create task sequence package for {0}", pluginName));
-                    return IXVEVO.Server.MIK.SDK.MIKResult.FAILED_TO_CREATE_POLICY;
+                    return IXVEVO.Server.MIK.SDKCore.MIKResult.FAILED_TO_CREATE_POLICY;
                 }
                 log.Info(string.Format("Successfully created task sequence package for {0}", pluginName));
             }
-            return IXVEVO.Server.MIK.SDK.MIKResult.SUCCESS;
+            return IXVEVO.Server.MIK.SDKCore.MIKResult.SUCCESS;
 
         }
 
@@ -230,10 +230,10 @@ namespace IXVEVO.Server.MIK.SDKCore
         /// Updates an existing task sequence found by plugin name; an empty properties dictionary
         /// is rejected as INVALID_INPUT before any lookup.
         /// </summary>
-        public IXVEVO.Server.MIK.SDK.MIKResult ModifyTS(IXVEVO.Server.MIK.SDK.FeatureType featureType, string pluginName, Dictionary<string, object> recievedPropertiesDictionary)
+        public IXVEVO.Server.MIK.SDKCore.MIKResult ModifyTS(IXVEVO.Server.MIK.SDKCore.FeatureType featureType, string pluginName, Dictionary<string, object> recievedPropertiesDictionary)
         {
             if (recievedPropertiesDictionary.Count == 0)
-                return IXVEVO.Server.MIK.SDK.MIKResult.INVALID_INPUT;
+                return IXVEVO.Server.MIK.SDKCore.MIKResult.INVALID_INPUT;
             IResultObject tsPackageObject = this.GetTSPackageObject(pluginName);
 
             IXVEVO.Server.MIK.SDK.IPluginBase iPluginBase =  MIKPluginFactory.GetTSPlugin(this.mikSCCM2, featureType, pluginName);
@@ -246,12 +246,12 @@ namespace IXVEVO.Server.MIK.SDKCore
 
             // Settings are rebuilt from the cloned dictionary first; ModifyPluginSettings runs
             // only when that succeeds, and its result is returned unchanged.
-            if (iPluginBase.CreatePluginSettings((Dictionary<string, object>)iPluginBase.sPluginPropertiesDictionary, "", "") != IXVEVO.Server.MIK.SDK.MIKResult.SUCCESS)
+            if (iPluginBase.CreatePluginSettings((Dictionary<string, object>)iPluginBase.sPluginPropertiesDictionary, "", "") != IXVEVO.Server.MIK.SDKCore.MIKResult.SUCCESS)
             {
                 log.Error("Failed to modify the task sequence steps.");
-                return IXVEVO.Server.MIK.SDK.MIKResult.FAILED_TO_MODIFY_POLICY;
+                return IXVEVO.Server.MIK.SDKCore.MIKResult.FAILED_TO_MODIFY_POLICY;
             }
-            IXVEVO.Server.MIK.SDK.MIKResult Result =  iPluginBase.ModifyPluginSettings();
+            IXVEVO.Server.MIK.SDKCore.MIKResult Result =  iPluginBase.ModifyPluginSettings();
             return Result;
 
         }
@@ -261,7 +261,7 @@ namespace IXVEVO.Server.MIK.SDKCore
         /// The out dictionary is set to a new empty dictionary first, so callers get an empty
         /// dictionary rather than null when the package ID lookup fails.
         /// </summary>
-        public IXVEVO.Server.MIK.SDK.MIKResult RetrievePluginSettings(IXVEVO.Server.MIK.SDK.FeatureType featureType, string pluginName, out Dictionary<string, object> pluginPropertiesDictionary)
+        public IXVEVO.Server.MIK.SDKCore.MIKResult RetrievePluginSettings(IXVEVO.Server.MIK.SDKCore.FeatureType featureType, string pluginName, out Dictionary<string, object> pluginPropertiesDictionary)
         {
             pluginPropertiesDictionary = new Dictionary<string, object>();
             string tsPackageID = GetTSPackageID(pluginName);
@@ -269,10 +269,10 @@ namespace IXVEVO.Server.MIK.SDKCore
             // The plugin is created before this check, but it is only used when a package ID was
             // found.
             if (string.IsNullOrEmpty(tsPackageID))
-                return IXVEVO.Server.MIK.SDK.MIKResult.INVALID_PACKAGE_ID;
+                return IXVEVO.Server.MIK.SDKCore.MIKResult.INVALID_PACKAGE_ID;
             iPluginBase.PluginID = tsPackageID;
 
-            IXVEVO.Server.MIK.SDK.MIKResult result =  iPluginBase.RetrievePluginSettings(featureType, pluginName, out pluginPropertiesDictionary);
+            IXVEVO.Server.MIK.SDKCore.MIKResult result =  iPluginBase.RetrievePluginSettings(featureType, pluginName, out pluginPropertiesDictionary);
             return result;
         }
     }

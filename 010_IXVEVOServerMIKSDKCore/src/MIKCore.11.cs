@@ -3,7 +3,6 @@ using IXVEVO.Server.MIK.Logger;
 using IXVEVO.Server.MIK.SDK;
 using IXVEVO.Server.MIK.SDKCore.Helper;
 using Microsoft.ConfigurationManagement.ApplicationManagement;
-using Microsoft.ConfigurationManagement.ApplicationManagement.MsiInstaller;
 using Microsoft.ConfigurationManagement.ManagementProvider;
 using System;
 
@@ -11,8 +10,6 @@ namespace IXVEVO.Server.MIK.SDKCore
 {
     public partial class MIKCore
     {
-        private static bool isLogInitialized = false;
-        private static ILogger log = null;
 
         #region Deploy Task Sequence
 
@@ -23,7 +20,7 @@ namespace IXVEVO.Server.MIK.SDKCore
         /// <param name="pluginID">TaskSequence ID</param>
         /// <param name="collectionName">Collection Name.</param>
         /// <returns>(MIKResult)Returns MIKResult.SUCCESS/FAILED</returns>
-        public IXVEVO.Server.MIK.SDK.MIKResult DeployTSPackage(IXVEVO.Server.MIK.SDK.FeatureType featureType, string pluginID, string collectionName, string distributionPoint)
+        public IXVEVO.Server.MIK.SDKCore.MIKResult DeployTSPackage(IXVEVO.Server.MIK.SDKCore.FeatureType featureType, string pluginID, string collectionName, string distributionPoint)
         {
             try
             {
@@ -38,17 +35,17 @@ namespace IXVEVO.Server.MIK.SDKCore
                 // The plugin is chosen by the task sequence name, while deployment below is given
                 // the package ID.
                 IXVEVO.Server.MIK.SDK.IPluginBase plugin = MIKPluginFactory.GetTSPlugin(mikSCCM2, featureType, pluginName);
-                IXVEVO.Server.MIK.SDK.MIKResult returnResult = plugin.DeployPlugin((object)pluginID, collectionName, distributionPoint);
+                IXVEVO.Server.MIK.SDKCore.MIKResult returnResult = plugin.DeployPlugin((object)pluginID, collectionName, distributionPoint);
 
-                if (returnResult == IXVEVO.Server.MIK.SDK.MIKResult.SUCCESS)
+                if (returnResult == IXVEVO.Server.MIK.SDKCore.MIKResult.SUCCESS)
                 {
                     log.Info(string.Format("Task Sequence {0} deployed successfully!", pluginName));
-                    return IXVEVO.Server.MIK.SDK.MIKResult.SUCCESS;
+                    return IXVEVO.Server.MIK.SDKCore.MIKResult.SUCCESS;
                 }
                 else
                 {
                     log.Error(string.Format("Task Sequence {0} could not be deployed.", pluginName));
-                    return IXVEVO.Server.MIK.SDK.MIKResult.FAILED;
+                    return IXVEVO.Server.MIK.SDKCore.MIKResult.FAILED;
                 }
             }
             catch (Exception e)
@@ -56,7 +53,7 @@ namespace IXVEVO.Server.MIK.SDKCore
                 // The ID is logged here because the name may not have been read when the failure
                 // happened.
                 log.Error(string.Format("Task Sequence {0} failed to deploy due to {1}", pluginID, e.Message));
-                return IXVEVO.Server.MIK.SDK.MIKResult.FAILED;
+                return IXVEVO.Server.MIK.SDKCore.MIKResult.FAILED;
             }
         }
 

@@ -35,7 +35,7 @@ namespace IXVEVO.Server.MIK.SDKCore
         /// Two separate wrappers are built on the same connection manager. Queries use either one,
         /// but only mikSCCM is closed by the finalizer.
         /// </summary>
-        public SDK.MIKSCCM mikSCCM2 = null;
+        public MIKSCCM mikSCCM2 = null;
 
         // Event to communicate our progress back to the calling program.
         public EventHandler<MsgEventArgs> msgEvent = null;
@@ -68,7 +68,7 @@ namespace IXVEVO.Server.MIK.SDKCore
 
                 // Create a SCCM instance;  should be an existing/authenticated connection
                 core.mikSCCM = new MIKSCCM(connectionManager);
-                core.mikSCCM2 = new SDK.MIKSCCM(connectionManager);
+                core.mikSCCM2 = new MIKSCCM(connectionManager);
 
                 // A constructor never returns null, so this check cannot fail; real connection
                 // failures show up in OpenConnection below.
@@ -80,7 +80,7 @@ namespace IXVEVO.Server.MIK.SDKCore
 
                 // Both connections must open; if either fails the instance is dropped and null is
                 // returned.
-                if ((core.mikSCCM.OpenConnection() != ReturnType.MIK_SUCCESS) || ((int)core.mikSCCM2.OpenConnection() != (int)SDK.ReturnType.SDK_SUCCESS))
+                if ((core.mikSCCM.OpenConnection() != ReturnType.MIK_SUCCESS) || ((int)core.mikSCCM2.OpenConnection() != (int)Common.ReturnType.SDK_SUCCESS))
                 {
                     log.Error(String.Format("Unable to connect to \"{0}\" SCCM Server", core.mikSCCM.GetSiteServerName()));
                     return null;

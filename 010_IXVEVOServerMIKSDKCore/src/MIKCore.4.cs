@@ -1,5 +1,5 @@
-using com.hp.sdf.config.cil.plugins;
 using AdminUI.AppManFoundation;
+using IXVEVO.Server.MIK.Common;
 using System;
 using System.Collections.Generic;
 using System.Security;

@@ -1,4 +1,3 @@
-using IXVEVO.ConfigForMIK.Utility;
 using IXVEVO.Server.MIK.SDK;
 using Microsoft.ConfigurationManagement.DesiredConfigurationManagement;
 using System;

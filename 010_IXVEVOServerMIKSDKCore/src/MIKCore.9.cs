@@ -6,9 +6,6 @@ using Microsoft.ConfigurationManagement.ApplicationManagement;
 using Microsoft.ConfigurationManagement.DesiredConfigurationManagement;
 using System.Linq;
 using IXVEVO.Server.MIK.Logger;
-using IXVEVO.Server.MIK.SDKCore.KnowledgeBase;
-using IXVEVO.DFM;
-using IXVEVO.BiosAliasSDKDotNet;
 
 namespace IXVEVO.Server.MIK.SDKCore
 {

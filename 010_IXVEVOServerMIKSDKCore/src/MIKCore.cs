@@ -426,9 +426,9 @@ namespace IXVEVO.Server.MIK.SDKCore
             WqlQueryResultsObject wqlQueryResultsObjectCollection = connection.QueryProcessor.ExecuteQuery(sQuery) as WqlQueryResultsObject;
 
             WqlResultObject wqlResultObjectCollection = null;
-            foreach (WqlResultObject wqlResultObject in wqlQueryResultsObjectCollection)
+            foreach (WqlResultObject collectionResultObject in wqlQueryResultsObjectCollection)
             {
-                wqlResultObjectCollection = wqlResultObject;
+                wqlResultObjectCollection = collectionResultObject;
             }
 
             if (wqlResultObjectCollection == null)

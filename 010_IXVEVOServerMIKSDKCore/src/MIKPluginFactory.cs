@@ -1,5 +1,6 @@
 using IXVEVO.Server.MIK.SDK;
 using IXVEVO.Server.MIK.SDKCore.Plugins;
+using IXVEVO.Server.MIK.SDK.Plugins;
 
 namespace IXVEVO.Server.MIK.SDKCore
 {

@@ -11,7 +11,7 @@ namespace IXVEVO.Server.MIK.SDKCore
     /// <summary>
     /// Generator creates the powershell scripts uzing the input templates.
     /// </summary>
-    public class PSGenerator
+    public partial class PSGenerator
     {
         private static IXVEVO.Server.MIK.Logger.ILogger log = null;  
 
@@ -659,7 +659,7 @@ namespace IXVEVO.Server.MIK.SDKCore
         /// <summary>
         /// Remove all wildcards within the Log Folder directory name, if exists, and replace with dash
         /// </summary>
-        private string ConfirmToFolderNameConventions(string sLogFolder)
+        public string ConfirmToFolderNameConventions(string sLogFolder)
         {
             // The character class also contains '|', so a backslash, pipe, asterisk, slash, colon,
             // question mark, double quote or angle bracket each becomes "-"; for example "A/B:C"
@@ -668,7 +668,7 @@ namespace IXVEVO.Server.MIK.SDKCore
             return sValidInputFolder;
         }
 
-        private string GetClientLogFolder(string sConfigurationItemName)
+        public string GetClientLogFolder(string sConfigurationItemName)
         {
             string sInputFolder = null;
             string sQuotedName = EscapeSingleQuotedLiteral(sConfigurationItemName);

@@ -1,5 +1,6 @@
 using System;
 using IXVEVO.Server.MIK.Logger;
+using IXVEVO.Server.MIK.SDK;
 using System.Security.Cryptography.X509Certificates;
 
 namespace IXVEVO.Server.MIK.SDKCore

@@ -1,4 +1,6 @@
 using IXVEVO.Server.MIK.Logger;
+using IXVEVO.Server.MIK.SDK;
+using IXVEVO.Server.MIK.SDK.Helper.Rsa;
 using System;
 using System.IO;
 using System.Text;

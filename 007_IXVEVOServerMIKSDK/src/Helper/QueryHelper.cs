@@ -5,7 +5,6 @@ using IXVEVO.Server.MIK.Common;
 using Microsoft.ConfigurationManagement.ManagementProvider;
 using Microsoft.ConfigurationManagement.AdminConsole.Administration.Sites;
 using Microsoft.ConfigurationManagement.AdminConsole.Administration.Sites.Subscriptions;
-using Microsoft.ConfigurationManagement.ApplicationManagement.MsiInstaller;
 using Microsoft.ConfigurationManagement.AdminConsole;
 using Microsoft.ConfigurationManagement.ApplicationManagement.Serialization;
 using Microsoft.ConfigurationManagement.AdminConsole.Applications;
@@ -18,13 +17,13 @@ using System.Windows.Forms;
 using Microsoft.ConfigurationManagement.AdminConsole.TaskSequence.Wizards;
 using Microsoft.ConfigurationManagement.AdminConsole.OSD;
 
-namespace IXVEVO.Server.MIK.SDK.Helper
+namespace IXVEVO.Server.MIK.SDKCore.Helper
 {
     /// <summary>
     /// Runs WQL queries filtered by package ID and copies the rows into a list; no match gives an
     /// empty list.
     /// </summary>
-    public class QueryHelper
+    public partial class QueryHelper
     {
         /// <summary>
         /// Returns deployment details for the package or collection

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Microsoft.ConfigurationManagement.DesiredConfigurationManagement.ExpressionOperators;
+using IXVEVO.Server.MIK.SDKCore;
 
 namespace IXVEVO.Server.MIK.SDK.Plugins
 {

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Management;
 using Microsoft.SystemsManagementServer.DesiredConfigurationManagement.Expressions;
 using Microsoft.ConfigurationManagement.DesiredConfigurationManagement.ExpressionOperators;
+using IXVEVO.Server.MIK.Common;
+using IXVEVO.Server.MIK.SDKCore;
 
 namespace IXVEVO.Server.MIK.SDK.Plugins
 {

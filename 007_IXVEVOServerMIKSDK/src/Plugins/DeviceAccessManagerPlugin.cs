@@ -7,7 +7,7 @@ using Microsoft.ConfigurationManagement.DesiredConfigurationManagement.Expressio
 
 using System;
 using System.Collections.Generic;
-using IXVEVO.Server.MIK.SDK.Utility;
+using IXVEVO.Server.MIK.SDKCore;
 
 #endregion
 

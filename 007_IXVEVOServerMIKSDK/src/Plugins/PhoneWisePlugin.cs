@@ -3,13 +3,12 @@ using System.Collections.Generic;
 
 using IXVEVO.Server.MIK.Common;
 using IXVEVO.Server.MIK.Logger;
-using IXVEVO.Server.MIK.SDK.Diagnostics;
-using IXVEVO.Server.MIK.SDK.Parsers;
 using Microsoft.SystemsManagementServer.DesiredConfigurationManagement.Expressions;
 using Microsoft.ConfigurationManagement.ManagementProvider.WqlQueryEngine;
 using Microsoft.ConfigurationManagement.DesiredConfigurationManagement;
 using Microsoft.ConfigurationManagement.DesiredConfigurationManagement.ExpressionOperators;
 using System.Management;
+using IXVEVO.Server.MIK.SDKCore;
 
 /// <summary>
 /// This namespace consists of all the IXVEVO plugin implementations.

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using IXVEVO.Server.MIK.Common;
+using IXVEVO.Server.MIK.SDKCore;
 
 namespace IXVEVO.Server.MIK.SDK.Plugins
 {

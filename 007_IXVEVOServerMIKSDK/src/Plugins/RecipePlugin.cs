@@ -20,6 +20,7 @@ using Microsoft.SystemsManagementServer.DesiredConfigurationManagement.Expressio
 using IXVEVO.Server.MIK.Logger;
 using IXVEVO.Server.MIK.Common;
 using IXVEVO.Server.MIK.SDK.Plugins;
+using IXVEVO.Server.MIK.SDKCore;
 
 
 namespace IXVEVO.Server.MIK.SDK.Plugins

@@ -1,3 +1,4 @@
+using IXVEVO.Server.MIK.SDKCore;
 namespace IXVEVO.Server.MIK.SDK.Plugins
 {
     using System;
@@ -20,7 +21,7 @@ namespace IXVEVO.Server.MIK.SDK.Plugins
         /// </summary>
         public SureClickPlugin(MIKSCCM mikSCCM, string sBaselineName = ""): base(mikSCCM, sBaselineName)
         {
-            featureType = Common.FeatureType.SURE_CLICK_POLICY;
+            featureType = SDKCore.FeatureType.SURE_CLICK_POLICY;
             SetPluginName(featureType, sBaselineName);
             sPluginDescription = "MIK Sure Click Policy";
             sProgressMessageSubString = "Sure Click Policy";

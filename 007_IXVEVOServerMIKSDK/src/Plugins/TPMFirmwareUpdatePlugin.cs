@@ -2,6 +2,7 @@ using IXVEVO.Server.MIK.Common;
 using IXVEVO.Server.MIK.Logger;
 using Microsoft.ConfigurationManagement.DesiredConfigurationManagement.ExpressionOperators;
 using Microsoft.SystemsManagementServer.DesiredConfigurationManagement.Expressions;
+using IXVEVO.Server.MIK.SDKCore;
 
 namespace IXVEVO.Server.MIK.SDK.Plugins
 {

@@ -10,6 +10,7 @@ using Microsoft.ConfigurationManagement.DesiredConfigurationManagement.CustomSet
 using Microsoft.ConfigurationManagement.ManagementProvider;
 using System.Management;
 using Microsoft.ConfigurationManagement.ManagementProvider.WqlQueryEngine;
+using IXVEVO.Server.MIK.SDKCore;
 
 namespace IXVEVO.Server.MIK.SDK.Plugins
 {

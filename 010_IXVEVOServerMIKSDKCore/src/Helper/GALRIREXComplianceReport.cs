@@ -77,7 +77,7 @@ namespace IXVEVO.Server.MIK.SDKCore.Helper
             this.DeviceComplianceList = new List<DeviceDetailsCompliance>();
             try
             {
-                var detailsCollection = IXVEVO.Server.MIK.SDK.Helper.QueryHelper.GetDeployedTSAssetDetails(mikSCCM, PackageID);	
+                var detailsCollection = QueryHelper.GetDeployedTSAssetDetails(mikSCCM, PackageID);	
                 foreach (var obj in detailsCollection)
                 {
                     DeviceDetailsCompliance device = new DeviceDetailsCompliance();
@@ -187,7 +187,7 @@ namespace IXVEVO.Server.MIK.SDKCore.Helper
 
         private int getTotalAssets(string packageID)
         {
-            var detailsCollection = IXVEVO.Server.MIK.SDK.Helper.QueryHelper.GetDeployedTSAssetDetails(this.mikSCCM, packageID);
+            var detailsCollection = QueryHelper.GetDeployedTSAssetDetails(this.mikSCCM, packageID);
             int assetCount = detailsCollection.Count;
             return assetCount;
         }

@@ -4,7 +4,7 @@ using Microsoft.ConfigurationManagement.ManagementProvider;
 using System;
 namespace IXVEVO.Server.MIK.SDKCore.Helper
 {
-    public class QueryHelper
+    public partial class QueryHelper
     {
         internal static String EscapeWql(String value)
         {

@@ -1,5 +1,4 @@
 using IXVEVO.Server.MIK.SDK;
-using MIKCommon;
 using Microsoft.ConfigurationManagement.ManagementProvider;
 using System;
 using System.Threading.Tasks;

@@ -1,5 +1,4 @@
 using IXVEVO.Server.MIK.SDK;
-using MIKCommon;
 using Microsoft.ConfigurationManagement.ManagementProvider;
 using Microsoft.ConfigurationManagement.ManagementProvider.WqlQueryEngine;
 using System;

@@ -47,7 +47,7 @@ namespace IXVEVO.Server.MIK.SDKCore.Plugins
             {
                 // A second call adds the same key again, which makes Add throw. The exception is
                 // logged here rather than passed on to the caller.
-                providerInfoDictionary.Add("HP_DeviceGuardPolicy", new ProviderInfo(_sProviderNameSpace: "root\\IXVEVO\\InstrumentedServices\\v1", _sProviderClassName: "HP_DeviceGuardPolicy", _sProviderMethodName: "put"));
+                providerInfoDictionary.Add("HP_DeviceGuardPolicy", new ProviderInfo(sProviderNamespace: "root\\IXVEVO\\InstrumentedServices\\v1", sProviderClassName: "HP_DeviceGuardPolicy", sProviderMethodName: "put"));
             }
             catch (Exception ex)
             {

@@ -1,6 +1,3 @@
-using DMIWrapper;
-using IXVEVO.EDT.SDK;
-using IXVEVO.Server.MIK.CommonUtilities;
 using IXVEVO.Server.MIK.Logger;
 using IXVEVO.Server.MIK.SDK;
 using Microsoft.ConfigurationManagement.ManagementProvider;

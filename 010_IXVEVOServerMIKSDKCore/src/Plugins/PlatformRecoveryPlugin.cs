@@ -3,11 +3,9 @@ using System.Text;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using IXVEVO.Server.MIK.PSGen;
 using IXVEVO.Server.MIK.Common;
 using IXVEVO.Server.MIK.Logger;
 using IXVEVO.Server.MIK.SDK;
-using IXVEVO.Server.MIK.CLibWrapper;
 using System.Runtime.InteropServices;
 
 

@@ -224,7 +224,7 @@ namespace IXVEVO.Server.MIK.SDKCore.Plugins
                                 };
 
                                 // New Portion for rollback in SUreStart
-                                BCUSetting setting = new BCUSetting(typeof(BCUSetting), actual_bios_name, propertyValue);
+                                BCUSetting setting = new BCUSetting(actual_bios_name, propertyValue);
                                 Dictionary<BCUSetting, string> authStringDict = new Dictionary<BCUSetting, string>();
                                 authStringDict.Add(setting, authStringData);
                                 beamKeyManager.GenerateBEAMSignature(authStringDict);

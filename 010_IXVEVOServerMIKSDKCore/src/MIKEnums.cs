@@ -1,0 +1,138 @@
+namespace IXVEVO.Server.MIK.SDKCore
+{
+    /// <summary>The plugin log classes whose hardware inventory MIKHardwareInventory.CreateInventory builds.</summary>
+    public enum HardwareInventoryFeatureType
+    {
+        SS_AUDIT_LOG,
+        IPM_PLUS_LOG,
+        SURE_START_PLUGIN_LOG,
+        DEVICE_GUARD_PLUGIN_LOG,
+        POWER_MGMT_PLUGIN_LOG,
+        CLIENT_SECURITY_PLUGIN_LOG,
+        DEVICE_ACCESS_MANAGER_PLUGIN_LOG,
+        TPM_FIRMWARE_UPDATE_PLUGIN_LOG,
+        WORK_WISE_PLUGIN_LOG,
+        BCU_PLUGIN_LOG,
+        SURE_VIEW_PLUGIN_LOG
+    }
+
+    public enum HardwareInventoryStatus
+    {
+        ENABLE,
+        DISABLE
+    }
+
+    public enum ComplianceSettingStatus
+    {
+        ENABLE,
+        DISABLE
+    }
+
+    /// <summary>What an inventory import brings in: the data class and its reporting class.</summary>
+    public enum InventoryImportType
+    {
+        BOTH_CLASS_AND_REPORT
+    }
+
+    /// <summary>
+    /// How a BIOS setting is applied. The BIOS configuration wizard's names are the same values
+    /// as the plugins' (READ = RD_ONLY, ...), since the plugins test those.
+    /// </summary>
+    public enum PropertyAccessMode
+    {
+        RD_WR,
+        RD_ONLY,
+        WR_ONLY,
+        STORE_ONLY,
+        Modify,
+        HP_SYSTEM_ADMIN,
+        READ_WRITE = RD_WR,
+        READ = RD_ONLY,
+        WRITE = WR_ONLY
+    }
+
+    /// <summary>
+    /// The provisioning commands. The wizards' names stand for the command the plugin sends.
+    /// </summary>
+    public enum P21Commands
+    {
+        INITIAL_PROVISION,
+        UPDATE_PROVISION,
+        DE_PROVISION,
+        Version,
+        PermanentProvision = INITIAL_PROVISION,
+        CREATE = INITIAL_PROVISION,
+        FULL = UPDATE_PROVISION,
+        Deprovision = DE_PROVISION
+    }
+
+    /// <summary>The two certificates provisioning stores on the site.</summary>
+    public enum P21Certificate
+    {
+        SIGN,
+        KEY_ENFORCEMENT
+    }
+
+    public enum PRRecoveryEnvironmentLocation
+    {
+        HP,
+        HDD
+    }
+
+    public enum PRRecoveryImageLocation
+    {
+        HP,
+        HP_ONLINE,
+        Custom_Server,
+        IMAGELOCATION_URL,
+        HDD,
+        CSP
+    }
+
+    public enum PRAgentRecoveryImageLocation
+    {
+        None,
+        HP,
+        HP_ONLINE,
+        Custom_Server,
+        AGENTLOCATION_URL,
+        CSP
+    }
+
+    /// <summary>Bits of the BIOS configuration word of a recovery configuration packet.</summary>
+    [System.Flags]
+    public enum PRBIOSConfigurationFlags : uint
+    {
+        ENABLE_RECOVERY_SECURE_STORAGE = 0x1,
+        ENFORCE_ROLLBACK_PREVENTION = 0x2,
+        ENABLE_NETWORK_BASED_RECOVERY = 0x4,
+        SECURE_ERASE_UNIT = 0x8
+    }
+
+    /// <summary>Bits of the recovery environment word of a recovery configuration packet.</summary>
+    [System.Flags]
+    public enum PRREConfigurationFlags : uint
+    {
+        ENFORCE_ROLLBACK_PREVENTION = 0x1,
+        INCLUDE_DRDVD = 0x2
+    }
+
+    /// <summary>The day byte of a recovery schedule packet: no day, or any day (all seven day bits).</summary>
+    public enum PRDayOfTheWeek : byte
+    {
+        INVALID_DAY = 0,
+        Any = 0x7F
+    }
+
+    /// <summary>Marks a property the plugin stores with its configuration item.</summary>
+    public enum StorageType
+    {
+        CM_LOGICAL_STORE = 1
+    }
+
+    /// <summary>Marks a property the plugin stores with its configuration item.</summary>
+    public enum storeOptions
+    {
+        Both = 1
+    }
+}

@@ -1,0 +1,73 @@
+namespace IXVEVO.Server.MIK.SDKCore
+{
+    /// <summary>
+    /// What an SDK call returns. SUCCESS is 0 (callers test "!= 0"); the other spellings of
+    /// success are the same value. The callers' names for a failed step stand for the SDK value
+    /// the step returns.
+    /// </summary>
+    public enum MIKResult
+    {
+        SUCCESS = 0,
+        Success = SUCCESS,
+        MIK_OK = SUCCESS,
+        OK = SUCCESS,
+        NO_ERROR = SUCCESS,
+        MIKARG_NO_ERROR = SUCCESS,
+        MIK_PASS = SUCCESS,
+        FAILED,
+        ERROR_OPERATION_FAIL = FAILED,
+        MIKARG_ERROR = FAILED,
+        FAILED_TO_CONNECT_WITH_SCCM_SERVER,
+        FAILED_TO_CREATE_POLICY,
+        FAILED_TO_RETRIEVE_POLICY,
+        // A modify that finds no policy returns FAILED_TO_RETRIEVE_POLICY; the caller then creates it.
+        Failure = FAILED_TO_RETRIEVE_POLICY,
+        FAILED_TO_MODIFY_POLICY,
+        FAILED_TO_CLONE_POLICY,
+        FAILED_TO_DEPLOY_POLICY,
+        SAME_FEATURE_TYPE_POLICY_ALREADY_EXISTS,
+        // A create that finds the policy returns SAME_FEATURE_TYPE_POLICY_ALREADY_EXISTS; the caller then modifies it.
+        ExistingPolicyDetected = SAME_FEATURE_TYPE_POLICY_ALREADY_EXISTS,
+        SAME_BASELINE_ALREADY_EXISTS,
+        INVALID_BASELINE_NAME,
+        INVALID_POLICY_NAME,
+        INVALID_COLLECTION_POOL,
+        INVALID_FEATURE_TYPE,
+        INVALID_INVENTORY_FEATURE_TYPE,
+        INVALID_SITE_CODE,
+        INVALID_CERTIFICATE,
+        INVALID_INPUT,
+        INVALID_PACKAGE_ID,
+        FAILED_TO_STORE_CERTIFICATE,
+        FAILED_TO_RETRIEVE_CERTIFICATE,
+        FAILED_TO_STORE_PROPERTY,
+        FAILED_TO_RETRIEVE_PROPERTY,
+        FAILED_TO_ENABLE_COMPLIANCE_CLIENT_SETTINGS,
+        FAILED_TO_DEPLOY_COMPLIANCE_CLIENT_SETTINGS,
+        FAILED_TO_CREATE_CUSTOM_CLIENT_SETTINGS,
+        FAILED_TO_DEPLOY_CUSTOM_CLIENT_SETTINGS,
+        FAILED_TO_CREATE_BIOS_PASSWORD,
+        FAILED_TO_STORE_BIOS_PASSWORD,
+        FAILED_TO_RETRIEVE_BIOS_PASSWORD,
+        BIOS_PASSWORD_NOT_YET_SET,
+        BCU_NOT_INSTALLED,
+        UNABLE_TO_RETRIEVE_PASSWORD_UTILITY,
+        UNABLE_TO_INVOKE_PASSWORD_UTILITY,
+        TIMEOUT_OCCURRED_WHILE_CREATING_PASSWORD,
+        FAILED_TO_CREATE_BASELINE,
+        FAILED_TO_GET_MOF_FILE,
+        FAILED_TO_IMPORT_MOF_FILE,
+        BIOS_ADD_UPDATE_FIELD,
+        TASK_CREATION_FAILED,
+        TASK_UPDATE_FAILED,
+        TASK_NOT_FOUND,
+        TSAlreadyExists,
+        UNABLE_TO_INSTANTIATE_CLASS,
+        MIKSDK_OPERATION_FAILED,
+        MIKSDK_INVALID_PLUGIN_APP_ID,
+        MIKSDK_INVALID_DEPLOYMENT_SETTINGS,
+        MIKSDK_SCCM_OBJECT_CREATION_FAILED,
+        MIK_INVALID_CONFIG,
+        BAD_SITE
+    }
+}
