@@ -67,7 +67,12 @@ namespace IXVEVO.Server.MIK.Logger
             lock (writeLock)
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(LogFilePath));
-                File.AppendAllText(LogFilePath, line);
+                // Other processes (a second console, the tests) may append to the same file.
+                using (var stream = new FileStream(LogFilePath, FileMode.Append, FileAccess.Write, FileShare.ReadWrite | FileShare.Delete))
+                using (var writer = new StreamWriter(stream))
+                {
+                    writer.Write(line);
+                }
             }
         }
     }

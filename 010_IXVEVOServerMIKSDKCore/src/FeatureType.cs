@@ -31,7 +31,6 @@ namespace IXVEVO.Server.MIK.SDKCore
         SURE_SHIELD_POLICY,
         RECIPE_POLICY,
         IMAGE_ASSISTANT_CUSTOM_ACTION,
-        MIK,
         ExtScriptsConfig,
         CredentialProvider,
         PowerOnAuthentication1,
@@ -85,8 +84,10 @@ namespace IXVEVO.Server.MIK.SDKCore
         SureShield = SURE_SHIELD_POLICY,
         FeatureType_SureShield_Core = SURE_SHIELD_POLICY,
         // The image assistant wizard keeps one task-sequence dictionary, read and written under
-        // each of these names, and the SDK builds its task sequence from the custom action plugin.
+        // each of these names, and the SDK builds (and the deployment dialog deploys, as MIK) its
+        // task sequence from the custom action plugin.
         DLTS = IMAGE_ASSISTANT_CUSTOM_ACTION,
+        MIK = IMAGE_ASSISTANT_CUSTOM_ACTION,
         SecurityState = IMAGE_ASSISTANT_CUSTOM_ACTION,
         GALRIREX = IMAGE_ASSISTANT_CUSTOM_ACTION,
         HPImageAssistant = IMAGE_ASSISTANT_CUSTOM_ACTION,

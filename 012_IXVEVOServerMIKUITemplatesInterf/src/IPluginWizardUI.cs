@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using IXVEVO.Server.MIK.SDKCore;
-using IXVEVO.Server.MIK.UI.Templates.WPFUserControls;
+using WPFUserControls;
 
 namespace IXVEVO.Server.MIK.UI.Templates.Interfaces
 {

@@ -114,10 +114,10 @@ namespace IXVEVO.Server.MIK.UI.Templates.Interfaces
                         LogService.GetInstance().Info(string.Format("\t{0} => {1}", eachSetting.Key, eachSetting.Value));
                     }
                     
-                    var ret = mikCore.ModifyTS(IXVEVO.Server.MIK.SDK.FeatureType.SecurityState, policyName, eachFeature.Value);
+                    var ret = mikCore.ModifyTS(IXVEVO.Server.MIK.SDKCore.FeatureType.SecurityState, policyName, eachFeature.Value);
                     // A failure does not stop the loop; the remaining features are still saved and
                     // each failing policy name is added to failedPolicies.
-                    if (IXVEVO.Server.MIK.SDK.MIKResult.NO_ERROR != ret)
+                    if (IXVEVO.Server.MIK.SDKCore.MIKResult.NO_ERROR != ret)
                     {
                         retval = false;
                         failedPolicies.Add(policyName);
@@ -145,9 +145,9 @@ namespace IXVEVO.Server.MIK.UI.Templates.Interfaces
                         LogService.GetInstance().Info(string.Format("\t{0} => {1}", eachSetting.Key, eachSetting.Value));
                     }
                   
-                    var ret = mikCore.CreateTSPolicy(IXVEVO.Server.MIK.SDK.FeatureType.SecurityState, 
+                    var ret = mikCore.CreateTSPolicy(IXVEVO.Server.MIK.SDKCore.FeatureType.SecurityState, 
                         policyName, eachFeature.Value, out tsPackageId);
-                    if (IXVEVO.Server.MIK.SDK.MIKResult.NO_ERROR != ret)
+                    if (IXVEVO.Server.MIK.SDKCore.MIKResult.NO_ERROR != ret)
                     {
                         retval = false;
                         failedPolicies.Add(policyName);
@@ -275,8 +275,8 @@ namespace IXVEVO.Server.MIK.UI.Templates.Interfaces
             foreach (var feature in SupportedFeatureList)
             {
                 Dictionary<string, object> dictionaryPointer;
-                var ret = mikCore.RetrievePluginSettings(IXVEVO.Server.MIK.SDK.FeatureType.SecurityState, policyName, out dictionaryPointer);
-                if (IXVEVO.Server.MIK.SDK.MIKResult.NO_ERROR != ret)
+                var ret = mikCore.RetrievePluginSettings(IXVEVO.Server.MIK.SDKCore.FeatureType.SecurityState, policyName, out dictionaryPointer);
+                if (IXVEVO.Server.MIK.SDKCore.MIKResult.NO_ERROR != ret)
                 {
                     // As with saving, one failing feature does not stop the remaining features
                     // from being retrieved.
