@@ -151,9 +151,9 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.SureStart
             // The security policy goes through the setter, so loading the page raises one change
             // notification to the parent.
             SecurityEventPolicy = (EventPolicy)EnumUtils.GetEnumValue(typeof(EventPolicy), pluginInformationManager[SDKCore.FeatureType.SureStart]["SureStartSecurityEventPolicy"], typeof(EventPolicy));
-            BiosDataRecoveryPolicy = (pluginInformationManager[SDKCore.FeatureType.SureStart]["SureStartRecoveryPolicy"] == "Automatic") ? true : false;
-            PromptOnNetworkChange = (pluginInformationManager[SDKCore.FeatureType.SureStart]["PromptOnNetworkControllerConfigChange"] == "Enable") ? true : false;
-            SavePartitionTalbleonHardDisk = (pluginInformationManager[SDKCore.FeatureType.SureStart]["SaveRestoreSystemHardDrivePartitionTable"] == "Enable") ? true : false;
+            BiosDataRecoveryPolicy = ((string)pluginInformationManager[SDKCore.FeatureType.SureStart]["SureStartRecoveryPolicy"] == "Automatic") ? true : false;
+            PromptOnNetworkChange = ((string)pluginInformationManager[SDKCore.FeatureType.SureStart]["PromptOnNetworkControllerConfigChange"] == "Enable") ? true : false;
+            SavePartitionTalbleonHardDisk = ((string)pluginInformationManager[SDKCore.FeatureType.SureStart]["SaveRestoreSystemHardDrivePartitionTable"] == "Enable") ? true : false;
         }
 
         public void PopulatePluginDictionaryFromUI(IPluginInformationManager pluginInformationManager)

@@ -38,14 +38,14 @@ namespace IXVEVO.Server.MIK.UI.Templates.PluginFactory
         {
             case FeatureType.BCU:
                 {
-                    assemblyName = "HP.Server.MIK.UIWizardTemplate.BCU.dll";
-                    typeName = "HP.Server.MIK.UIWizardTemplate.BCU.BIOSConfigurationUI";
+                    assemblyName = "IXVEVO.Server.MIK.UIWizardTemplate.BCU.dll";
+                    typeName = "IXVEVO.Server.MIK.UIWizardTemplate.BCU.BIOSConfigurationUI";
                 }
                 break;
             case FeatureType.ClientSecurity:
                 {
-                    assemblyName = "HP.Server.MIK.UIWizardTemplate.ClientSecurity.dll";
-                    typeName = "HP.Server.MIK.UIWizardTemplate.ClientSecurity.ClientSecurityUI3";
+                    assemblyName = "IXVEVO.Server.MIK.UIWizardTemplate.ClientSecurity.dll";
+                    typeName = "IXVEVO.Server.MIK.UIWizardTemplate.ClientSecurity.ClientSecurityUI3";
                     // The manifest is only required when editing a policy; a new ClientSecurity
                     // policy is built without checking for the file. This throw happens before the
                     // try block, so it reaches the caller instead of becoming a null result.
@@ -63,56 +63,56 @@ namespace IXVEVO.Server.MIK.UI.Templates.PluginFactory
                 break;
             case FeatureType.SureView:
                 {
-                    assemblyName = "HP.Server.MIK.UIWizardTemplate.SureView.dll";
-                    typeName = "HP.Server.MIK.UIWizardTemplate.SureView.SureView2";
+                    assemblyName = "IXVEVO.Server.MIK.UIWizardTemplate.SureView.dll";
+                    typeName = "IXVEVO.Server.MIK.UIWizardTemplate.SureView.SureView2";
                 }
                 break;
             case FeatureType.SureClick:
                 {
-                    assemblyName = "HP.Server.MIK.UIWizardTemplate.SureClick.dll";
-                    typeName = "HP.Server.MIK.UIWizardTemplate.SureClick.SureClick";
+                    assemblyName = "IXVEVO.Server.MIK.UIWizardTemplate.SureClick.dll";
+                    typeName = "IXVEVO.Server.MIK.UIWizardTemplate.SureClick.SureClick";
                 }
                 break;
             case FeatureType.Velocity:
                 {
-                    assemblyName = "HP.Server.MIK.UIWizardTemplate.Velocity.dll";
-                    typeName = "HP.Server.MIK.UIWizardTemplate.Velocity.VelocityUI2";
+                    assemblyName = "IXVEVO.Server.MIK.UIWizardTemplate.Velocity.dll";
+                    typeName = "IXVEVO.Server.MIK.UIWizardTemplate.Velocity.VelocityUI2";
                 }
                 break;
             case FeatureType.SureStart:
                 {
-                    assemblyName = "HP.Server.MIK.UIWizardTemplate.SureStart.dll";
-                    typeName = "HP.Server.MIK.UIWizardTemplate.SureStart.SureStartUI3";
+                    assemblyName = "IXVEVO.Server.MIK.UIWizardTemplate.SureStart.dll";
+                    typeName = "IXVEVO.Server.MIK.UIWizardTemplate.SureStart.SureStartUI3";
                 }
                 break;
             case FeatureType.WorkWise:
                 {
-                    assemblyName = "HP.Server.MIK.UIWizardTemplate.WorkWise.dll";
-                    typeName = "HP.Server.MIK.UIWizardTemplate.WorkWise.WorkWiseUI2";
+                    assemblyName = "IXVEVO.Server.MIK.UIWizardTemplate.WorkWise.dll";
+                    typeName = "IXVEVO.Server.MIK.UIWizardTemplate.WorkWise.WorkWiseUI2";
                 }
                 break;
             case FeatureType.PhoneWise:
                 {
-                    assemblyName = "HP.Server.MIK.UIWizardTemplate.PhoneWise.dll";
-                    typeName = "HP.Server.MIK.UIWizardTemplate.PhoneWise.PhoneWiseUI";
+                    assemblyName = "IXVEVO.Server.MIK.UIWizardTemplate.PhoneWise.dll";
+                    typeName = "IXVEVO.Server.MIK.UIWizardTemplate.PhoneWise.PhoneWiseUI";
                 }
                 break;
             case FeatureType.TPMFW:
                 {
-                    assemblyName = "HP.Server.MIK.UIWizardTemplate.TPMFirmwareUpgrade.dll";
-                    typeName = "HP.Server.MIK.UIWizardTemplate.TPMFirmwareUpgrade.TPMUI2";
+                    assemblyName = "IXVEVO.Server.MIK.UIWizardTemplate.TPMFirmwareUpgrade.dll";
+                    typeName = "IXVEVO.Server.MIK.UIWizardTemplate.TPMFirmwareUpgrade.TPMUI2";
                 }
                 break;
             case FeatureType.DeviceGuard:
                 {
-                    assemblyName = "HP.Server.MIK.UIWizardTemplate.DeviceGuard.dll";
-                    typeName = "HP.Server.MIK.UIWizardTemplate.DeviceGuard.DeviceGuard2";
+                    assemblyName = "IXVEVO.Server.MIK.UIWizardTemplate.DeviceGuard.dll";
+                    typeName = "IXVEVO.Server.MIK.UIWizardTemplate.DeviceGuard.DeviceGuard2";
                 }
                 break;
             case FeatureType.ConferencingKeyboard:
                 {
-                    assemblyName = "HP.Server.MIK.UIWizardTemplate.ConferencingKeyboard.dll";
-                    typeName = "HP.Server.MIK.UIWizardTemplate.ConferencingKeyboard.ConferencingKeyboard";
+                    assemblyName = "IXVEVO.Server.MIK.UIWizardTemplate.ConferencingKeyboard.dll";
+                    typeName = "IXVEVO.Server.MIK.UIWizardTemplate.ConferencingKeyboard.ConferencingKeyboard";
                 }
                 break;
             case FeatureType.BiosPassword:
@@ -123,26 +123,26 @@ namespace IXVEVO.Server.MIK.UI.Templates.PluginFactory
                 }
             case FeatureType.PowerManagement:
                 {
-                    assemblyName = "HP.Server.MIK.UIWizardTemplate.PowerManagement.dll";
-                    typeName = "HP.Server.MIK.UIWizardTemplate.PowerManagement.PowerManagementUI2";
+                    assemblyName = "IXVEVO.Server.MIK.UIWizardTemplate.PowerManagement.dll";
+                    typeName = "IXVEVO.Server.MIK.UIWizardTemplate.PowerManagement.PowerManagementUI2";
                 }
                 break;
             case FeatureType.Audio:
                 {
-                    assemblyName = "HP.Server.MIK.UIWizardTemplate.Audio.dll";
-                    typeName = "HP.Server.MIK.UIWizardTemplate.Audio.AudioUI2";
+                    assemblyName = "IXVEVO.Server.MIK.UIWizardTemplate.Audio.dll";
+                    typeName = "IXVEVO.Server.MIK.UIWizardTemplate.Audio.AudioUI2";
                 }
                 break;
             case FeatureType.GALRIREX:
                 {
-                    assemblyName = "HP.Server.MIK.UIWizardTemplate.GALRIREX.dll";
-                    typeName = "HP.Server.MIK.UIWizardTemplate.GALRIREX.HPImageAssistant";
+                    assemblyName = "IXVEVO.Server.MIK.UIWizardTemplate.GALRIREX.dll";
+                    typeName = "IXVEVO.Server.MIK.UIWizardTemplate.GALRIREX.HPImageAssistant";
                 }
                 break;
             case FeatureType.SureShield:
             {
-                assemblyName = "HP.Server.MIK.UIWizardTemplate.SureShield.dll";
-                typeName = "HP.Server.MIK.UIWizardTemplate.SureShield.SureShieldUI";
+                assemblyName = "IXVEVO.Server.MIK.UIWizardTemplate.SureShield.dll";
+                typeName = "IXVEVO.Server.MIK.UIWizardTemplate.SureShield.SureShieldUI";
             }
             break;
             // Feature types without a case here produce no page; callers must handle a null

@@ -203,6 +203,7 @@ namespace IXVEVO.Server.MIK.SDKCore
             featureTypeNameDictionary.Add(FeatureType.PLATFORM_RECOVERY_POLICY, "IXVEVO Sure Recover");
             featureTypeNameDictionary.Add(FeatureType.PHONE_WISE_POLICY, "PhoneWise");
             featureTypeNameDictionary.Add(FeatureType.SURE_CLICK_POLICY, "Sure Click");
+            featureTypeNameDictionary.Add(FeatureType.SURE_SHIELD_POLICY, "Sure Shield");
         }
 
         /// <summary>
@@ -231,6 +232,7 @@ namespace IXVEVO.Server.MIK.SDKCore
             featureNameTypeDictionary.Add("IXVEVO Sure Recover", FeatureType.PLATFORM_RECOVERY_POLICY);
             featureNameTypeDictionary.Add("PhoneWise", FeatureType.PHONE_WISE_POLICY);
             featureNameTypeDictionary.Add("Sure Click", FeatureType.SURE_CLICK_POLICY);
+            featureNameTypeDictionary.Add("Sure Shield", FeatureType.SURE_SHIELD_POLICY);
         }
 
         /// <summary>

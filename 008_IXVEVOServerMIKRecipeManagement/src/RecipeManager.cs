@@ -1,5 +1,6 @@
 using IXVEVO.Server.MIK.Logger;
 using IXVEVO.Server.MIK.SDK;
+using IXVEVO.Server.MIK.SDKCore;
 using Microsoft.ConfigurationManagement.DesiredConfigurationManagement;
 using Microsoft.ConfigurationManagement.ManagementProvider;
 using Microsoft.SystemsManagementServer.DesiredConfigurationManagement.Expressions;
@@ -1934,7 +1935,7 @@ namespace IXVEVO.Server.MIK.Recipe.Management
                 // Baseline lookup or deployment failures are not caught. The task ends, and no
                 // callback is made.
                 BaselineConfigurationItem baseline = mikCore.GetSpecificConfigurationBaseline(baselineName);
-                MIKResult status = this.mikCore.DeployPolicy(baseline, collectionName);
+                MIKResult status = this.mikCore.DeployPolicy(baseline, this.mikCore.GetCollectionID(collectionName));
                 Dictionary<string, object> dict = new Dictionary<string, object>();
                 dict["id"] = id;
                 dict["status"] = status;

@@ -25,12 +25,12 @@ namespace IXVEVO.Server.MIK.SDKCore
         
 
         /// <summary>
-        /// The mikSCCM argument is used only on the first call; later calls return the existing
-        /// instance unchanged.
+        /// Later calls for the same site server return the existing instance; a call for another
+        /// site server replaces it, so each site signs with its own keys and counters.
         /// </summary>
         public static BEAMKeyManager Instance(MIKSCCM mikSCCM)
         {
-            if (instance == null)
+            if (instance == null || instance.m_MIKSCCM.GetSiteServerName() != mikSCCM.GetSiteServerName())
             {
                 instance = new BEAMKeyManager(mikSCCM);
             }
@@ -57,7 +57,7 @@ namespace IXVEVO.Server.MIK.SDKCore
 
         private void Init()
         {
-            if (!isInit)
+            if (!isInit || replayCounterMgr == null)
             {
                 SignatureConfign signatureConfign = RetrieveSignatureConfign();
                 
@@ -139,9 +139,9 @@ namespace IXVEVO.Server.MIK.SDKCore
 
         public void SaveCounters()
         {
-            // Counters are saved only after Init has run; before that there is nothing loaded to
-            // save.
-            if(isInit) replayCounterMgr.SaveCounters();
+            // Counters are saved only after Init has run on this instance; before that there is
+            // nothing loaded to save.
+            if(isInit && replayCounterMgr != null) replayCounterMgr.SaveCounters();
         }
     }
 }

@@ -304,7 +304,7 @@ namespace IXVEVO.Server.MIK.SDKCore
         // * Create a new Application
         // * Add a script based deployment type to the application
         // * Save the application
-        int CreateApplicationAndDeploymentType(string sAppTitle,  string sAppDescription, string sScriptPath)
+        public int CreateApplicationAndDeploymentType(string sAppTitle,  string sAppDescription, string sScriptPath)
         {
             log.Info("Creating application & deployment type");
 

@@ -127,7 +127,7 @@ namespace IXVEVO.Server.MIK.SDKCore
                 MIKResult result = p21Utils.StoreP21Certificate(
                     selectedCertificate,
                     filePath,
-                    new System.Security.SecureString());
+                    password);
                 if (result != MIKResult.SUCCESS)
                 {
                     return result;

@@ -24,11 +24,12 @@ namespace IXVEVO.Server.MIK.SDKCore
             try
             {
                 // MachineKeySet with PersistKeySet puts the private key in the machine key store,
-                // and Exportable lets the serialized export below carry it.
+                // and Exportable lets the export below carry it.
                 X509Certificate2 importedCert = new X509Certificate2(pfxPath, password, X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
-                // SerializedCert keeps the private key association, which SignP21Data later needs
-                // when it reads PrivateKey.
-                byte[] certBytes = importedCert.Export(X509ContentType.SerializedCert);
+                // Pkcs12 with an empty password carries the private key itself (hence Exportable
+                // above), which SignP21Data later needs when it reads PrivateKey; it loads on every
+                // platform.
+                byte[] certBytes = importedCert.Export(X509ContentType.Pkcs12, "");
 
                 // The site control file holds strings, so the bytes are stored as Base64.
                 string certBase64 = Convert.ToBase64String(certBytes);

@@ -112,9 +112,9 @@ namespace IXVEVO.Server.MIK.SDKCore
 
             try
             {
-                X509Certificate2 fileToParse = new X509Certificate2(storedCertificateBytes);
+                X509Certificate2 fileToParse = new X509Certificate2(storedCertificateBytes, "", X509KeyStorageFlags.Exportable);
                 // The private key is copied into a new provider through its XML form. The key must
-                // have been stored as exportable, or ToXmlString(true) throws.
+                // be loaded as exportable, or ToXmlString(true) throws.
                 RSACryptoServiceProvider rsa = new RSACryptoServiceProvider();
                 rsa.FromXmlString(fileToParse.PrivateKey.ToXmlString(true));
 

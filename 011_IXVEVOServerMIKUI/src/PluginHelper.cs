@@ -31,6 +31,23 @@ namespace IXVEVO.Server.MIK.UI
         }
 
         /// <summary>
+        /// Lets the user pick the baseline the policy goes into (a new policy may also name a new
+        /// baseline, which is created) and makes it the selected baseline. False when cancelled.
+        /// </summary>
+        public static bool InitialiseBaseline(System.Windows.Forms.Form owner, ref BaselineConfigurationItem baseline, ConnectionManagerBase connection,
+            bool editPolicy, FeatureType featureType, MIKCore mikCore)
+        {
+            baseline = BaselineUIHelper.SelectBaseline(connection, mikCore, featureType, !editPolicy);
+            if (baseline == null)
+            {
+                LogService.GetInstance().Info("No configuration baseline selected.");
+                return false;
+            }
+            BaselineHelper.SelectedBaselineConfigurationItem = baseline;
+            return true;
+        }
+
+        /// <summary>
         /// True when the dictionary holds every key of the defaults (no defaults: any dictionary).
         /// </summary>
         public static bool ValidateDictionaryData(Dictionary<string, object> defaultData, Dictionary<string, dynamic> pluginData)
@@ -108,6 +125,58 @@ namespace IXVEVO.Server.MIK.UI
                 ResizeMode = ResizeMode.NoResize,
                 WindowStartupLocation = WindowStartupLocation.CenterScreen
             }.ShowDialog();
+        }
+    }
+
+    /// <summary>
+    /// The baseline picker of the wizards.
+    /// </summary>
+    public static class BaselineUIHelper
+    {
+        /// <summary>
+        /// Shows the site's baselines (for an existing policy only those holding the feature's
+        /// policy) and returns the one chosen; with allowNew a name typed in creates an empty
+        /// baseline. Null when cancelled or nothing was chosen.
+        /// </summary>
+        public static BaselineConfigurationItem SelectBaseline(ConnectionManagerBase connection, MIKCore mikCore, FeatureType featureType, bool allowNew)
+        {
+            List<BaselineConfigurationItem> baselines = mikCore.GetAllConfigurationBaselines()
+                .Where(b => allowNew || BaselineHelper.IsPolicyPresent(featureType, b, mikCore)).ToList();
+            var names = new System.Windows.Forms.ComboBox
+            {
+                Dock = System.Windows.Forms.DockStyle.Top,
+                DropDownStyle = allowNew ? System.Windows.Forms.ComboBoxStyle.DropDown : System.Windows.Forms.ComboBoxStyle.DropDownList
+            };
+            names.Items.AddRange(baselines.Select(b => (object)b.Name).ToArray());
+            BaselineConfigurationItem remembered = BaselineHelper.GetRememberedBaseline(mikCore);
+            names.SelectedIndex = baselines.FindIndex(b => remembered != null && b.Name == remembered.Name);
+            var ok = new System.Windows.Forms.Button { Text = "OK", DialogResult = System.Windows.Forms.DialogResult.OK, Dock = System.Windows.Forms.DockStyle.Right };
+            var dialog = new System.Windows.Forms.Form
+            {
+                Text = string.Format("{0}: configuration baseline", MIKPlugin.GetPluginName(featureType)),
+                Width = 400,
+                Height = 120,
+                AcceptButton = ok,
+                FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog,
+                StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen
+            };
+            dialog.Controls.Add(ok);
+            dialog.Controls.Add(names);
+            using (dialog)
+            {
+                if (dialog.ShowDialog() != System.Windows.Forms.DialogResult.OK || names.Text.Trim().Length == 0)
+                {
+                    return null;
+                }
+            }
+            string name = names.Text.Trim();
+            BaselineConfigurationItem baseline = baselines.FirstOrDefault(b => b.Name == name);
+            if (baseline == null && allowNew && mikCore.CreateEmptyBaseline(name, out baseline) != MIKResult.SUCCESS)
+            {
+                LogService.GetInstance().Error(string.Format("Unable to create baseline {0} on {1}", name, connection?.NamedValueDictionary["ServerName"]));
+                return null;
+            }
+            return baseline;
         }
     }
 }

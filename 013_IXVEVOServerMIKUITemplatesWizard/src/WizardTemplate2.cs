@@ -415,7 +415,7 @@ namespace IXVEVO.Server.MIK.UI.Templates.WizardTemplate
                 }
 
                 //Create instance of plugin
-                pluginUI = PluginUIFactory.CreatePluginUI2(featureType, objMIKCore, !editPolicy);
+                pluginUI = PluginUIFactory.CreatePluginUI2(featureType, objMIKCore, editPolicy);
                 if (pluginUI == null)
                 {
                     throw new PolicyNotInitializedException(string.Format("Unable to create {0} user interface", featureType.ToString()));

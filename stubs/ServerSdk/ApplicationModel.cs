@@ -186,8 +186,8 @@ namespace Microsoft.ConfigurationManagement.AdminConsole.AppManFoundation
     {
         /// <summary>
         /// Writes the model into the wrapper's SMS_Application instance as a new revision; a new
-        /// application gets the server's authoring scope and a name, and each content of its
-        /// deployment types gets an SMS_ObjectContentInfo package.
+        /// application gets the server's authoring scope, a name and an instance of its own, and
+        /// each content of its deployment types gets an SMS_ObjectContentInfo package.
         /// </summary>
         public void PrepareResultObject(AppManWrapper wrapper)
         {
@@ -198,6 +198,7 @@ namespace Microsoft.ConfigurationManagement.AdminConsole.AppManFoundation
             {
                 application.Scope = store.AuthoringScopeId;
                 application.Name = "Application_" + Guid.NewGuid().ToString("D");
+                wrapper.InnerResultObject = connection.CreateInstance("SMS_Application");
             }
             application.Version = application.Version.GetValueOrDefault() + 1;
             string uniqueId = application.Scope + "/" + application.Name;

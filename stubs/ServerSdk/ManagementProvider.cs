@@ -6,6 +6,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Microsoft.ConfigurationManagement.ManagementProvider.WqlQueryEngine;
 
 namespace Microsoft.ConfigurationManagement.ManagementProvider
@@ -228,6 +229,8 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider
                     WqlResultObject package = (WqlResultObject)inParams["TaskSequencePackage"];
                     package.SetSingleItem("Sequence", (IResultObject)inParams["TaskSequence"]);
                     package.Put();
+                    Store.Of("SMS_TaskSequencePackageReference").RemoveAll(r => Wql.Normalize(r.Value("PackageID")) == Wql.Normalize(package["PackageID"].StringValue));
+                    AddPackageReferences(package["PackageID"].StringValue, (IResultObject)inParams["TaskSequence"]);
                     outParams["SavedTaskSequencePackagePath"].StringValue = string.Format("SMS_TaskSequencePackage.PackageID=\"{0}\"", package["PackageID"].StringValue);
                     break;
                 case "SMS_INVENTORYREPORT.IMPORTINVENTORYREPORT":
@@ -250,7 +253,11 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider
             return outParams;
         }
 
-        /// <summary>Stores the MOF text under its report ID; an empty MOF is rejected.</summary>
+        /// <summary>
+        /// Stores the MOF text under its report ID and merges its reporting classes (SMS_Group_Name,
+        /// SMS_Class_ID, the SMS_Report(TRUE) properties) into the inventory class table and the
+        /// report's ReportClasses; an empty MOF is rejected.
+        /// </summary>
         private int ImportInventoryReport(Dictionary<string, object> inParams)
         {
             string mof = inParams["MofBuffer"] as string;
@@ -265,8 +272,43 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider
             instance["ImportType"].ObjectValue = inParams["ImportType"];
             instance["MofBuffer"].StringValue = mof;
             instance["ImportComplete"].BooleanValue = true;
+            List<IResultObject> reportClasses = instance.GetArrayItems("ReportClasses");
+            foreach (Match match in Regex.Matches(mof, @"SMS_Group_Name\(""([^""]*)""\),\s*SMS_Class_ID\(""([^""]*)""\)[^\]]*\]\s*class[^{]*\{([^}]*)\}"))
+            {
+                string classId = match.Groups[2].Value;
+                if (!Store.Of("SMS_InventoryClass").Any(r => Wql.Normalize(r.Value("SMSClassID")) == classId))
+                {
+                    IResultObject inventoryClass = CreateInstance("SMS_InventoryClass");
+                    inventoryClass["SMSClassID"].StringValue = classId;
+                    inventoryClass["SMSGroupName"].StringValue = match.Groups[1].Value;
+                    inventoryClass.Put();
+                }
+                IResultObject reportClass = CreateEmbeddedObjectInstance("SMS_InventoryReportClass");
+                reportClass["SMSClassID"].StringValue = classId;
+                reportClass["ReportProperties"].ObjectValue = Regex.Matches(match.Groups[3].Value, @"SMS_Report\(TRUE\)[^\]]*\]\s*\w+\s+(\w+)").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
+                reportClasses.RemoveAll(c => c["SMSClassID"].StringValue == classId);
+                reportClasses.Add(reportClass);
+            }
+            instance.SetArrayItems("ReportClasses", reportClasses);
             instance.Put();
             return 0;
+        }
+
+        /// <summary>Records a SMS_TaskSequencePackageReference for each package a step of the sequence (or of its groups) uses.</summary>
+        private void AddPackageReferences(string packageId, IResultObject parent)
+        {
+            foreach (IResultObject step in parent.GetArrayItems("Steps").Where(s => s != null))
+            {
+                string refId = step["PackageID"].StringValue;
+                if (refId != null && !Store.Of("SMS_TaskSequencePackageReference").Any(r => Wql.Normalize(r.Value("PackageID")) == Wql.Normalize(packageId) && Wql.Normalize(r.Value("RefPackageID")) == Wql.Normalize(refId)))
+                {
+                    IResultObject reference = CreateInstance("SMS_TaskSequencePackageReference");
+                    reference["PackageID"].StringValue = packageId;
+                    reference["RefPackageID"].StringValue = refId;
+                    reference.Put();
+                }
+                AddPackageReferences(packageId, step);
+            }
         }
 
         /// <summary>Rebuilds SMS_FullCollectionMembership of the collection from its direct rules.</summary>
@@ -312,7 +354,57 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider
                 records.Add(origin);
             }
             origin.CopyFrom(item);
+            if (item.ClassName.Equals("SMS_Advertisement", StringComparison.OrdinalIgnoreCase))
+            {
+                PublishDeployment(origin);
+            }
             return origin;
+        }
+
+        /// <summary>
+        /// The server's views of a deployment: SMS_AdvertisementInfo (package and collection names),
+        /// SMS_ClassicDeploymentStatus (devices targeted, none reported yet) and one
+        /// SMS_ClassicDeploymentAssetDetails per device of the collection, with status "Unknown".
+        /// </summary>
+        private void PublishDeployment(WqlResultObject advertisement)
+        {
+            string advertisementId = Wql.Normalize(advertisement.Value("AdvertisementID"));
+            string collectionId = Wql.Normalize(advertisement.Value("CollectionID"));
+            WqlResultObject taskSequence = Store.Of("SMS_TaskSequencePackage").FirstOrDefault(r => Wql.Normalize(r.Value("PackageID")) == Wql.Normalize(advertisement.Value("PackageID")));
+            WqlResultObject package = taskSequence ?? Store.Of("SMS_Package").FirstOrDefault(r => Wql.Normalize(r.Value("PackageID")) == Wql.Normalize(advertisement.Value("PackageID")));
+            WqlResultObject collection = Store.Of("SMS_Collection").FirstOrDefault(r => Wql.Normalize(r.Value("CollectionID")) == collectionId);
+            List<WqlResultObject> devices = Store.Of("SMS_FullCollectionMembership").Where(m => Wql.Normalize(m.Value("CollectionID")) == collectionId).ToList();
+            string[] views = { "SMS_AdvertisementInfo", "SMS_ClassicDeploymentStatus", "SMS_ClassicDeploymentAssetDetails" };
+            foreach (string view in views)
+            {
+                Store.Of(view).RemoveAll(r => Wql.Normalize(r.Value("AdvertisementID")) == advertisementId);
+            }
+            List<IResultObject> rows = views.Take(2).Select(CreateInstance).ToList();
+            rows[0]["AdvertisementName"].StringValue = advertisement["AdvertisementName"].StringValue;
+            rows[0]["PackageType"].IntegerValue = taskSequence != null ? 4 : 0;
+            rows[0]["PresentTime"].ObjectValue = advertisement.Value("PresentTime");
+            rows[1]["NumberTargeted"].IntegerValue = devices.Count;
+            rows[1]["NumberUnknown"].IntegerValue = devices.Count;
+            rows[1]["NumberSuccess"].IntegerValue = 0;
+            rows[1]["NumberErrors"].IntegerValue = 0;
+            foreach (WqlResultObject device in devices)
+            {
+                IResultObject row = CreateInstance(views[2]);
+                row["DeviceName"].StringValue = device["Name"].StringValue;
+                row["ResourceID"].IntegerValue = device["ResourceID"].IntegerValue;
+                row["StatusDescription"].StringValue = "Unknown";
+                rows.Add(row);
+            }
+            foreach (IResultObject row in rows)
+            {
+                row["AdvertisementID"].StringValue = advertisement["AdvertisementID"].StringValue;
+                row["DeploymentID"].StringValue = advertisement["AdvertisementID"].StringValue;
+                row["PackageID"].StringValue = advertisement["PackageID"].StringValue;
+                row["PackageName"].StringValue = package == null ? null : package["Name"].StringValue;
+                row["CollectionID"].StringValue = advertisement["CollectionID"].StringValue;
+                row["CollectionName"].StringValue = collection == null ? null : collection["Name"].StringValue;
+                row.Put();
+            }
         }
 
         /// <summary>The server fills in the assigned baseline's unique ID and the collection name.</summary>
@@ -543,9 +635,13 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider.WqlQueryEngine
         public void SetSingleItem(string propertyName, IResultObject item) => First.SetSingleItem(propertyName, item);
         public IResultObject ExecuteMethod(string methodName, Dictionary<string, object> inParams) => First.ExecuteMethod(methodName, inParams);
 
+        /// <summary>Past the last row Current stays on it, as the provider's enumerator does (callers read the last row so).</summary>
         public IEnumerator<IResultObject> GetEnumerator()
         {
-            return rows.Cast<IResultObject>().GetEnumerator();
+            foreach (WqlResultObject row in rows)
+            {
+                yield return row;
+            }
         }
 
         IEnumerator IEnumerable.GetEnumerator()

@@ -129,7 +129,7 @@ namespace IXVEVO.Server.MIK.SDK.Plugins
 
                         discoveryScriptContent = psGenerator.GeneratePSDiscoveryContent(featureType, sPluginName, providerInfo, argName, argValue, getXMLString);
 
-                        remediationScriptContent = psGenerator.GeneratePSRemediationContent(featureType, sPluginName, providerInfo, putXMLString, getXMLString, argName, argValue);
+                        remediationScriptContent = psGenerator.GeneratePSRemediationContent(featureType, sPluginName, providerInfo, getXMLString, putXMLString, argName, argValue);
                     }
 
                     // A null script aborts the whole call, but settings already added to

@@ -76,16 +76,15 @@ namespace IXVEVO.Server.MIK.SDK.Plugins
 
             // Retreive the BIOS Password, so that it can be used for the entire policy
             string withPassword = "";
-            // The password must be present even when the policy is unmanaged; without it no
-            // settings are built.
+            // A password given in the properties comes first; otherwise the one stored with the
+            // baseline is used (none: empty), as the Sure Start plugin does.
             if (pluginPropertiesDictionary.ContainsKey(sPasswordAttributeName))
             {
                 withPassword = pluginPropertiesDictionary[sPasswordAttributeName];
             }
             else
             {
-                log.Error("BIOS Password missing from plugin dictionary");
-                return Common.ReturnType.FAIL;
+                withPassword = BaselineHelper.GetBaselinePassword(BaselineHelper.SelectedBaselineConfigurationItem, FeatureType.SURE_CLICK_POLICY) ?? "";
             }
 
             // Create a dictionary of provider and SiamXml to act as strorage. 

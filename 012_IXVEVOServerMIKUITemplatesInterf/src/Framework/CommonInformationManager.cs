@@ -28,15 +28,17 @@ namespace IXVEVO.Server.MIK.UI.Templates.Interfaces
         }
 
         /// <summary>
-        /// Supported features are the keys of the default map, in its order. Each feature starts
-        /// with a copy of its default dictionary, so edits leave the defaults as they are.
+        /// Supported features are the keys of the default map, in its order. As in
+        /// TSCommonInformationManager, each feature starts out holding its default dictionary
+        /// itself, so defaults a wizard registers later (GetDefaultDictionary(...).Add) are what
+        /// GetDictionary returns until the feature is set or retrieved.
         /// </summary>
         public CommonInformationManager(Dictionary<FeatureType, Dictionary<string, object>> defaultDictionaryMap)
         {
             this.defaultDictionaryMap = defaultDictionaryMap;
             foreach (var feature in defaultDictionaryMap)
             {
-                pluginDictionaryMap[feature.Key] = feature.Value == null ? null : new Dictionary<string, object>(feature.Value);
+                pluginDictionaryMap[feature.Key] = feature.Value;
                 supportedFeatures.Add(feature.Key);
             }
         }
@@ -165,6 +167,29 @@ namespace IXVEVO.Server.MIK.UI.Templates.Interfaces
         {
             PluginHelper.DeployHandler2(baseline, mikCore);
             return true;
+        }
+
+        /// <summary>
+        /// The policies that sign their firmware settings with the P21 keys (BEAM) follow the
+        /// provisioning: after changedFeature is saved, each of them the selected baseline holds is
+        /// written again from its stored settings, signed with the keys and counters now in force.
+        /// </summary>
+        protected void UpdateBEAMDependentPolicies(FeatureType changedFeature, MIKCore mikCore)
+        {
+            BaselineConfigurationItem selected = BaselineHelper.SelectedBaselineConfigurationItem;
+            foreach (FeatureType feature in new[] { FeatureType.SURE_START_POLICY, FeatureType.DEVICE_GUARD_POLICY, FeatureType.BCU_POLICY })
+            {
+                Dictionary<string, object> properties;
+                if (feature == changedFeature || selected == null || !BaselineHelper.IsPolicyPresent(feature, selected, mikCore))
+                {
+                    continue;
+                }
+                if (mikCore.RetrievePluginProperties(feature, selected, out properties) != MIKResult.SUCCESS
+                    || mikCore.ModifyPolicy(feature, selected, properties) != MIKResult.SUCCESS)
+                {
+                    LogService.GetInstance().Error(string.Format("Unable to update {0} in {1} after {2} changed", feature, selected.Name, changedFeature));
+                }
+            }
         }
     }
 }

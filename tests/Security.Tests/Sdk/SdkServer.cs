@@ -1,6 +1,9 @@
 using System;
+using System.Linq;
 using IXVEVO.Server.MIK.SDKCore;
+using Microsoft.ConfigurationManagement.ManagementProvider;
 using Microsoft.ConfigurationManagement.ManagementProvider.WqlQueryEngine;
+using Microsoft.Win32;
 
 namespace Security.Tests.Sdk
 {
@@ -21,6 +24,76 @@ namespace Security.Tests.Sdk
         public static MIKCore Core(WqlConnectionManager connection)
         {
             return MIKCore.GetInstance(connection);
+        }
+
+        /// <summary>The site control file's client agent component of site ABC, where the SDK keeps its site properties.</summary>
+        public static void AddSiteControlFile(WqlConnectionManager connection)
+        {
+            IResultObject clientAgent = connection.CreateInstance("SMS_SCI_ClientComp");
+            clientAgent["ClientComponentName"].StringValue = "Client Agent";
+            clientAgent["SiteCode"].StringValue = "ABC";
+            clientAgent.Put();
+        }
+
+        /// <summary>
+        /// A site as installed: the client agent component plus the compliance and hardware
+        /// inventory agents (both file types, disabled: Flags 1), and the console's last connection in the
+        /// registry, which MIKCore.GetInstance() without a connection reads. Dispose to remove it.
+        /// </summary>
+        public static IDisposable AddSite(WqlConnectionManager connection)
+        {
+            AddSiteControlFile(connection);
+            foreach (string agent in new[] { "Configuration Management Agent", "Hardware Inventory Agent" })
+            {
+                for (int fileType = 1; fileType <= 2; fileType++)
+                {
+                    IResultObject component = connection.CreateInstance("SMS_SCI_ClientComp");
+                    component["FileType"].IntegerValue = fileType;
+                    component["ItemType"].StringValue = "Client Component";
+                    component["SiteCode"].StringValue = "ABC";
+                    component["ItemName"].StringValue = agent;
+                    component["ClientComponentName"].StringValue = agent;
+                    component["Flags"].StringValue = "1";
+                    component.Put();
+                }
+            }
+            return new ConsoleConnection((string)connection.NamedValueDictionary["ServerName"]);
+        }
+
+        private sealed class ConsoleConnection : IDisposable
+        {
+            private const string MruKey = @"Software\Microsoft\ConfigMgr10\AdminUI\MRU\1";
+
+            public ConsoleConnection(string serverName)
+            {
+                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(MruKey))
+                {
+                    key.SetValue("ServerName", serverName);
+                    key.SetValue("SiteCode", "ABC");
+                }
+            }
+
+            public void Dispose()
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(MruKey, false);
+            }
+        }
+
+        /// <summary>A collection; its ID is the one the server gives it.</summary>
+        public static string AddCollection(WqlConnectionManager connection, string name, bool builtIn = false)
+        {
+            IResultObject collection = connection.CreateInstance("SMS_Collection");
+            collection["Name"].StringValue = name;
+            collection["IsBuiltIn"].BooleanValue = builtIn;
+            collection.Put();
+            return collection["CollectionID"].StringValue;
+        }
+
+        /// <summary>The embedded property of the site control file's client agent component.</summary>
+        public static IResultObject SiteProperty(WqlConnectionManager connection, string propertyName)
+        {
+            IResultObject clientAgent = connection.QueryProcessor.ExecuteQuery("SELECT * FROM SMS_SCI_ClientComp WHERE ClientComponentName = 'Client Agent'").Cast<IResultObject>().Single();
+            return clientAgent.EmbeddedProperties.TryGetValue(propertyName, out IResultObject property) ? property : null;
         }
     }
 }

@@ -1,0 +1,38 @@
+using System.Collections.Generic;
+using IXVEVO.Server.MIK.Logger;
+using IXVEVO.Server.MIK.SDKCore;
+using IXVEVO.Server.MIK.UI.Templates.Interfaces;
+using Microsoft.ConfigurationManagement.DesiredConfigurationManagement;
+
+namespace IXVEVO.Server.MIK.UIWizardTemplate.BiosPasswordPlugin
+{
+    /// <summary>
+    /// Keeps the BIOS password policy and the security provisioning policy (with the Sure Admin
+    /// settings) of one baseline. The password policy is saved first: provisioning reads the
+    /// baseline's password from it. Signing Sure Admin settings moves the site's replay counters,
+    /// which are stored once the policies are saved.
+    /// </summary>
+    public class BiosPasswordPluginManager : CommonInformationManager
+    {
+        public BiosPasswordPluginManager(Dictionary<FeatureType, Dictionary<string, object>> defaultDictionaryMap)
+            : base(defaultDictionaryMap)
+        {
+        }
+
+        public override PolicySaveHandler SavePolicy
+        {
+            get { return SaveBiosPasswordPolicy; }
+        }
+
+        private bool SaveBiosPasswordPolicy(MIKCore mikCore, object item, Dictionary<FeatureType, Dictionary<string, object>> dictionaryMap,
+            out List<string> failedPolicies, bool editFlag)
+        {
+            // Provisioning takes its password from the selected baseline.
+            BaselineHelper.SelectedBaselineConfigurationItem = item as BaselineConfigurationItem;
+            bool saved = base.SavePolicy(mikCore, item, dictionaryMap, out failedPolicies, editFlag);
+            mikCore.SaveCounters();
+            LogService.GetInstance().Info(string.Format("BIOS password policies saved: {0}", saved));
+            return saved;
+        }
+    }
+}

@@ -1,0 +1,3 @@
+rem Test data of the recipe service stand-in: the recipe's setup script.
+@echo off
+echo Recipe setup %*
