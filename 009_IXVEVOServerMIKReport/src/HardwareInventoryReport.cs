@@ -140,6 +140,12 @@ namespace IXVEVO.Server.MIK.Report
                             continue;
                         }
 
+                        // A device that another criterion (Or) brought in has no rows of this one.
+                        if (i >= properties.Count)
+                        {
+                            break;
+                        }
+
                         var propertyEnumerator = properties[i].GetEnumerator();
                         while (propertyEnumerator.MoveNext())
                         {

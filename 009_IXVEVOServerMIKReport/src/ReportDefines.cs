@@ -146,6 +146,11 @@ namespace IXVEVO.Server.MIK.Report
         [Description("Sure Sense")]
         SURE_SENSE_POLICY = 22,
         /// <summary>
+        /// Every device of the collection, without checking policy compliance.
+        /// </summary>
+        [Description("Simple")]
+        Simple = 23,
+        /// <summary>
         /// NONE is declared last but pinned to 0, so default(ReportType) is NONE rather than
         /// SURE_START_POLICY.
         /// </summary>

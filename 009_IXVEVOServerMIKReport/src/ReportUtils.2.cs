@@ -28,7 +28,7 @@ namespace IXVEVO.Server.MIK.Report
             if (members.Count == 0) { return null; }
 
             //Find baselines assigned to that collection
-            List<string> baselineAssigments = GetBaselineAssignments(collectionID, reportType);
+            List<string> baselineAssigments = GetBaselineAssignments(collectionID, reportType.ToFeatureType());
 
             List<DeviceInformation> deviceListForCompliantDevices = new List<DeviceInformation>();
 
@@ -78,7 +78,7 @@ namespace IXVEVO.Server.MIK.Report
             if (members.Count == 0) { return new List<DeviceComplianceInformation>();} ;
 
             //Find baselines assigned to that collection
-            List<string> baselineAssigments = GetBaselineAssignments(collectionID, reportType);
+            List<string> baselineAssigments = GetBaselineAssignments(collectionID, reportType.ToFeatureType());
 
             List<DeviceComplianceInformation> devCompInfoList = new List<DeviceComplianceInformation>();
 

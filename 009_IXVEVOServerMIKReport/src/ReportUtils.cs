@@ -13,7 +13,7 @@ namespace IXVEVO.Server.MIK.Report
     {
         private static ConnectionManagerBase connectionManager;
 
-        private static string EscapeWqlString(string value)
+        internal static string EscapeWqlString(string value)
         {
             return value == null ? value : value.Replace("\\", "\\\\").Replace("'", "\\'");
         }

@@ -79,24 +79,29 @@ namespace IXVEVO.Server.MIK.SDKCore
         HDD
     }
 
+    /// <summary>
+    /// Where recovery images come from: the maker's online images (the Sure Recover page says
+    /// HP_ONLINE, its summary IMAGELOCATION_URL, the plugin HP), a custom server (CSP) or the disk.
+    /// </summary>
     public enum PRRecoveryImageLocation
     {
         HP,
-        HP_ONLINE,
+        HP_ONLINE = HP,
+        IMAGELOCATION_URL = HP,
         Custom_Server,
-        IMAGELOCATION_URL,
-        HDD,
-        CSP
+        CSP = Custom_Server,
+        HDD
     }
 
+    /// <summary>Where the recovery agent comes from, named as for the images.</summary>
     public enum PRAgentRecoveryImageLocation
     {
         None,
         HP,
-        HP_ONLINE,
+        HP_ONLINE = HP,
+        AGENTLOCATION_URL = HP,
         Custom_Server,
-        AGENTLOCATION_URL,
-        CSP
+        CSP = Custom_Server
     }
 
     /// <summary>Bits of the BIOS configuration word of a recovery configuration packet.</summary>

@@ -1,6 +1,12 @@
 using System;
-using System.Windows.Forms;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Windows;
+using System.Windows.Controls;
+using IXVEVO.Server.MIK.Report;
 using IXVEVO.Server.MIK.UI.Templates.WizardTemplate;
+using Microsoft.ConfigurationManagement.ManagementProvider;
 using Microsoft.ConfigurationManagement.ManagementProvider.WqlQueryEngine;
 
 namespace ConsoleHost
@@ -8,28 +14,33 @@ namespace ConsoleHost
     /// <summary>
     /// Does the console's part in opening a wizard: connects to the server (the stand-in), fills
     /// the named values the console fills, and shows the wizard dialog with the custom data given
-    /// on the command line ("&lt;feature display name&gt;,&lt;Create|Edit&gt;").
+    /// on the command line ("&lt;feature display name&gt;,&lt;Create|Edit&gt;"), or, as the console's
+    /// report node, opens a report page ("report hardware|bulletin").
     /// </summary>
     internal static class Program
     {
         [STAThread]
         private static int Main(string[] args)
         {
-            if (args.Length != 1)
+            if (args.Length != 1 && !(args.Length == 2 && args[0] == "report"))
             {
-                Console.Error.WriteLine("usage: ConsoleHost \"<feature display name>,<Create|Edit>\"");
+                Console.Error.WriteLine("usage: ConsoleHost \"<feature display name>,<Create|Edit>\" | report hardware|bulletin");
                 return 2;
             }
             WqlConnectionManager connection = new WqlConnectionManager();
             connection.Connect(Environment.MachineName);
             connection.NamedValueDictionary["ServerName"] = Environment.MachineName;
             connection.NamedValueDictionary["ConnectedSiteCode"] = "ABC";
+            if (args.Length == 2)
+            {
+                return ShowReport(connection, args[1]);
+            }
             try
             {
                 ShowWizard(connection, args[0]);
                 return 0;
             }
-            catch (Exception ex) when (ex is TypeLoadException || ex is System.IO.FileNotFoundException)
+            catch (Exception ex) when (ex is TypeLoadException || ex is FileNotFoundException)
             {
                 // The wizard is WPF, which this runtime (Mono) does not have.
                 Console.Error.WriteLine("The wizard cannot open here: " + ex.Message);
@@ -44,6 +55,59 @@ namespace ConsoleHost
                 Console.WriteLine("Opening the wizard for \"{0}\" on {1}", customData, connection.NamedValueDictionary["ServerName"]);
                 wizard.ShowDialog();
             }
+        }
+
+        /// <summary>The console's report node: the report utilities get the connection, then the page opens.</summary>
+        private static int ShowReport(WqlConnectionManager connection, string report)
+        {
+            AddHardwareInventoryReport(connection);
+            ReportUtils.Initialise(connection);
+            try
+            {
+                ShowReportPage(report);
+                return 0;
+            }
+            catch (Exception ex) when (ex is TypeLoadException || ex is FileNotFoundException)
+            {
+                // The report pages are WPF, which this runtime (Mono) does not have.
+                Console.Error.WriteLine("The report page cannot open here: " + ex.Message);
+                return 1;
+            }
+        }
+
+        private static void ShowReportPage(string report)
+        {
+            UserControl page;
+            if (report == "bulletin")
+            {
+                page = new BulletinReportPage();
+            }
+            else
+            {
+                page = new HardwareReport { CollectionList = new ObservableCollection<string>(ReportUtils.GetAllCollectionNames()) };
+            }
+            Console.WriteLine("Opening the {0} report on {1}", report, Environment.MachineName);
+            new Window { Title = "IXVEVO Reports", Content = page, Width = 900, Height = 600 }.ShowDialog();
+        }
+
+        /// <summary>
+        /// The site's default hardware inventory report, which every site has and the empty
+        /// stand-in server lacks: Initialise waits until its table lists a class.
+        /// </summary>
+        private static void AddHardwareInventoryReport(WqlConnectionManager connection)
+        {
+            IResultObject computerSystem = connection.CreateEmbeddedObjectInstance("SMS_InventoryReportClass");
+            computerSystem["SMSClassID"].StringValue = "MICROSOFT|COMPUTER_SYSTEM|1.0";
+            computerSystem["ReportProperties"].ObjectValue = new[] { "Model", "Name" };
+            IResultObject report = connection.CreateInstance("SMS_InventoryReport");
+            report["InventoryReportID"].StringValue = "{00000000-0000-0000-0000-000000000001}";
+            report["Description"].StringValue = "Hardware";
+            report.SetArrayItems("ReportClasses", new List<IResultObject> { computerSystem });
+            report.Put();
+            IResultObject inventoryClass = connection.CreateInstance("SMS_InventoryClass");
+            inventoryClass["SMSClassID"].StringValue = "MICROSOFT|COMPUTER_SYSTEM|1.0";
+            inventoryClass["SMSGroupName"].StringValue = "Computer System";
+            inventoryClass.Put();
         }
     }
 }

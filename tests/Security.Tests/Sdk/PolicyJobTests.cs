@@ -139,7 +139,7 @@ namespace Security.Tests.Sdk
         }
 
         /// <summary>Stores the site's signing and key enforcement certificates, as the console's key setup does.</summary>
-        private static void StoreSigningKeys(MIKCore core)
+        internal static void StoreSigningKeys(MIKCore core)
         {
             string pfxPath = Path.Combine(Path.GetTempPath(), "keys-" + Guid.NewGuid().ToString("N") + ".pfx");
             File.WriteAllBytes(pfxPath, Convert.FromBase64String(SiteSecretsTests.Pfx));
