@@ -72,7 +72,7 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.GALRIREX
             string baseline = null;
             string tsPackageId = null;
 
-            SDK.MIKResult result = SDK.MIKResult.Failure;
+            SDKCore.MIKResult result = SDKCore.MIKResult.Failure;
             // Kept so that DeployPlugin can later hand the created task sequences over with the
             // same core instance.
             this.mikCore = mikCore;
@@ -89,7 +89,7 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.GALRIREX
             {
                 baseline = configurationBaseline.Name;
                 tsPackageId = mikCore.GetTSPackageID(baseline);
-                result = mikCore.ModifyTS(SDK.FeatureType.DLTS, baseline, dictionaryMap[FeatureType.HPIAOS]);
+                result = mikCore.ModifyTS(SDKCore.FeatureType.DLTS, baseline, dictionaryMap[FeatureType.HPIAOS]);
             }
             else
             {
@@ -99,22 +99,22 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.GALRIREX
                 // so creation is refused and the save is reported as failed.
                 if (!string.IsNullOrEmpty(mikCore.GetTSPackageID(baseline)))
                 {
-                    result = SDK.MIKResult.TSAlreadyExists;
-                    MessageBox.Show(String.Format("{0} already exists! Close Window and select a new baseline.", baseline));
+                    result = SDKCore.MIKResult.TSAlreadyExists;
+                    ShowTaskSequenceExists(baseline);
                 }
                 else
                 {
                     // Creation reads the settings from pluginDictionaryMap held by this manager,
                     // not from the dictionaryMap argument that was just logged; editing uses the
                     // argument instead.
-                    result = mikCore.CreateTSPolicy(SDK.FeatureType.DLTS, baseline, ((Dictionary<FeatureType, Dictionary<string, object>>)pluginDictionaryMap)[FeatureType.HPIAOS], out tsPackageId);
+                    result = mikCore.CreateTSPolicy(SDKCore.FeatureType.DLTS, baseline, ((Dictionary<FeatureType, Dictionary<string, object>>)pluginDictionaryMap)[FeatureType.HPIAOS], out tsPackageId);
                 }
             }
             // Runs on every outcome, including failure and the already-exists case, so a failed
             // create may record a null package ID. Dictionary.Add throws ArgumentException if the
             // same baseline is saved twice on one manager instance.
             taskSequencePackageList.Add(baseline,tsPackageId);
-            if (result != SDK.MIKResult.Success)
+            if (result != SDKCore.MIKResult.Success)
                 failedPolicies.Add(configurationBaseline.Name);
 
             // At most one baseline is handled per call, so this is true exactly when result was
@@ -122,6 +122,15 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.GALRIREX
             if (failedPolicies.Count == 0)
                 return true;
             return false;
+        }
+
+        /// <summary>
+        /// Tells the user that the baseline's task sequence exists. The prompt stands apart from
+        /// SavePolicyHandler, so the save itself needs no WPF where it runs.
+        /// </summary>
+        private static void ShowTaskSequenceExists(string baseline)
+        {
+            MessageBox.Show(String.Format("{0} already exists! Close Window and select a new baseline.", baseline));
         }
 
         /// <summary>
@@ -135,8 +144,8 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.GALRIREX
             failedPolicies = new List<string>();
             // Any result other than Success counts as a failure, and the stored settings are left
             // unchanged.
-            if (mikCore.RetrievePluginSettings(SDK.FeatureType.DLTS, baseline, out returnedPDictionary) !=
-                SDK.MIKResult.Success)
+            if (mikCore.RetrievePluginSettings(SDKCore.FeatureType.DLTS, baseline, out returnedPDictionary) !=
+                SDKCore.MIKResult.Success)
             {
                 failedPolicies.Add(baseline);
                 return false;

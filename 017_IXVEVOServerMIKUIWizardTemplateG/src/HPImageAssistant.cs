@@ -109,6 +109,7 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.GALRIREX
             defaultPluginDictionary.Add("SystemID", "");
             // Empty strings mean no standard configuration has been chosen yet.
             defaultPluginDictionary.Add("RecommendationListPath", "");
+            defaultPluginDictionary.Add("BaselineDriverConfiguration", new IXVEVO.Server.MIK.SDKCore.Plugins.BaselineDriverManagementSetting { SelectedMachines = new List<IXVEVO.Server.MIK.SDKCore.Plugins.MachineDetails>() });
 
             //Populating default values for Windows User Account
             var useraccount = mikCore.GetLogonName();
@@ -307,10 +308,10 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.GALRIREX
                 BDCSummary(summaryData);
 
                 //Populate summary for GALRIREX - UAC
-                string useraccount = pluginInfoManager[FeatureType.HPImageAssistant]["UserAccount"];
+                string useraccount = (string)pluginInfoManager[FeatureType.HPImageAssistant]["UserAccount"];
                 // An empty password selects the reset wording and a non-empty one the set wording;
                 // the password itself is never put in the summary.
-                string password = pluginInfoManager[FeatureType.HPImageAssistant]["UserPassword"];
+                string password = (string)pluginInfoManager[FeatureType.HPImageAssistant]["UserPassword"];
 
                 // With no account name, no Windows User Account row is shown.
                 if (!string.IsNullOrEmpty(useraccount))

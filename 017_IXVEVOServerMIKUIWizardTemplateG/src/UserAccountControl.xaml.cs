@@ -45,7 +45,7 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.GALRIREX
         public void PopulateUIFromPluginDictionary(IPluginInformationManager pluginInformationManager)
         {
             // Only the account name is restored. The password boxes are left as they are.
-            UserName = (pluginInformationManager[FeatureType.User])["UserAccount"];
+            UserName = (string)(pluginInformationManager[FeatureType.User])["UserAccount"];
         }
 
         internal delegate void GotoSummaryNode();

@@ -48,13 +48,22 @@ namespace Security.Tests.Start
 
             Assert.Equal(15, named.Count);
             Assert.NotEmpty(built);
+            AppDomain.CurrentDomain.ReflectionOnlyAssemblyResolve += (sender, e) =>
+            {
+                string file = Path.Combine(startFolder, new AssemblyName(e.Name).Name + ".dll");
+                return File.Exists(file) ? Assembly.ReflectionOnlyLoadFrom(file) : Assembly.ReflectionOnlyLoad(e.Name);
+            };
             foreach (var wizard in built)
             {
                 string path = Path.Combine(startFolder, wizard.File);
                 Assert.True(File.Exists(path), path);
                 Type type = Assembly.LoadFile(path).GetType(wizard.Type, true);
-                Assert.True(typeof(IPluginWizardUI).IsAssignableFrom(type), wizard.Type);
-                Assert.NotNull(type.GetConstructor(Type.EmptyTypes) ?? type.GetConstructor(new[] { typeof(MIKCore) }));
+                // Interfaces, not IsAssignableFrom: Mono cannot lay out a wizard whose fields are WPF pages.
+                Assert.Contains(typeof(IPluginWizardUI), type.GetInterfaces());
+                // Its constructors are read reflection-only, which lays out no field, for the same reason.
+                IEnumerable<string> parameters = Assembly.ReflectionOnlyLoadFrom(path).GetType(wizard.Type, true).GetConstructors()
+                    .Select(c => string.Join(",", c.GetParameters().Select(p => p.ParameterType.FullName)));
+                Assert.Contains(parameters, p => p == "" || p == typeof(MIKCore).FullName);
             }
         }
     }
