@@ -33,7 +33,7 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.ClientSecurity
         protected override void PopulatePluginDictionaryFromUI()
         {
             base.PopulatePluginDictionaryFromUI();
-            var policy = pluginInfoManager[FeatureType.Policy];
+            Dictionary<string, dynamic> policy = pluginInfoManager[FeatureType.Policy];
             try
             {
                 // The admin and user entries get the same logon rule string. Their pairing is kept
@@ -112,7 +112,7 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.ClientSecurity
         protected override void PopulateUIFromPluginDictionary(IPluginInformationManager pluginInfoManager)
         {
             base.PopulateUIFromPluginDictionary(pluginInfoManager);
-            var policy = pluginInfoManager[FeatureType.Policy];
+            Dictionary<string, dynamic> policy = pluginInfoManager[FeatureType.Policy];
 
             // The presence of the "IA" key is what turns the chip option on. The value under the
             // key is not read here.

@@ -9,7 +9,7 @@ using WPFUserControls.Helper;
 using System.Windows.Controls;
 using System.Diagnostics.CodeAnalysis;
 using System.Resources;
-using IXVEVO.Server.MIK.UIWizardTemplate.ClientSecurity.Resources;
+using IXVEVO.Server.MIK.UIWizardTemplate.ClientSecurity.Properties;
 
 namespace IXVEVO.Server.MIK.UIWizardTemplate.ClientSecurity
 {
@@ -17,7 +17,7 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.ClientSecurity
     /// Holds the wizard pages and feature-group data for the client security features and relays
     /// the firmware password to the features that need it.
     /// </summary>
-    public class ClientSecurityUI3 : TabbedPluginUIBase2, ITabPageNavigationNotifier, ISummaryViewEditHandler
+    public partial class ClientSecurityUI3 : TabbedPluginUIBase2, ITabPageNavigationNotifier, ISummaryViewEditHandler
     {
         private FeatureGroupData _WindowsLogonData;
         public FeatureGroupData WindowsLogonData
@@ -106,7 +106,7 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.ClientSecurity
         bool damEnabled = false;
         bool p21Deprovisioned = false;
 
-        MIKCore mikCoreObj = new MIKCore();
+        MIKCore mikCoreObj = MIKCore.GetInstance(null);
 
         /// <summary>
         /// Always true, so the wizard must supply the firmware password before this plugin can hand

@@ -86,7 +86,7 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.ClientSecurity
 
             //adding hepPage(HP endpoint PRotection) // one without childeren
             hepPage = new HEPPage();
-            NavigationNode2 hepNode = new NavigationNode2 { Title = "HP Sure Run", Parent = null, Children = null };
+            NavigationNode2 hepNode = new NavigationNode2 { Title = "IXVEVO Sure Run", Parent = null, Children = null };
 
             hepNode.Icon = IXVEVO.Server.MIK.UIWizardTemplate.ClientSecurity.Properties.Resources.NI_HEP;
             hepNode.PageControl = hepPage;
@@ -98,7 +98,7 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.ClientSecurity
             recoveryPage = new PlatformRecovery();
             // The title "IXVEVO Sure Recover" is matched literally in PostValidate to run the
             // recovery URL and key checks.
-            NavigationNode2 recoveryNode = new NavigationNode2 { Title = "HP Sure Recover", Parent = null, Children = null };
+            NavigationNode2 recoveryNode = new NavigationNode2 { Title = "IXVEVO Sure Recover", Parent = null, Children = null };
             recoveryNode.Icon = IXVEVO.Server.MIK.UIWizardTemplate.ClientSecurity.Properties.Resources.NI_PR;
             recoveryNode.PageControl = recoveryPage;
 
@@ -264,7 +264,7 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.ClientSecurity
             {
                 // The base class compares dictionaries through TestCSDictForEquality, which
                 // decides whether the current settings count as changed from the previous ones.
-                return this.TestCSDictForEquality;
+                return TestCSDictForEquality;
             }
         }
 
@@ -441,7 +441,7 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.ClientSecurity
                     vpnPage.ClearCredentials();
                     break;
                 // to validate HP Sure Recover is enabled or disabled
-                case "HP Sure Recover":
+                case "IXVEVO Sure Recover":
                     // When recovery is disabled, none of the URL or key checks apply.
                     if (recoveryPage.plateformRecCB.IsChecked == false)
                         return true;
