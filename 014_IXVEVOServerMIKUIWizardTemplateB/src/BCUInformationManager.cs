@@ -30,7 +30,7 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.BCU
                         var dataObject = bcuDataDictionary["Unmanage"];
                         if (dataObject is string)
                         {
-                            return dataObject == "True";
+                            return (string)dataObject == "True";
                         }
                         else
                         {
