@@ -4,10 +4,12 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Windows;
 using System.Windows.Controls;
+using IXVEVO.Server.MIK.Recipe.Management;
 using IXVEVO.Server.MIK.Report;
 using IXVEVO.Server.MIK.UI.Templates.WizardTemplate;
 using Microsoft.ConfigurationManagement.ManagementProvider;
 using Microsoft.ConfigurationManagement.ManagementProvider.WqlQueryEngine;
+using Microsoft.Win32;
 
 namespace ConsoleHost
 {
@@ -15,7 +17,8 @@ namespace ConsoleHost
     /// Does the console's part in opening a wizard: connects to the server (the stand-in), fills
     /// the named values the console fills, and shows the wizard dialog with the custom data given
     /// on the command line ("&lt;feature display name&gt;,&lt;Create|Edit&gt;"), or, as the console's
-    /// report node, opens a report page ("report hardware|bulletin").
+    /// report node, opens a report page ("report hardware|bulletin"), or opens the recipe page
+    /// ("recipes").
     /// </summary>
     internal static class Program
     {
@@ -24,7 +27,7 @@ namespace ConsoleHost
         {
             if (args.Length != 1 && !(args.Length == 2 && args[0] == "report"))
             {
-                Console.Error.WriteLine("usage: ConsoleHost \"<feature display name>,<Create|Edit>\" | report hardware|bulletin");
+                Console.Error.WriteLine("usage: ConsoleHost \"<feature display name>,<Create|Edit>\" | report hardware|bulletin | recipes");
                 return 2;
             }
             WqlConnectionManager connection = new WqlConnectionManager();
@@ -34,6 +37,10 @@ namespace ConsoleHost
             if (args.Length == 2)
             {
                 return ShowReport(connection, args[1]);
+            }
+            if (args[0] == "recipes")
+            {
+                return ShowRecipes();
             }
             try
             {
@@ -108,6 +115,44 @@ namespace ConsoleHost
             inventoryClass["SMSClassID"].StringValue = "MICROSOFT|COMPUTER_SYSTEM|1.0";
             inventoryClass["SMSGroupName"].StringValue = "Computer System";
             inventoryClass.Put();
+        }
+
+        /// <summary>
+        /// The console's recipe page: a browser whose page script calls RecipeManager. RecipeManager
+        /// connects through the console's last connection, which the console keeps in the user
+        /// registry; the page comes from the recipe service named by RECIPE_ENV.
+        /// </summary>
+        private static int ShowRecipes()
+        {
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\ConfigMgr10\AdminUI\MRU\1"))
+            {
+                key.SetValue("ServerName", Environment.MachineName);
+                key.SetValue("SiteCode", "ABC");
+            }
+            try
+            {
+                ShowRecipePage();
+                return 0;
+            }
+            catch (Exception ex) when (ex is TypeLoadException || ex is FileNotFoundException)
+            {
+                // The page is a WPF browser, which this runtime (Mono) does not have.
+                Console.Error.WriteLine("The recipe page cannot open here: " + ex.Message);
+                return 1;
+            }
+        }
+
+        private static void ShowRecipePage()
+        {
+            WebBrowser browser = new WebBrowser();
+            browser.ObjectForScripting = new RecipeManager(browser);
+            string service = Environment.GetEnvironmentVariable("RECIPE_ENV");
+            if (Uri.IsWellFormedUriString(service, UriKind.Absolute))
+            {
+                browser.Navigate(new Uri(service));
+            }
+            Console.WriteLine("Opening the recipe page on {0}", Environment.MachineName);
+            new Window { Title = "IXVEVO Recipes", Content = browser, Width = 900, Height = 600 }.ShowDialog();
         }
     }
 }
