@@ -12,11 +12,11 @@ namespace IXVEVO.Server.MIK.Logger
         private static readonly LogService instance = new LogService();
         private readonly object writeLock = new object();
 
-        public string LogFilePath { get; private set; }
+        private readonly string logFilePath;
 
         private LogService()
         {
-            LogFilePath = Path.Combine(Path.GetTempPath(), "IXVEVO MIK", "MIK.log");
+            logFilePath = Path.Combine(Path.GetTempPath(), "IXVEVO MIK", "MIK.log");
         }
 
         public static ILogger GetInstance()
@@ -66,9 +66,9 @@ namespace IXVEVO.Server.MIK.Logger
             string line = string.Format("{0:yyyy-MM-dd HH:mm:ss.fff} {1} {2}{3}{4}", DateTime.Now, level, message, where, Environment.NewLine);
             lock (writeLock)
             {
-                Directory.CreateDirectory(Path.GetDirectoryName(LogFilePath));
+                Directory.CreateDirectory(Path.GetDirectoryName(logFilePath));
                 // Other processes (a second console, the tests) may append to the same file.
-                using (var stream = new FileStream(LogFilePath, FileMode.Append, FileAccess.Write, FileShare.ReadWrite | FileShare.Delete))
+                using (var stream = new FileStream(logFilePath, FileMode.Append, FileAccess.Write, FileShare.ReadWrite | FileShare.Delete))
                 using (var writer = new StreamWriter(stream))
                 {
                     writer.Write(line);

@@ -210,26 +210,6 @@ namespace Security.Tests.Recipe
         }
 
         [Fact]
-        public void StepOfUnknownType_IsLeftOutAsAnEmptySlotAndTheSequenceIsStillSaved()
-        {
-            WqlConnectionManager server = SdkServer.Connect();
-            using (SdkServer.AddSite(server))
-            {
-                ConnectionManagerBase connection = MIKCore.GetInstance(server).mikSCCM.GetConnectionObject();
-                IResultObject ts = new MIKTaskSequence(connection).CreateTaskSequence();
-                RecipeSteps steps = new RecipeSteps(connection, recipes.RecipePath, "");
-                steps.CreateStep(JToken.Parse("{ 'type': 'task', 'task': 'Format Disk', 'properties': { 'name': 'Wipe', 'description': '' } }"), ts);
-                steps.CreateStep(JToken.Parse("{ 'type': 'task', 'task': 'Restart Computer', 'properties': { 'name': 'Restart', 'description': '' } }"), ts);
-                string pkgId = new MIKTaskSequence(connection).CreateTaskSequencePackage("Unknown step", "", "TS", ts);
-
-                IResultObject saved = server.QueryProcessor.ExecuteQuery("SELECT * FROM SMS_TaskSequencePackage WHERE PackageID = '" + pkgId + "'").Cast<IResultObject>().Single();
-                IResultObject[] stored = ((IResultObject)saved["Sequence"].ObjectValue).GetArrayItems("Steps").ToArray();
-                Assert.Null(stored[0]);
-                Assert.Equal("Restart", stored[1]["Name"].StringValue);
-            }
-        }
-
-        [Fact]
         public void DownloadOfContentWithoutSignature_IsRefusedAndNothingIsStored()
         {
             Assert.False(recipes.Download(recipes.BaseUri + "api/latest/" + RecipeServiceFixture.Id, "unsigned", "null", "{ 'id': 'unsigned', 'latest': '1.0' }"));

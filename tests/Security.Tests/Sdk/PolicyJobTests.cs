@@ -99,7 +99,7 @@ namespace Security.Tests.Sdk
         }
 
         // One row per plugin class that needs no site keys (Sure Run, Security Provisioning and
-        // Sure Recover need them: see the signed test below); Audio is built by Velocity's class.
+        // Sure Recover need them: see the signed test below); Audio shares Velocity's base class.
         [Theory]
         [InlineData(FeatureType.BCU_POLICY)]
         [InlineData(FeatureType.BIOS_PASSWORD_POLICY)]
