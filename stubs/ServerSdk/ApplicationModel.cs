@@ -74,13 +74,9 @@ namespace Microsoft.ConfigurationManagement.ApplicationManagement
         public DeploymentType(Installer installer, string technology, string hostType)
         {
             Installer = installer;
-            Technology = technology;
-            HostType = hostType;
         }
 
         public Installer Installer { get; private set; }
-        public string Technology { get; private set; }
-        public string HostType { get; private set; }
         public string Title { get; set; }
         public string Description { get; set; }
     }

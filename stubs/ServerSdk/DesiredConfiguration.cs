@@ -279,8 +279,6 @@ namespace Microsoft.SystemsManagementServer.DesiredConfigurationManagement.Expre
             Version = version;
             SettingLogicalName = settingLogicalName;
             SettingDataType = dataType;
-            SettingSourceType = sourceType;
-            IsPlatformSetting = isPlatformSetting;
         }
 
         public string AuthoringScopeId { get; private set; }
@@ -288,20 +286,15 @@ namespace Microsoft.SystemsManagementServer.DesiredConfigurationManagement.Expre
         public int Version { get; private set; }
         public string SettingLogicalName { get; private set; }
         public DataType SettingDataType { get; private set; }
-        public ConfigurationItemSettingSourceType SettingSourceType { get; private set; }
-        public bool IsPlatformSetting { get; private set; }
         public ConfigurationItemSettingMethodType MethodType { get; set; }
     }
 
-    /// <summary>A platform named by its rule ID, e.g. "Windows/All_Windows_Client_Server".</summary>
+    /// <summary>A platform named by its rule ID, e.g. "Windows/All_Windows_Client_Server"; nothing reads it back.</summary>
     public class RuleExpression : ExpressionBase
     {
         public RuleExpression(string ruleId)
         {
-            RuleId = ruleId;
         }
-
-        public string RuleId { get; private set; }
     }
 
     public class OperatingSystemExpression : ExpressionBase
@@ -339,20 +332,16 @@ namespace Microsoft.SystemsManagementServer.DesiredConfigurationManagement.Rules
         public string Description { get; private set; }
     }
 
-    /// <summary>A compliance rule: a named expression with a severity.</summary>
+    /// <summary>A compliance rule: a named expression (its severity and annotation are not read back).</summary>
     public class Rule
     {
         public Rule(string name, NoncomplianceSeverity severity, Annotation annotation, Expression expression)
         {
             Name = name;
-            Severity = severity;
-            Annotation = annotation;
             Expression = expression;
         }
 
         public string Name { get; set; }
-        public NoncomplianceSeverity Severity { get; private set; }
-        public Annotation Annotation { get; private set; }
         public Expression Expression { get; private set; }
         public bool MarkRuleNonCompliantWhenSettingIsMissing { get; set; }
 
