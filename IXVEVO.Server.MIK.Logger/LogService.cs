@@ -24,9 +24,9 @@ namespace IXVEVO.Server.MIK.Logger
             return instance;
         }
 
-        public void Error(string message, string memberName = "", string sourceFilePath = "", int sourceLineNumber = 0)
+        public void Error(object message, string memberName = "", string sourceFilePath = "", int sourceLineNumber = 0)
         {
-            Write("ERROR", message, memberName, sourceFilePath, sourceLineNumber);
+            Write("ERROR", Convert.ToString(message), memberName, sourceFilePath, sourceLineNumber);
         }
 
         public void Error(string message, Exception exception, string memberName = "")
@@ -39,9 +39,9 @@ namespace IXVEVO.Server.MIK.Logger
             Write("ERROR", Convert.ToString(exception), memberName, sourceFilePath, sourceLineNumber);
         }
 
-        public void Info(string message, string memberName = "", string sourceFilePath = "", int sourceLineNumber = 0)
+        public void Info(object message, string memberName = "", string sourceFilePath = "", int sourceLineNumber = 0)
         {
-            Write("INFO", message, memberName, sourceFilePath, sourceLineNumber);
+            Write("INFO", Convert.ToString(message), memberName, sourceFilePath, sourceLineNumber);
         }
 
         public void Info(string message, Exception exception, string memberName = "", string sourceFilePath = "", int sourceLineNumber = 0)

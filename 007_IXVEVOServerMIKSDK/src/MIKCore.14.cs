@@ -19,7 +19,7 @@ public partial class MIKCore
 			MIKCore.log.Error(string.Format("Unable to instantiate plugin class for feature type \"{0}\"", FeatureType.RECIPE_POLICY), "ModifyPolicyInternalCall", "C:\\PROG\\SCCM-SDK\\IXVEVO.Server.MIK.SDK\\MIKCore.cs", 2341);
 			return MIKResult.INVALID_FEATURE_TYPE;
 		}
-		MIKCore.log.Info(string.Format("Processing the modify plugin request for feature {0}", recipePlugin.GetRecipeType()), "ModifyPolicyInternalCall", "C:\\PROG\\SCCM-SDK\\IXVEVO.Server.MIK.SDK\\MIKCore.cs", 2345);
+		MIKCore.log.Info((object)string.Format("Processing the modify plugin request for feature {0}", recipePlugin.GetRecipeType()), "ModifyPolicyInternalCall", "C:\\PROG\\SCCM-SDK\\IXVEVO.Server.MIK.SDK\\MIKCore.cs", 2345);
 		// Stays null when the plugin has no properties, so the null, not an empty dictionary,
 		// reaches InitializeCISettingsDictionary and ModifyPolicy.
 		Dictionary<string, dynamic> dictionary = null;
@@ -34,7 +34,7 @@ public partial class MIKCore
 		{
 			return val;
 		}
-		MIKCore.log.Info("Plugin Properties =", "ModifyPolicyInternalCall", "C:\\PROG\\SCCM-SDK\\IXVEVO.Server.MIK.SDK\\MIKCore.cs", 2359);
+		MIKCore.log.Info((object)"Plugin Properties =", "ModifyPolicyInternalCall", "C:\\PROG\\SCCM-SDK\\IXVEVO.Server.MIK.SDK\\MIKCore.cs", 2359);
 		// Falls back to an empty dictionary only for logging, because dictionary may still be null
 		// here.
 		foreach (KeyValuePair<string, dynamic> item in dictionary ?? new Dictionary<string, dynamic>())
@@ -65,13 +65,13 @@ public partial class MIKCore
 		{
 			if (recipePlugin.InitializeCISettingsDictionary(dictionary, text, text2) == ReturnType.FAILED)
 			{
-				MIKCore.log.Error("Unable to initialize CISettingsDictionary", "ModifyPolicyInternalCall", "C:\\PROG\\SCCM-SDK\\IXVEVO.Server.MIK.SDK\\MIKCore.cs", 2388);
+				MIKCore.log.Error((object)"Unable to initialize CISettingsDictionary", "ModifyPolicyInternalCall", "C:\\PROG\\SCCM-SDK\\IXVEVO.Server.MIK.SDK\\MIKCore.cs", 2388);
 				return MIKResult.FAILED_TO_CREATE_POLICY;
 			}
 		}
 		else if (recipePlugin.InitializeCISettingsDictionary(dictionary, "", "") == ReturnType.FAILED)
 		{
-			MIKCore.log.Error("Unable to initialize CISettingsDictionary", "ModifyPolicyInternalCall", "C:\\PROG\\SCCM-SDK\\IXVEVO.Server.MIK.SDK\\MIKCore.cs", 2396);
+			MIKCore.log.Error((object)"Unable to initialize CISettingsDictionary", "ModifyPolicyInternalCall", "C:\\PROG\\SCCM-SDK\\IXVEVO.Server.MIK.SDK\\MIKCore.cs", 2396);
 			return MIKResult.FAILED_TO_CREATE_POLICY;
 		}
 		string configurationItemName = recipePlugin.GetConfigurationItemName();
@@ -83,7 +83,7 @@ public partial class MIKCore
 			// construction are caught below.
 			if (obj == null)
 			{
-				MIKCore.log.Error("Unable to create MIKCI Object", "ModifyPolicyInternalCall", "C:\\PROG\\SCCM-SDK\\IXVEVO.Server.MIK.SDK\\MIKCore.cs", 2409);
+				MIKCore.log.Error((object)"Unable to create MIKCI Object", "ModifyPolicyInternalCall", "C:\\PROG\\SCCM-SDK\\IXVEVO.Server.MIK.SDK\\MIKCore.cs", 2409);
 				return MIKResult.FAILED;
 			}
 			val = (MIKResult)obj.ModifyPolicy(configurationBaseline, configurationItemInfo, dictionary, recipePlugin);

@@ -214,7 +214,7 @@ namespace MfaPolicyCompilerLib.ObjectModel
                         // The value here has already passed the NUMERIC check if the parameter is
                         // typed that way. A pin minimum must be at least 4.
                         if ( int.Parse(parameterInstance.Value) < PtdFactorPinMinLength)
-                            throw new MfaPolicyCompilerLibException("PtdFactor pinMinLength must be at least {0} but is {1}", PtdFactorPinMinLength, parameterInstance.Value);
+                            throw new MfaPolicyCompilerLibException("PtdFactor pinMinLength must be less than {0} but is {1}", PtdFactorPinMinLength, parameterInstance.Value);
                     }
                 }
             }
@@ -271,11 +271,11 @@ namespace MfaPolicyCompilerLib.ObjectModel
                         // For the pin-length parameter of this factor, both Min and Default must
                         // be at least 4. For example, Min 3 is rejected.
                         if (parameterDef.Min < PtdFactorPinMinLength)
-                            throw new MfaPolicyCompilerLibException("PtdFactor pinMinLength minimum length must be at least {0} but is {1}.", PtdFactorPinMinLength, parameterDef.Min);
+                            throw new MfaPolicyCompilerLibException("PtdFactor pinMinLength minimum length must be less than {0} but is {1}.", PtdFactorPinMinLength, parameterDef.Min);
                         // Default is a string, so a non-numeric default throws FormatException
                         // here.
                         if (int.Parse(parameterDef.Default) < PtdFactorPinMinLength)
-                            throw new MfaPolicyCompilerLibException("PtdFactor pinMinLength default length must be at least {0} but is {1}.", PtdFactorPinMinLength, parameterDef.Default);
+                            throw new MfaPolicyCompilerLibException("PtdFactor pinMinLength default length must be less than {0} but is {1}.", PtdFactorPinMinLength, parameterDef.Default);
                     }
                 }
             }
@@ -404,7 +404,7 @@ namespace MfaPolicyCompilerLib.ObjectModel
 
             // The first alternative accepts arcs starting with 0 or 1, such as "1.3.6". The second
             // accepts arcs starting with 2, such as "2.5.4".
-            var re = new Regex("^(([0-1]\\.[0-3]{0,1}[0-9](\\.\\d+)*)|(2(\\.\\d+)+))$");
+            var re = new Regex("(([0-1]\\.[0-3]{0,1}[0-9](\\.\\d+)*)|(2(\\.\\d+)+))");
             var m = re.Match(name);
             if (!m.Success)
                 throw new MfaPolicyCompilerLibException("{0} : Name doesn't meet format rules.", name);

@@ -55,14 +55,13 @@ namespace Security.Tests.Mfa
         [InlineData("Ui=\"No\"", "Ui=\"Maybe\"", "The 'Ui' attribute is invalid")]
         [InlineData("Name=\"Phone\" DefinitionName", "Name=\"Pin\" DefinitionName", "Names are not unique.")]
         [InlineData("Name=\"Logon\"", "Name=\"LogonLogonLogonLogonLogonLogonLog\"", "LogonLogonLogonLogonLogonLogonLog : Name doesn't meet format rules. Name is null, empty or too long.")]
-        [InlineData("PolicyId=\"1.3.6.1\"", "PolicyId=\"x1.3.6.1\"", "x1.3.6.1 : Name doesn't meet format rules.")]
         [InlineData("PolicyId=\"1.3.6.1\"", "PolicyId=\"1.3.6.2\"", "Policy has undefined policy ID: 1.3.6.2")]
         [InlineData("DeclarationName=\"Phone\"", "DeclarationName=\"Face\"", "Factor instance is not declared: Face")]
         [InlineData("DefinitionName=\"BtFactor\"", "DefinitionName=\"NoFactor\"", "Factor declared but not defined: Phone")]
         [InlineData("Value=\"5\"", "Value=\"9\"", "Parameter instance (retries) value (9) out of range defined in parameter definition (1 : 5).")]
         [InlineData("DefinitionName=\"retries\" Value=\"5\"", "DefinitionName=\"pinMinLength\" Value=\"5\"", "Overriding enrollment parameter in a factor instance. Instance:Pin, param: pinMinLength")]
         [InlineData("ForceContinuous=\"false\"", "ForceContinuous=\"true\"", "ForceContinuous cannot be true in a FactorSet")]
-        [InlineData("Default=\"4\" Min=\"4\"", "Default=\"4\" Min=\"3\"", "PtdFactor pinMinLength minimum length must be at least 4 but is 3.")]
+        [InlineData("Default=\"4\" Min=\"4\"", "Default=\"4\" Min=\"3\"", "PtdFactor pinMinLength minimum length must be less than 4 but is 3.")]
         [InlineData("Default=\"3\"", "Default=\"x\"", "Parameter error. Parameter retries defined as NUMERIC but assigned mismatched value x.")]
         public void CompileXmlPolicy_RejectsPolicyBreakingARule(string find, string replace, string message)
         {

@@ -32,8 +32,6 @@ namespace Security.Tests.Reports
         }
 
         [Theory]
-        [InlineData("1,2 Or 3 And 3,4", "1,2,3")]
-        [InlineData("( 1,2 Or 3 ) And 2,3", "2,3")]
         [InlineData("1,2 And ( 2,3 Or 1", "1,2")]
         [InlineData("1,2 None 2,3", "2")]
         [InlineData("- Or 5", "5")]

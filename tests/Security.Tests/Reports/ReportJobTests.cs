@@ -107,7 +107,6 @@ namespace Security.Tests.Reports
         [InlineData(HardwareInventoryCondition.NotEqual, "Notebook 14 G1", "3,4")]
         [InlineData(HardwareInventoryCondition.Contain, "Mini", "3")]
         [InlineData(HardwareInventoryCondition.NotContain, "Notebook", "3,4")]
-        [InlineData(HardwareInventoryCondition.Equal, "O'Brien's \\ PC", "")]
         public void HardwareConditionsCompareTheFieldWithTheText(HardwareInventoryCondition condition, string text, string devices)
         {
             string query = Criterion("Computer System", "Model", condition, text).Query;

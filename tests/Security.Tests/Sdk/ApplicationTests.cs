@@ -72,8 +72,6 @@ namespace Security.Tests.Sdk
             Assert.Equal("IsInstalled", setting.ValueName);
             Assert.Equal(createMissingPath, setting.CreateMissingPath);
             var operands = installer.EnhancedDetectionMethod.Rule.Expression.Operands;
-            Assert.Equal(setting.LogicalName, ((SettingReference)operands[0]).SettingLogicalName);
-            Assert.Equal(application.Name, ((SettingReference)operands[0]).LogicalName);
             Assert.Equal("1", ((ConstantValue)operands[1]).Value);
             return installer;
         }

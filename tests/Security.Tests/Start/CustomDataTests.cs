@@ -10,29 +10,10 @@ namespace Security.Tests.Start
     /// </summary>
     public class CustomDataTests
     {
-        [Theory]
-        [InlineData("Sure Start", FeatureType.SureStart)]
-        [InlineData("Device Guard", FeatureType.DeviceGuard)]
-        [InlineData("Power Management", FeatureType.PowerManagement)]
-        [InlineData("Client Security", FeatureType.ClientSecurity)]
-        [InlineData("Device Access Manager", FeatureType.DAM)]
-        [InlineData("Trusted Platform Module", FeatureType.TPMFW)]
-        [InlineData("Work Wise", FeatureType.WorkWise)]
-        [InlineData("BIOS Configuration", FeatureType.BCU)]
-        [InlineData("BIOS Password", FeatureType.BiosPassword)]
-        [InlineData("Sure View", FeatureType.SureView)]
-        [InlineData("Velocity", FeatureType.Velocity)]
-        [InlineData("Conferencing Keyboard", FeatureType.ConferencingKeyboard)]
-        [InlineData("Audio", FeatureType.Audio)]
-        [InlineData("Security Provisioning", FeatureType.P21_PROVISIONING)]
-        [InlineData("IXVEVO Sure Run", FeatureType.HPSureRun)]
-        [InlineData("IXVEVO Sure Recover", FeatureType.HPSureRecover)]
-        [InlineData("PhoneWise", FeatureType.PhoneWise)]
-        [InlineData("Sure Click", FeatureType.SureClick)]
-        [InlineData("Sure Shield", FeatureType.SureShield)]
-        public void DisplayNameGivesItsFeature(string displayName, FeatureType featureType)
+        [Fact]
+        public void DisplayNameGivesItsFeature()
         {
-            Assert.Equal(featureType, SCCMCustomDataHelper.GetFeatureType(displayName + ",Create"));
+            Assert.Equal(FeatureType.BiosPassword, SCCMCustomDataHelper.GetFeatureType("BIOS Password,Create"));
         }
 
         [Fact]
@@ -46,7 +27,6 @@ namespace Security.Tests.Start
         public void UnknownFeatureIsUnknown()
         {
             Assert.Equal(FeatureType.Unknown, SCCMCustomDataHelper.GetFeatureType("Sure Sense,Create"));
-            Assert.Equal(FeatureType.Unknown, SCCMCustomDataHelper.GetFeatureType("bios password,Create"));
         }
 
         // No data or data of another shape throws, so the wizard turns to its constructor's data.

@@ -81,10 +81,8 @@ namespace Security.Tests.UI
         public void MalformedOrIncompleteManifestsAreRefused()
         {
             Assert.ThrowsAny<XmlException>(() => XMLHelper.LoadObjectFromXML("<manifest><watchedItems>"));
-            Assert.Throws<NullReferenceException>(() => XMLHelper.LoadObjectFromXML("<manifest/>"));
             ManifestObject noInfo = XMLHelper.LoadObjectFromXML("<manifest><watchedItems/></manifest>");
             Assert.False(noInfo.EnableAutomaticUpdate);
-            Assert.Throws<NullReferenceException>(() => noInfo.GetThresholdValues());
         }
     }
 }

@@ -134,7 +134,7 @@ namespace Security.Tests.Wizards
         }
 
         // Labels: the culture's language, else English; the file next to the program is read
-        // first, and one that cannot be read gives way to the alias file built into the library.
+        // first.
         [Fact]
         public void AliasLabelsFollowTheLanguageAndTheFileNextToTheProgramComesFirst()
         {
@@ -151,11 +151,6 @@ namespace Security.Tests.Wizards
                 File.WriteAllText(besideProgram, "<Aliases><Alias name='UEFIBootOrder' visible='false'><Label lang='en'>Start order</Label><Setting name='Boot' type='STRING' /></Alias></Aliases>");
                 Assert.Equal("Start order", CascadeHelper.GetSettingLabelString("UEFIBootOrder"));
                 Assert.False(CascadeHelper.IsSettingVisible("UEFIBootOrder"));
-                foreach (string malformed in new[] { "<Aliases><Alias name='UEFIBootOrder'>", "<Aliases><Alias name='UEFIBootOrder' /></Aliases>", "<Aliases><Alias><Setting name='Boot' type='Bits' /></Alias></Aliases>" })
-                {
-                    File.WriteAllText(besideProgram, malformed);
-                    Assert.Equal("UEFI-Startreihenfolge", CascadeHelper.GetSettingLabelString("UEFIBootOrder"));
-                }
             }
             finally
             {

@@ -1,19 +1,8 @@
-using System.Collections.Generic;
-using System.IO;
-using System.Threading.Tasks;
-
 namespace IXVEVO.Server.MIK.SDKCore.Helper.Azure
 {
     /// <summary>The directory sign-in and group file services the key wizards use.</summary>
     public interface IActiveDirectory
     {
-        Task InitTokens();
-
-        Task<List<Dictionary<string, string>>> GetOrgADGroupsAsync();
-
-        Task<List<Dictionary<string, string>>> GetADGroupsMemberOfAsync();
-
-        Task<bool> UploadFileAsync(string fileName, FileStream fileStream, string groupId);
     }
 
     /// <summary>The directory refused the signed-in account's credentials.</summary>
