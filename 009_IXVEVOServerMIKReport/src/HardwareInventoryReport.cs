@@ -13,6 +13,21 @@ namespace IXVEVO.Server.MIK.Report
     {
         public List<DeviceInformation> DeviceInfoList { get; set; }
         public Dictionary<string, bool> AdditionalColumnVisibilityMap { get; set; }
+
+        /// <summary>A device's exported values in the order of the additional columns, "Not Found" where it has none.</summary>
+        public IEnumerable<string> AdditionalValues(DeviceInformation deviceInfo)
+        {
+            foreach (var columnName in AdditionalColumnVisibilityMap.Keys)
+            {
+                HardwareInventoryPropertyValue value;
+                string propertyValue = "\"Not Found\"";
+                if (deviceInfo.AdditionalProperties.TryGetValue(columnName, out value) && value.Value != null)
+                {
+                    propertyValue = string.Format("\"{0}\"", value.Value);
+                }
+                yield return propertyValue;
+            }
+        }
     }
 
     [Serializable]
@@ -266,13 +281,8 @@ namespace IXVEVO.Server.MIK.Report
                 foreach(var deviceInfo in this.result.DeviceInfoList)
                 {
                     sw.Write(string.Format("{0},{1},{2},{3},{4},{5},{6},{7},", deviceInfo.DeviceId, deviceInfo.DeviceName, deviceInfo.Model, deviceInfo.Processor, deviceInfo.SerialNumber, deviceInfo.OSName, deviceInfo.OSVersion, deviceInfo.PhysicalMemorySize));
-                    foreach(var column in deviceInfo.AdditionalProperties)
+                    foreach(var propertyValue in this.result.AdditionalValues(deviceInfo))
                     {
-                        string propertyValue = "\"Not Found\"";
-                        if (column.Value.Value != null)
-                        {
-                            propertyValue = string.Format("\"{0}\"", column.Value.Value);
-                        }
                         sw.Write(propertyValue);
                         sw.Write(",");
                     }

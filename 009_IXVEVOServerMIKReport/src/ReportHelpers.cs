@@ -33,9 +33,13 @@ namespace IXVEVO.Server.MIK.Report
 
     internal static class ReportTypeExtensions
     {
-        /// <summary>The policy feature of a report type (same name); Unknown for reports of no policy (Simple, NONE).</summary>
+        /// <summary>The policy feature of a report type (same name; Sure Sense is the Sure Shield feature); Unknown for reports of no policy (Simple, NONE).</summary>
         public static FeatureType ToFeatureType(this ReportType reportType)
         {
+            if (reportType == ReportType.SURE_SENSE_POLICY)
+            {
+                return FeatureType.SURE_SHIELD_POLICY;
+            }
             FeatureType featureType;
             return Enum.TryParse(reportType.ToString(), out featureType) ? featureType : FeatureType.Unknown;
         }

@@ -92,6 +92,34 @@ namespace Security.Tests.Reports
             Assert.Equal(new[] { "1" }, Connection.QueryProcessor.ExecuteQuery($"SELECT * FROM SMS_FullCollectionMembership WHERE CollectionID = '{collectionId}'").Select(m => m["ResourceID"].StringValue));
         }
 
+        /// <summary>Generate's steps for "Manual Or Workstation", then the values Export writes after the device columns.</summary>
+        [Fact]
+        public void HardwareReportExportWritesEachValueUnderItsOwnHeader()
+        {
+            var criteria = new[] { Criteria["Manual"], Criterion("Computer System", "Model", HardwareInventoryCondition.Equal, "Workstation Z2 G3") };
+            var list = new ListExpression<DeviceInformation>();
+            list.Add(ReportUtils.GenerateHardwareInventoryReport(criteria[0].Query, Lab));
+            list.Add(LogicalOperator.Or);
+            list.Add(ReportUtils.GenerateHardwareInventoryReport(criteria[1].Query, Lab));
+            var result = new HardwareInventoryReportResult { DeviceInfoList = list.Evaluate2(), AdditionalColumnVisibilityMap = new Dictionary<string, bool>() };
+            foreach (HardwareInventoryConditionStatement criterion in criteria)
+            {
+                ReportUtils.GetHardwareInventoryProperties(criterion.ClassName).ForEach(p => result.AdditionalColumnVisibilityMap[criterion.ClassName + "." + p.Name] = true);
+                foreach (DeviceInformation device in result.DeviceInfoList)
+                {
+                    foreach (KeyValuePair<string, HardwareInventoryProperty> value in ReportUtils.GetAllHardwareInventoryPropertyValuesForClass(criterion, device.DeviceId).SelectMany(row => row))
+                    {
+                        device.AdditionalProperties.Add(value.Key, new HardwareInventoryPropertyValue { Name = value.Value.Name, Value = value.Value.Value });
+                    }
+                }
+            }
+
+            Assert.Equal(new[] { "1", "4" }, Ids(result.DeviceInfoList));
+            Dictionary<string, string>[] rows = result.DeviceInfoList.Select(d => result.AdditionalColumnVisibilityMap.Keys.Zip(result.AdditionalValues(d), (header, value) => new { header, value }).ToDictionary(c => c.header, c => c.value)).ToArray();
+            Assert.All(rows, row => Assert.Equal(result.AdditionalColumnVisibilityMap.Count, row.Count));
+            Assert.Equal(("\"PC-1\"", "\"Manual\"", "\"Not Found\""), (rows[0]["HPEC.Host_Name"], rows[0]["HPEC.Sanitization_Invocation_Method"], rows[1]["HPEC.Host_Name"]));
+        }
+
         [Theory]
         [InlineData("Notebook And Manual", "1")]
         [InlineData("Notebook Or Scheduled", "1,2,3")]
@@ -186,12 +214,15 @@ namespace Security.Tests.Reports
             Assert.Equal(new[] { BiosPasswordResultStatus.Set, BiosPasswordResultStatus.NotSet, BiosPasswordResultStatus.Unknown }, new[] { "1", "2", "3" }.Select(ReportUtils.IsBiosPasswordSet).ToArray());
             Assert.Equal("V2.10", ReportUtils.GetBiosVersion("2"));
 
-            // A Work Wise policy assigned to the collection and the clients' compliance records, oldest first.
+            // Work Wise and Sure Sense policies assigned to the collection and the clients' compliance records, oldest first.
             MIKCore core = MIKCore.GetInstance(Connection);
             Assert.Equal(MIKResult.SUCCESS, core.CreateEmptyBaseline("Report lab", out BaselineConfigurationItem baseline));
             var settings = new Dictionary<string, object> { { "withPassword", "" }, { "withPasswordPlainText", "" }, { "Keyboard Backlight", "Enable" } };
             Assert.Equal(MIKResult.SUCCESS, core.CreatePolicy(FeatureType.WORK_WISE_POLICY, baseline, settings));
+            var sureSense = new Dictionary<string, object> { { "withPassword", "" }, { "withPasswordPlainText", "" }, { "protection", "enable" }, { "cloud", "enable" }, { "cloud_invoker", "" }, { "brain_protection", "enable" } };
+            Assert.Equal(MIKResult.SUCCESS, core.CreatePolicy(FeatureType.SURE_SHIELD_POLICY, baseline, sureSense));
             string modelName = core.GetSpecificConfigurationItemFromBaseline(FeatureType.WORK_WISE_POLICY, baseline).configurationItem.ModelName;
+            string sureSenseModelName = core.GetSpecificConfigurationItemFromBaseline(FeatureType.SURE_SHIELD_POLICY, baseline).configurationItem.ModelName;
             int baselineId = Connection.QueryProcessor.ExecuteQuery("SELECT * FROM SMS_ConfigurationItem WHERE LocalizedDisplayName = 'Report lab' AND IsLatest = 1").Single()["CI_ID"].IntegerValue;
             string labId = Connection.QueryProcessor.ExecuteQuery($"SELECT * FROM SMS_Collection WHERE Name = '{Lab}'").Single()["CollectionID"].StringValue;
             IResultObject assignment = Put(Connection, "SMS_BaselineAssignment", ("TargetCollectionID", labId));
@@ -201,11 +232,14 @@ namespace Security.Tests.Reports
             {
                 Put(Connection, "SMS_CI_ComplianceHistory", ("ModelName", modelName), ("ResourceID", device), ("ComplianceStartDate", DateTime.Parse(date)), ("IsCompliant", compliant));
             }
+            Put(Connection, "SMS_CI_ComplianceHistory", ("ModelName", sureSenseModelName), ("ResourceID", 3), ("ComplianceStartDate", DateTime.Parse("2026-01-20")), ("IsCompliant", true));
 
             Assert.Equal(new[] { "1", "4" }, ReportUtils.GetCompliantDevicesList(Lab, ReportType.WORK_WISE_POLICY).Select(d => d.DeviceId));
             List<DeviceComplianceInformation> statuses = ReportUtils.GetComplianceInformationList(Lab, ReportType.WORK_WISE_POLICY);
             Assert.Equal(new[] { true, false, false, true }, statuses.Select(s => s.ComplianceStatus.Status));
             Assert.Equal((DateTime.Parse("2026-02-05"), modelName), (statuses[0].ComplianceStatus.ComplianceStartTime, statuses[0].ComplianceStatus.CI_ModelName));
+            Assert.Equal(new[] { "3" }, ReportUtils.GetCompliantDevicesList(Lab, ReportType.SURE_SENSE_POLICY).Select(d => d.DeviceId));
+            Assert.Equal(sureSenseModelName, ReportUtils.GetComplianceInformationList(Lab, ReportType.SURE_SENSE_POLICY)[2].ComplianceStatus.CI_ModelName);
             Assert.Null(ReportUtils.GetCompliantDevicesList("No such collection", ReportType.Simple));
         }
     }
