@@ -1,6 +1,7 @@
 // Stand-in for the recipe web service: a small HTTP server on 127.0.0.1 that serves the recipe
 // manifest, each recipe's package (a zip of its shipped folder, signed at start with the shipped
-// test key) with its signature, the signing certificate, and the latest version of a recipe.
+// test key) with its signature, the signing certificate, the latest version of a recipe, and at
+// its base address the stand-in's recipe page (data/index.html), whose script calls RecipeManager.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -32,6 +33,7 @@ namespace RecipeService
         {
             string manifest = File.ReadAllText(Path.Combine(data, "manifest.json"));
             files["api/recipes"] = Encoding.UTF8.GetBytes(manifest);
+            files[""] = File.ReadAllBytes(Path.Combine(data, "index.html"));
             using (X509Certificate2 cert = new X509Certificate2(Path.Combine(data, "signing.pfx"), "recipe", X509KeyStorageFlags.Exportable))
             using (RSA key = cert.GetRSAPrivateKey())
             {
@@ -88,8 +90,13 @@ namespace RecipeService
             byte[] body;
             using (HttpListenerResponse response = context.Response)
             {
-                if (files.TryGetValue(context.Request.Url.AbsolutePath.TrimStart('/'), out body))
+                string path = context.Request.Url.AbsolutePath.TrimStart('/');
+                if (files.TryGetValue(path, out body))
                 {
+                    if (path.Length == 0)
+                    {
+                        response.ContentType = "text/html; charset=utf-8";
+                    }
                     response.ContentLength64 = body.Length;
                     response.OutputStream.Write(body, 0, body.Length);
                 }
