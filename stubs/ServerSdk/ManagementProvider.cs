@@ -425,8 +425,11 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider
         }
     }
 
-    /// <summary>The state of one named server, shared by every connection to that name in the process.</summary>
-    internal sealed class ServerStore
+    /// <summary>
+    /// The state of one named server, shared by every connection to that name in the process; a
+    /// name is taken up to its first dot, so "srv01" and "srv01.corp.local" are the same server.
+    /// </summary>
+    internal sealed partial class ServerStore
     {
         private static readonly Dictionary<string, ServerStore> Servers = new Dictionary<string, ServerStore>(StringComparer.OrdinalIgnoreCase);
         private readonly Dictionary<string, List<WqlResultObject>> classes = new Dictionary<string, List<WqlResultObject>>(StringComparer.OrdinalIgnoreCase);
@@ -442,13 +445,15 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider
             {
                 throw new SmsException("No server name was given.");
             }
+            string shortName = serverName.Split('.')[0];
             lock (Servers)
             {
                 ServerStore store;
-                if (!Servers.TryGetValue(serverName, out store))
+                if (!Servers.TryGetValue(shortName, out store))
                 {
                     store = new ServerStore();
-                    Servers[serverName] = store;
+                    store.Install(serverName);
+                    Servers[shortName] = store;
                 }
                 return store;
             }

@@ -74,12 +74,10 @@ namespace Security.Tests.Recipe
         public void SaveNewTaskSequence_PutsTheRecipeStepsOnTheServerAndDeploysThem()
         {
             WqlConnectionManager server = SdkServer.Connect();
-            using (SdkServer.AddSite(server))
+            using (SdkServer.RecordConnection(server))
             {
                 string collectionId = Add(server, "SMS_Collection", "Name", "Recipe devices", "CollectionType", 2)["CollectionID"].StringValue;
                 Add(server, "SMS_Collection", "Name", "Recipe users", "CollectionType", 1);
-                Add(server, "SMS_DistributionPointInfo", "Name", "dp1.example");
-                Add(server, "SMS_SystemResourceList", "RoleName", "SMS Distribution Point", "ServerName", "dp1.example", "NALPath", "MSWNET:[\"SMS_SITE=ABC\"]\\\\dp1.example\\", "SiteCode", "ABC");
                 MIKCore core = MIKCore.GetInstance(server);
                 ConnectionManagerBase connection = core.mikSCCM.GetConnectionObject();
                 MIKTaskSequence mikTaskSequence = new MIKTaskSequence(connection);
@@ -106,9 +104,9 @@ namespace Security.Tests.Recipe
                 Assert.Contains(databaseManager.GetTSPackage(RecipeServiceFixture.Id), p => p.pkgId == pkgId && p.name == "BIOS hardening");
 
                 // GetDeviceCollectionList, DistributeContentAsync, GetAllDP and DeployTaskSequenceAsync.
-                Assert.Equal(new[] { "Recipe devices" }, core.GetAllCollections().Cast<IResultObject>().Where(c => c["CollectionType"].IntegerValue == 2).Select(c => c["Name"].StringValue));
+                Assert.Equal(new[] { "All Systems", "Recipe devices" }, core.GetAllCollections().Cast<IResultObject>().Where(c => c["CollectionType"].IntegerValue == 2).Select(c => c["Name"].StringValue));
                 List<string> dps = core.GetAllDistributionPoints().Cast<IResultObject>().Select(dp => dp["Name"].StringValue).ToList();
-                Assert.Equal(new[] { "dp1.example" }, dps);
+                Assert.Equal(new[] { (string)server.NamedValueDictionary["ServerName"] }, dps);
                 foreach (JToken dp in JArray.FromObject(dps))
                 {
                     Assert.True(mikTaskSequence.DistributeTaskSequencePackage(dp.ToString(), pkgId));
@@ -126,7 +124,7 @@ namespace Security.Tests.Recipe
         public void RecipeComplianceItem_IsCreatedEditedAndDeployedInItsBaseline()
         {
             WqlConnectionManager server = SdkServer.Connect();
-            using (SdkServer.AddSite(server))
+            using (SdkServer.RecordConnection(server))
             {
                 string collectionId = SdkServer.AddCollection(server, "Recipe devices");
                 MIKCore core = MIKCore.GetInstance(server);
@@ -221,7 +219,7 @@ namespace Security.Tests.Recipe
         public void ValidateTS_DropsSavedPackagesWhoseTaskSequenceIsGoneFromTheServer()
         {
             WqlConnectionManager server = SdkServer.Connect();
-            using (SdkServer.AddSite(server))
+            using (SdkServer.RecordConnection(server))
             {
                 MIKTaskSequence mikTaskSequence = new MIKTaskSequence(MIKCore.GetInstance(server).mikSCCM.GetConnectionObject());
                 string pkgId = mikTaskSequence.CreateTaskSequencePackage("Kept", "", "TS", mikTaskSequence.CreateTaskSequence());

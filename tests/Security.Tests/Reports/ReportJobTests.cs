@@ -69,7 +69,7 @@ namespace Security.Tests.Reports
         {
             Assert.Equal("SMS_G_System_HPEC", ReportUtils.GetHardareInventoryClassName("HPEC"));
             IResultObject report = Connection.QueryProcessor.ExecuteQuery("SELECT * FROM SMS_InventoryReport WHERE Description = 'Hardware'").Single();
-            Assert.Equal(new[] { "MICROSOFT|COMPUTER_SYSTEM|1.0", "IXVEVO|HPEC|1.0", "MICROSOFT|BASEBOARD|1.0" }, report.GetArrayItems("ReportClasses").Select(c => c["SMSClassID"].StringValue));
+            Assert.Equal(new[] { "MICROSOFT|COMPUTER_SYSTEM|1.0", "MICROSOFT|OPERATING_SYSTEM|1.0", "MICROSOFT|PC_BIOS|1.0", "MICROSOFT|PROCESSOR|1.0", "MICROSOFT|PHYSICAL_MEMORY|1.0", "IXVEVO|HPEC|1.0", "MICROSOFT|BASEBOARD|1.0" }, report.GetArrayItems("ReportClasses").Select(c => c["SMSClassID"].StringValue));
         }
 
         [Fact]

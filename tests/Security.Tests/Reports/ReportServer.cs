@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using IXVEVO.Server.MIK.Report;
 using Microsoft.ConfigurationManagement.ManagementProvider;
 using Microsoft.ConfigurationManagement.ManagementProvider.WqlQueryEngine;
@@ -9,8 +8,8 @@ namespace Security.Tests.Reports
 {
     /// <summary>
     /// The one stand-in site the reports run on (ReportUtils keeps the first connection of the
-    /// process): the site's hardware inventory report, a collection "Lab" of four clients with
-    /// their inventory, then ReportUtils.Initialise as the console's report node calls it.
+    /// process): a collection "Lab" of four clients with their inventory, then
+    /// ReportUtils.Initialise as the console's report node calls it.
     /// </summary>
     internal static class ReportServer
     {
@@ -22,15 +21,6 @@ namespace Security.Tests.Reports
         private static WqlConnectionManager Open()
         {
             WqlConnectionManager connection = SdkServer.Connect();
-            SdkServer.AddSiteControlFile(connection);
-            Put(connection, "SMS_InventoryClass", ("SMSClassID", "MICROSOFT|COMPUTER_SYSTEM|1.0"), ("SMSGroupName", "Computer System"));
-            IResultObject computerSystem = connection.CreateEmbeddedObjectInstance("SMS_InventoryReportClass");
-            computerSystem["SMSClassID"].StringValue = "MICROSOFT|COMPUTER_SYSTEM|1.0";
-            computerSystem["ReportProperties"].ObjectValue = new[] { "Model", "Name" };
-            IResultObject report = Put(connection, "SMS_InventoryReport", ("InventoryReportID", "{00000000-0000-0000-0000-000000000001}"), ("Description", "Hardware"));
-            report.SetArrayItems("ReportClasses", new List<IResultObject> { computerSystem });
-            report.Put();
-
             string lab = SdkServer.AddCollection(connection, Lab);
             Device(connection, lab, 1, "Notebook 14 G1", "8A10", true, "Manual");
             Device(connection, lab, 2, "Notebook 14 G1", "8A10", false, null);

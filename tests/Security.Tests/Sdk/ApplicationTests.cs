@@ -39,16 +39,10 @@ namespace Security.Tests.Sdk
             {
                 File.WriteAllText(Path.Combine(folder, file), "content");
             }
-            IResultObject dp = connection.CreateInstance("SMS_DistributionPointInfo");
-            dp["Name"].StringValue = "dp1.example.net";
-            dp.Put();
-            IResultObject role = connection.CreateInstance("SMS_SystemResourceList");
-            role["RoleName"].StringValue = "SMS Distribution Point";
-            role["ServerName"].StringValue = "dp1.example.net";
-            role["NALPath"].StringValue = "[\"Display=\\\\dp1.example.net\\\"]MSWNET:[\"SMS_SITE=ABC\"]\\\\dp1.example.net\\";
-            role["SiteCode"].StringValue = "ABC";
-            role.Put();
         }
+
+        /// <summary>The site's distribution point: its server.</summary>
+        private string DistributionPoint => (string)connection.NamedValueDictionary["ServerName"];
 
         public void Dispose()
         {
@@ -92,7 +86,7 @@ namespace Security.Tests.Sdk
             Assert.Equal(0, core.CreateApplicationAndDeploymentType("Security Script", "Sets security", Path.Combine(folder, "install.ps1")));
             Assert.Equal("powershell.exe -ExecutionPolicy Bypass -file \".\\install.ps1\"", StoredInstaller("Security Script", false).InstallCommandLine);
 
-            Assert.Equal(0, core.DistributeApplication("Security Script", "dp1.example.net"));
+            Assert.Equal(0, core.DistributeApplication("Security Script", DistributionPoint));
             IResultObject content = connection.QueryProcessor.ExecuteQuery("SELECT * FROM SMS_ObjectContentInfo").Cast<IResultObject>().Single();
             Assert.Equal(content["PackageID"].StringValue, DistributedPackage());
 
@@ -130,7 +124,7 @@ namespace Security.Tests.Sdk
         public void PackageIsCreatedOncePerSourceAndItsProgramDistributedAndDeployed()
         {
             string collectionId = SdkServer.AddCollection(connection, "Finance");
-            using (SdkServer.AddSite(connection))
+            using (SdkServer.RecordConnection(connection))
             {
                 MIKAppManagement apps = new MIKAppManagement(connection);
                 IResultObject package = apps.CreatePackage("Recipe scripts", "Scripts of a recipe", folder);
@@ -141,9 +135,9 @@ namespace Security.Tests.Sdk
                 Assert.Equal("install.cmd", apps.CreateProgram(packageId, "Install", "Installs", "install.cmd")["CommandLine"].StringValue);
 
                 Assert.Equal(0, apps.DistributePackage("ABC", packageId));
-                Assert.True(apps.DistributePackageToSelectedPoint("dp1.example.net", packageId));
+                Assert.True(apps.DistributePackageToSelectedPoint(DistributionPoint, packageId));
                 Assert.Equal(2, connection.QueryProcessor.ExecuteQuery("SELECT * FROM SMS_DistributionPoint WHERE PackageID = '" + packageId + "' AND SiteCode = 'ABC'").Cast<IResultObject>().Count());
-                Assert.Equal(0, apps.DeployPackage("Finance", "Install", "dp1.example.net"));
+                Assert.Equal(0, apps.DeployPackage("Finance", "Install", DistributionPoint));
                 IResultObject advertisement = connection.QueryProcessor.ExecuteQuery("SELECT * FROM SMS_Advertisement").Cast<IResultObject>().Single();
                 Assert.Equal(new[] { packageId, "Install", collectionId }, new[] { advertisement["PackageID"].StringValue, advertisement["ProgramName"].StringValue, advertisement["CollectionID"].StringValue });
             }
@@ -155,7 +149,7 @@ namespace Security.Tests.Sdk
             MIKCore core = SdkServer.Core(connection);
 
             Assert.Equal(2, core.CreateApplicationAndDeploymentType("No Content", "", Path.Combine(folder, "missing", "install.ps1")));
-            Assert.Equal(1, core.DistributeApplication("No such application", "dp1.example.net"));
+            Assert.Equal(1, core.DistributeApplication("No such application", DistributionPoint));
             Assert.Equal(1, core.DeployApplication("No Content", "No such collection"));
         }
     }

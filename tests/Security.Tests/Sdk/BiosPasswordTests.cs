@@ -34,9 +34,7 @@ namespace Security.Tests.Sdk
         public void PasswordStoredForSiteAndEveryCustomCollectionIsRetrieved()
         {
             var connection = SdkServer.Connect();
-            SdkServer.AddSiteControlFile(connection);
             SdkServer.AddCollection(connection, "Finance");
-            SdkServer.AddCollection(connection, "All Systems", true);
             MIKCore core = SdkServer.Core(connection);
 
             string created = null;
@@ -56,7 +54,6 @@ namespace Security.Tests.Sdk
         public void PasswordStoredForOneCollectionStaysWithIt()
         {
             var connection = SdkServer.Connect();
-            SdkServer.AddSiteControlFile(connection);
             SdkServer.AddCollection(connection, "Finance");
             SdkServer.AddCollection(connection, "Sales");
             MIKCore core = SdkServer.Core(connection);
@@ -75,7 +72,6 @@ namespace Security.Tests.Sdk
         public void EmptyPasswordUnknownCollectionAndMissingUtilityAreRefused()
         {
             var connection = SdkServer.Connect();
-            SdkServer.AddSiteControlFile(connection);
             MIKCore core = SdkServer.Core(connection);
 
             string unchanged = "before";

@@ -81,7 +81,7 @@ namespace Security.Tests.Sdk
         private static IDisposable Lab(out WqlConnectionManager connection, out MIKCore core, out BaselineConfigurationItem baseline)
         {
             connection = SdkServer.Connect();
-            IDisposable site = SdkServer.AddSite(connection);
+            IDisposable site = SdkServer.RecordConnection(connection);
             core = SdkServer.Core(connection);
             core.CreateEmptyBaseline("Lab", out baseline);
             return site;

@@ -8,8 +8,8 @@ using Microsoft.Win32;
 namespace Security.Tests.Sdk
 {
     /// <summary>
-    /// Opens a fresh stand-in server the way the console hands one to the SDK: connected, with its
-    /// server name and site code in the named values.
+    /// Opens a fresh stand-in server (an installed site) the way the console hands one to the SDK:
+    /// connected, with its server name and site code in the named values.
     /// </summary>
     internal static class SdkServer
     {
@@ -17,7 +17,6 @@ namespace Security.Tests.Sdk
         {
             var connection = new WqlConnectionManager();
             connection.Connect("server-" + Guid.NewGuid().ToString("N"));
-            connection.NamedValueDictionary["ConnectedSiteCode"] = "ABC";
             return connection;
         }
 
@@ -26,50 +25,25 @@ namespace Security.Tests.Sdk
             return MIKCore.GetInstance(connection);
         }
 
-        /// <summary>The site control file's client agent component of site ABC, where the SDK keeps its site properties.</summary>
-        public static void AddSiteControlFile(WqlConnectionManager connection)
-        {
-            IResultObject clientAgent = connection.CreateInstance("SMS_SCI_ClientComp");
-            clientAgent["ClientComponentName"].StringValue = "Client Agent";
-            clientAgent["SiteCode"].StringValue = "ABC";
-            clientAgent.Put();
-        }
-
         /// <summary>
-        /// A site as installed: the client agent component plus the compliance and hardware
-        /// inventory agents (both file types, disabled: Flags 1), and the console's last connection in the
-        /// registry, which MIKCore.GetInstance() without a connection reads. Dispose to remove it.
+        /// The console's last connection in the registry, as ConsoleHost records it, which
+        /// MIKCore.GetInstance() without a connection reads. Dispose to remove it.
         /// </summary>
-        public static IDisposable AddSite(WqlConnectionManager connection)
+        public static IDisposable RecordConnection(WqlConnectionManager connection)
         {
-            AddSiteControlFile(connection);
-            foreach (string agent in new[] { "Configuration Management Agent", "Hardware Inventory Agent" })
-            {
-                for (int fileType = 1; fileType <= 2; fileType++)
-                {
-                    IResultObject component = connection.CreateInstance("SMS_SCI_ClientComp");
-                    component["FileType"].IntegerValue = fileType;
-                    component["ItemType"].StringValue = "Client Component";
-                    component["SiteCode"].StringValue = "ABC";
-                    component["ItemName"].StringValue = agent;
-                    component["ClientComponentName"].StringValue = agent;
-                    component["Flags"].StringValue = "1";
-                    component.Put();
-                }
-            }
-            return new ConsoleConnection((string)connection.NamedValueDictionary["ServerName"]);
+            return new ConsoleConnection((string)connection.NamedValueDictionary["ServerName"], (string)connection.NamedValueDictionary["ConnectedSiteCode"]);
         }
 
         private sealed class ConsoleConnection : IDisposable
         {
             private const string MruKey = @"Software\Microsoft\ConfigMgr10\AdminUI\MRU\1";
 
-            public ConsoleConnection(string serverName)
+            public ConsoleConnection(string serverName, string siteCode)
             {
                 using (RegistryKey key = Registry.CurrentUser.CreateSubKey(MruKey))
                 {
                     key.SetValue("ServerName", serverName);
-                    key.SetValue("SiteCode", "ABC");
+                    key.SetValue("SiteCode", siteCode);
                 }
             }
 

@@ -47,7 +47,6 @@ namespace Security.Tests.Sdk
         public void IACertificateIsStoredWithItsKeyAndRetrieved()
         {
             var connection = SdkServer.Connect();
-            SdkServer.AddSiteControlFile(connection);
             MIKCore core = SdkServer.Core(connection);
 
             Assert.Equal(MIKResult.FAILED, core.RetrieveIACertificate());
@@ -62,7 +61,6 @@ namespace Security.Tests.Sdk
         public void IAPolicyVersionIsStoredUpdatedAndRead()
         {
             var connection = SdkServer.Connect();
-            SdkServer.AddSiteControlFile(connection);
             MIKCore core = SdkServer.Core(connection);
 
             Assert.Equal(MIKResult.SUCCESS, core.StoreIAPolicyVersion("7"));
@@ -78,7 +76,6 @@ namespace Security.Tests.Sdk
         public void P21KeysAreFoundOnceBothCertificatesAreStored()
         {
             var connection = SdkServer.Connect();
-            SdkServer.AddSiteControlFile(connection);
             MIKCore core = SdkServer.Core(connection);
 
             Assert.Equal(MIKResult.FAILED, core.CheckForP21Keys());
@@ -100,7 +97,7 @@ namespace Security.Tests.Sdk
         public void BeamCountersAreSavedAfterSigningAndGoOnFromThereAfterAReset()
         {
             var connection = SdkServer.Connect();
-            using (SdkServer.AddSite(connection))
+            using (SdkServer.RecordConnection(connection))
             {
                 MIKCore core = SdkServer.Core(connection);
                 core.StoreP21Certificate(P21Certificate.SIGN, pfxPath, Password("Secret1"));
@@ -125,7 +122,6 @@ namespace Security.Tests.Sdk
         public void WrongPfxPasswordStoresNothing()
         {
             var connection = SdkServer.Connect();
-            SdkServer.AddSiteControlFile(connection);
             MIKCore core = SdkServer.Core(connection);
 
             Assert.Equal(MIKResult.FAILED_TO_STORE_CERTIFICATE, core.StoreIACertificate(pfxPath, Password("wrong")));

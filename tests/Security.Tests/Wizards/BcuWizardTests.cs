@@ -52,7 +52,7 @@ namespace Security.Tests.Wizards
         public void BcuPolicyPutsTheChosenSettingsSignedWithTheBaselinePasswordAndIsEditedAndReadBack()
         {
             var connection = SdkServer.Connect();
-            using (SdkServer.AddSite(connection))
+            using (SdkServer.RecordConnection(connection))
             {
                 MIKCore core = SdkServer.Core(connection);
                 PolicyJobTests.StoreSigningKeys(core);

@@ -34,7 +34,7 @@ namespace Security.Tests.Wizards
         {
             File.WriteAllBytes(pfxPath, Convert.FromBase64String(SiteSecretsTests.Pfx));
             var connection = SdkServer.Connect();
-            site = SdkServer.AddSite(connection);
+            site = SdkServer.RecordConnection(connection);
             core = SdkServer.Core(connection);
             core.StoreP21Certificate(P21Certificate.SIGN, pfxPath, SiteSecretsTests.Password("Secret1"));
             core.StoreP21Certificate(P21Certificate.KEY_ENFORCEMENT, pfxPath, SiteSecretsTests.Password("Secret1"));

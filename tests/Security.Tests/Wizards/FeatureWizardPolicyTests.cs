@@ -31,7 +31,7 @@ namespace Security.Tests.Wizards
         private static IDisposable Lab(out MIKCore core, out BaselineConfigurationItem baseline)
         {
             var connection = SdkServer.Connect();
-            var lab = new SelectedBaseline(SdkServer.AddSite(connection));
+            var lab = new SelectedBaseline(SdkServer.RecordConnection(connection));
             core = SdkServer.Core(connection);
             core.CreateEmptyBaseline("Lab", out baseline);
             BaselineHelper.SelectedBaselineConfigurationItem = baseline;
