@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Windows;
@@ -14,11 +13,11 @@ using Microsoft.Win32;
 namespace ConsoleHost
 {
     /// <summary>
-    /// Does the console's part in opening a wizard: connects to the server (the stand-in), fills
-    /// the named values the console fills, and shows the wizard dialog with the custom data given
-    /// on the command line ("&lt;feature display name&gt;,&lt;Create|Edit&gt;"), or, as the console's
-    /// report node, opens a report page ("report hardware|bulletin"), or opens the recipe page
-    /// ("recipes").
+    /// Does the console's part in opening a wizard: connects to the server (the stand-in), records
+    /// the connection as the console's last one, fills the named values the console fills, and
+    /// shows the wizard dialog with the custom data given on the command line
+    /// ("&lt;feature display name&gt;,&lt;Create|Edit&gt;"), or, as the console's report node,
+    /// opens a report page ("report hardware|bulletin"), or opens the recipe page ("recipes").
     /// </summary>
     internal static class Program
     {
@@ -32,8 +31,10 @@ namespace ConsoleHost
             }
             WqlConnectionManager connection = new WqlConnectionManager();
             connection.Connect(Environment.MachineName);
+            string siteCode = GetSiteCode(connection, Environment.MachineName);
+            RecordConnection(Environment.MachineName, siteCode);
             connection.NamedValueDictionary["ServerName"] = Environment.MachineName;
-            connection.NamedValueDictionary["ConnectedSiteCode"] = "ABC";
+            connection.NamedValueDictionary["ConnectedSiteCode"] = siteCode;
             if (args.Length == 2)
             {
                 return ShowReport(connection, args[1]);
@@ -55,6 +56,32 @@ namespace ConsoleHost
             }
         }
 
+        /// <summary>The code of the site whose server the console connected to, as the server reports it.</summary>
+        private static string GetSiteCode(WqlConnectionManager connection, string serverName)
+        {
+            foreach (IResultObject site in connection.QueryProcessor.ExecuteQuery("SELECT * FROM SMS_Site"))
+            {
+                if (string.Equals(site["ServerName"].StringValue, serverName, StringComparison.OrdinalIgnoreCase))
+                {
+                    return site["SiteCode"].StringValue;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// The console's last connection, which it keeps in the user registry; the SDK connects
+        /// through it where the code asks for MIKCore without a connection.
+        /// </summary>
+        private static void RecordConnection(string serverName, string siteCode)
+        {
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\ConfigMgr10\AdminUI\MRU\1"))
+            {
+                key.SetValue("ServerName", serverName);
+                key.SetValue("SiteCode", siteCode);
+            }
+        }
+
         private static void ShowWizard(WqlConnectionManager connection, string customData)
         {
             using (WizardTemplate2 wizard = new WizardTemplate2(connection, customData))
@@ -67,7 +94,6 @@ namespace ConsoleHost
         /// <summary>The console's report node: the report utilities get the connection, then the page opens.</summary>
         private static int ShowReport(WqlConnectionManager connection, string report)
         {
-            AddHardwareInventoryReport(connection);
             ReportUtils.Initialise(connection);
             try
             {
@@ -98,37 +124,12 @@ namespace ConsoleHost
         }
 
         /// <summary>
-        /// The site's default hardware inventory report, which every site has and the empty
-        /// stand-in server lacks: Initialise waits until its table lists a class.
-        /// </summary>
-        private static void AddHardwareInventoryReport(WqlConnectionManager connection)
-        {
-            IResultObject computerSystem = connection.CreateEmbeddedObjectInstance("SMS_InventoryReportClass");
-            computerSystem["SMSClassID"].StringValue = "MICROSOFT|COMPUTER_SYSTEM|1.0";
-            computerSystem["ReportProperties"].ObjectValue = new[] { "Model", "Name" };
-            IResultObject report = connection.CreateInstance("SMS_InventoryReport");
-            report["InventoryReportID"].StringValue = "{00000000-0000-0000-0000-000000000001}";
-            report["Description"].StringValue = "Hardware";
-            report.SetArrayItems("ReportClasses", new List<IResultObject> { computerSystem });
-            report.Put();
-            IResultObject inventoryClass = connection.CreateInstance("SMS_InventoryClass");
-            inventoryClass["SMSClassID"].StringValue = "MICROSOFT|COMPUTER_SYSTEM|1.0";
-            inventoryClass["SMSGroupName"].StringValue = "Computer System";
-            inventoryClass.Put();
-        }
-
-        /// <summary>
         /// The console's recipe page: a browser whose page script calls RecipeManager. RecipeManager
-        /// connects through the console's last connection, which the console keeps in the user
-        /// registry; the page comes from the recipe service named by RECIPE_ENV.
+        /// connects through the console's last connection; the page comes from the recipe service
+        /// named by RECIPE_ENV.
         /// </summary>
         private static int ShowRecipes()
         {
-            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\ConfigMgr10\AdminUI\MRU\1"))
-            {
-                key.SetValue("ServerName", Environment.MachineName);
-                key.SetValue("SiteCode", "ABC");
-            }
             try
             {
                 ShowRecipePage();
