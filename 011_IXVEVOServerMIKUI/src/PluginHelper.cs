@@ -136,7 +136,8 @@ namespace IXVEVO.Server.MIK.UI
         /// <summary>
         /// Shows the site's baselines (for an existing policy only those holding the feature's
         /// policy) and returns the one chosen; with allowNew a name typed in creates an empty
-        /// baseline. Null when cancelled or nothing was chosen.
+        /// baseline. The choice is remembered in the user registry, where the next picker finds it
+        /// (BaselineHelper.GetRememberedBaseline). Null when cancelled or nothing was chosen.
         /// </summary>
         public static BaselineConfigurationItem SelectBaseline(ConnectionManagerBase connection, MIKCore mikCore, FeatureType featureType, bool allowNew)
         {
@@ -162,19 +163,25 @@ namespace IXVEVO.Server.MIK.UI
             };
             dialog.Controls.Add(ok);
             dialog.Controls.Add(names);
+            string name;
             using (dialog)
             {
                 if (dialog.ShowDialog() != System.Windows.Forms.DialogResult.OK || names.Text.Trim().Length == 0)
                 {
                     return null;
                 }
+                name = names.Text.Trim();
             }
-            string name = names.Text.Trim();
             BaselineConfigurationItem baseline = baselines.FirstOrDefault(b => b.Name == name);
             if (baseline == null && allowNew && mikCore.CreateEmptyBaseline(name, out baseline) != MIKResult.SUCCESS)
             {
                 LogService.GetInstance().Error(string.Format("Unable to create baseline {0} on {1}", name, connection?.NamedValueDictionary["ServerName"]));
                 return null;
+            }
+            using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(BaselineHelper.BaselineRegistryPath))
+            {
+                key.SetValue(BaselineHelper.BaselineName, baseline.Name);
+                key.SetValue(BaselineHelper.BaselineUniqueName, baseline.UniqueID);
             }
             return baseline;
         }
