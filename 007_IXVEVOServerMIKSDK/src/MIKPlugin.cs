@@ -204,6 +204,7 @@ namespace IXVEVO.Server.MIK.SDKCore
             featureTypeNameDictionary.Add(FeatureType.PHONE_WISE_POLICY, "PhoneWise");
             featureTypeNameDictionary.Add(FeatureType.SURE_CLICK_POLICY, "Sure Click");
             featureTypeNameDictionary.Add(FeatureType.SURE_SHIELD_POLICY, "Sure Shield");
+            featureTypeNameDictionary.Add(FeatureType.IMAGE_ASSISTANT_CUSTOM_ACTION, "IXVEVO Image Assistant");
         }
 
         /// <summary>
@@ -233,6 +234,7 @@ namespace IXVEVO.Server.MIK.SDKCore
             featureNameTypeDictionary.Add("PhoneWise", FeatureType.PHONE_WISE_POLICY);
             featureNameTypeDictionary.Add("Sure Click", FeatureType.SURE_CLICK_POLICY);
             featureNameTypeDictionary.Add("Sure Shield", FeatureType.SURE_SHIELD_POLICY);
+            featureNameTypeDictionary.Add("IXVEVO Image Assistant", FeatureType.IMAGE_ASSISTANT_CUSTOM_ACTION);
         }
 
         /// <summary>

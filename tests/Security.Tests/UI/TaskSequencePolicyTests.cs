@@ -10,8 +10,8 @@ using Xunit;
 namespace Security.Tests.UI
 {
     /// <summary>
-    /// The task-sequence policy job through TSCommonInformationManager. The create and select
-    /// windows only supply the package name or object, which the tests pass as the windows would.
+    /// The task-sequence policy save through TSCommonInformationManager (the Image Assistant job
+    /// itself: ImageAssistantTests). The create window only supplies the package name.
     /// </summary>
     public class TaskSequencePolicyTests
     {
@@ -51,31 +51,6 @@ namespace Security.Tests.UI
         private static List<IResultObject> Packages(WqlConnectionManager server)
         {
             return server.QueryProcessor.ExecuteQuery("SELECT * FROM SMS_TaskSequencePackage").Cast<IResultObject>().ToList();
-        }
-
-        [Fact]
-        public void TaskSequencePolicyIsCreatedReadBackAndUpdatedOnTheServer()
-        {
-            var server = SdkServer.Connect();
-            MIKCore core = SdkServer.Core(server);
-            var manager = new RecordingManager(Settings("admin"));
-
-            Assert.True(manager.SavePolicy(core, "Driver updates", Map(Settings("admin")), out List<string> failed, false));
-            IResultObject package = Packages(server).Single();
-            Assert.Equal("Driver updates", package["Name"].StringValue);
-            Assert.Contains("\"UserName\":\"admin\"", package["ISVString"].StringValue);
-            Assert.Equal(package["PackageID"].StringValue, manager.SavedPackages["Driver updates"]);
-
-            var editor = new RecordingManager(Settings(""));
-            Assert.True(editor.RetrievePolicy(core, core.GetTSPackageObject("Driver updates"), out failed));
-            Dictionary<string, object> retrieved = editor[imageAssistant];
-            Assert.Equal("admin", retrieved["UserAccount"]);
-            Assert.Equal("Disabled", ((AutomatedDriverManagementSetting)retrieved["DriverManagementJson"]).Categories.Software);
-
-            Assert.True(editor.SavePolicy(core, editor.tsPackageObject, Map(Settings("operator")), out failed, true));
-            package = Packages(server).Single();
-            Assert.Contains("\"UserName\":\"operator\"", package["ISVString"].StringValue);
-            Assert.Equal(package["PackageID"].StringValue, editor.SavedPackages["Driver updates"]);
         }
 
         [Fact]

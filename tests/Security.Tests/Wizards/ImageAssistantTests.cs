@@ -6,8 +6,8 @@ using IXVEVO.Server.MIK.SDKCore;
 using IXVEVO.Server.MIK.SDKCore.Helper;
 using IXVEVO.Server.MIK.SDKCore.Plugins;
 using IXVEVO.Server.MIK.UI;
-using IXVEVO.Server.MIK.UIWizardTemplate.GALRIREX;
-using Microsoft.ConfigurationManagement.DesiredConfigurationManagement;
+using IXVEVO.Server.MIK.UI.Templates;
+using IXVEVO.Server.MIK.UI.Templates.Interfaces;
 using Microsoft.ConfigurationManagement.ManagementProvider;
 using Microsoft.ConfigurationManagement.ManagementProvider.WqlQueryEngine;
 using Newtonsoft.Json.Linq;
@@ -17,10 +17,11 @@ using Xunit;
 namespace Security.Tests.Wizards
 {
     /// <summary>
-    /// The Image Assistant wizard's jobs below its WPF pages: GALRIREXInformationManager saves,
-    /// reads back and edits the driver-update task sequence named after the chosen baseline, the
-    /// deployment page's handler deploys it to a collection, and the Existing Task Sequences page
-    /// lists, refreshes and deletes the sequences through GALRIREXComplianceReport.
+    /// The Image Assistant wizard's jobs below its WPF pages, as WizardTemplate2 runs them: the
+    /// manager HPImageAssistant builds (TSCommonInformationManager) saves, reads back and edits the
+    /// driver-update task sequence named in the task-sequence window, the deployment page's handler
+    /// deploys it to a collection, and the Existing Task Sequences page lists, refreshes and
+    /// deletes the sequences through GALRIREXComplianceReport.
     /// </summary>
     public class ImageAssistantTests
     {
@@ -42,7 +43,7 @@ namespace Security.Tests.Wizards
                 ["UserAccount"] = userAccount,
                 ["UserPassword"] = password,
             };
-            return new Dictionary<FeatureType, Dictionary<string, object>> { [FeatureType.HPIAOS] = settings };
+            return new Dictionary<FeatureType, Dictionary<string, object>> { [FeatureType.HPImageAssistant] = settings };
         }
 
         private static List<IResultObject> Steps(IResultObject package)
@@ -81,13 +82,16 @@ namespace Security.Tests.Wizards
         [Fact]
         public void ImageAssistantJobIsSavedRetrievedModifiedAndDeployed()
         {
+            // The console's custom data names the wizard; a new sequence is named in the create window.
+            FeatureType featureType = SCCMCustomDataHelper.GetFeatureType("IXVEVO Image Assistant,Create");
+            Assert.Equal(FeatureType.HPImageAssistant, featureType);
+            Assert.Equal("IXVEVO Image Assistant", MIKPlugin.GetPluginName(featureType));
             WqlConnectionManager connection = SdkServer.Connect();
             string collectionId = SdkServer.AddCollection(connection, "Finance");
             MIKCore core = SdkServer.Core(connection);
-            core.CreateEmptyBaseline("Driver updates", out BaselineConfigurationItem baseline);
             var map = Settings(@"LAB\admin", "Pa55");
 
-            Assert.True(new GALRIREXInformationManager(map).SavePolicy(core, baseline, map, out List<string> failed, false));
+            Assert.True(new TSCommonInformationManager(map).SavePolicy(core, "Driver updates", map, out List<string> failed, false));
             Assert.Empty(failed);
             IResultObject package = core.GetTSPackageObject("Driver updates");
             Assert.Equal("IXVEVO Image Assistant", package["Category"].StringValue);
@@ -97,10 +101,10 @@ namespace Security.Tests.Wizards
             Assert.EndsWith(@"HPImageAssistant.exe /Operation:Analyze /Category:All /Selection:All /Action:Install /ResultFilePath:C:\SWSetup\GALRIREX_Analysis\GALRIREX_ComplianceReport /SoftpaqDownloadFolder:C:\SWSetup\GALRIREXSoftpaqs /Silent /ReportFolder:C:\SWSetup\GALRIREX_Analysis\GALRIREX_Recommendation", steps[1]["CommandLine"].StringValue);
             Assert.All(steps, s => Assert.Equal(@"LAB\admin", s["UserName"].StringValue));
 
-            // Editing: the wizard reads the sequence back into a new manager, then saves it as an edit.
-            var edited = new GALRIREXInformationManager(Settings("", ""));
-            Assert.True(edited.RetrievePolicy(core, baseline, out failed));
-            Dictionary<string, object> settings = edited[FeatureType.HPIAOS];
+            // Editing: the sequence chosen in the select window is read into a new manager, then saved by name as an edit.
+            var edited = new TSCommonInformationManager(Settings("", ""));
+            Assert.True(edited.RetrievePolicy(core, package, out failed));
+            Dictionary<string, object> settings = edited[FeatureType.HPImageAssistant];
             Assert.Equal(@"LAB\admin", settings["UserAccount"]);
             Assert.Equal("", settings["UserPassword"]);
             var automated = (AutomatedDriverManagementSetting)settings["DriverManagementJson"];
@@ -108,7 +112,7 @@ namespace Security.Tests.Wizards
             automated.Compliance.Measure = "Disabled";
             settings["UserAccount"] = @"LAB\operator";
             settings["UserPassword"] = "Pa66";
-            Assert.True(edited.SavePolicy(core, baseline, new Dictionary<FeatureType, Dictionary<string, object>> { [FeatureType.HPIAOS] = settings }, out failed, true));
+            Assert.True(edited.SavePolicy(core, "Driver updates", new Dictionary<FeatureType, Dictionary<string, object>> { [FeatureType.HPImageAssistant] = settings }, out failed, true));
             package = core.GetTSPackageObject("Driver updates");
             steps = Steps(package);
             Assert.Contains("/Category:Drivers,Firmware /Selection:All /Action:Install /Debug /SoftpaqDownloadFolder", steps[1]["CommandLine"].StringValue);
@@ -121,18 +125,6 @@ namespace Security.Tests.Wizards
         }
 
         [Fact]
-        public void ABaselineWithoutSequenceIsNotReadAndTheSettingsStay()
-        {
-            MIKCore core = SdkServer.Core(SdkServer.Connect());
-            core.CreateEmptyBaseline("No sequence", out BaselineConfigurationItem other);
-
-            var manager = new GALRIREXInformationManager(Settings("", ""));
-            Assert.False(manager.RetrievePolicy(core, other, out List<string> failed));
-            Assert.Equal(new[] { "No sequence" }, failed);
-            Assert.Equal("", manager[FeatureType.HPIAOS]["UserAccount"]);
-        }
-
-        [Fact]
         public void ComplianceViewListsRefreshesAndDeletesImageAssistantSequences()
         {
             WqlConnectionManager connection = SdkServer.Connect();
@@ -140,9 +132,8 @@ namespace Security.Tests.Wizards
             AddDevice(connection, "Finance", 16777220, "PC-0042");
             AddDevice(connection, "Finance", 16777221, "PC-0043");
             MIKCore core = SdkServer.Core(connection);
-            core.CreateEmptyBaseline("Driver updates", out BaselineConfigurationItem baseline);
             var map = Settings(@"LAB\admin", "Pa55");
-            new GALRIREXInformationManager(map).SavePolicy(core, baseline, map, out List<string> failed, false);
+            new TSCommonInformationManager(map).SavePolicy(core, "Driver updates", map, out List<string> failed, false);
             string packageId = core.GetTSPackageID("Driver updates");
             PluginHelper.GALRIREXDeployHandler(core, "Driver updates", "dp1.example.net", "Finance");
             // Another task sequence on the site, deployed too, is not the Image Assistant's.
