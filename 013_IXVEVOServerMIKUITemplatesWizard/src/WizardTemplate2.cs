@@ -408,8 +408,9 @@ namespace IXVEVO.Server.MIK.UI.Templates.WizardTemplate
                 //Initialise SCCM to SDK Connection
                 InitialiseCMConnection();
 
-                //Policy creation in progress
-                if (!InitialisePolicyCreation())
+                //Policy creation in progress. The image assistant (the task sequence plugin) picks
+                //no baseline; the others pick it before their plugin reads the selected baseline.
+                if (featureType != FeatureType.GALRIREX && !InitialisePolicyCreation())
                 {
                     throw new PolicyNotInitializedException("Policy creation failed.");
                 }
@@ -421,7 +422,15 @@ namespace IXVEVO.Server.MIK.UI.Templates.WizardTemplate
                     throw new PolicyNotInitializedException(string.Format("Unable to create {0} user interface", featureType.ToString()));
                 }
 
-                if (editPolicy)
+                if (pluginUI.IsTaskSequencePolicy)
+                {
+                    taskSequence = pluginUI.PluginDataManager.LoadPlugin(editPolicy);
+                    if (string.IsNullOrEmpty(taskSequence))
+                    {
+                        throw new PolicyNotInitializedException("No Task Sequence Selected");
+                    }
+                }
+                else if (editPolicy)
                 {
                     LoadPolicy();
                 }
