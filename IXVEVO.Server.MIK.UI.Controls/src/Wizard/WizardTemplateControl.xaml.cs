@@ -164,8 +164,16 @@ namespace WPFUserControls
             }
         }
 
+        /// <summary>
+        /// The plugins copy their pages into their dictionaries when SummaryPageData is read, so it
+        /// is read before the save takes the dictionaries.
+        /// </summary>
         private void saveButton_Click(object sender, RoutedEventArgs e)
         {
+            if (PolicyUI != null)
+            {
+                _ = ((dynamic)PolicyUI).SummaryPageData;
+            }
             SavePolicy?.Invoke();
         }
 
