@@ -16,16 +16,18 @@ namespace IXVEVO.Server.MIK.SDKCore
         SURE_VIEW_PLUGIN_LOG
     }
 
+    /// <summary>Written as the client component's Flags: 1 is enabled, 0 disabled.</summary>
     public enum HardwareInventoryStatus
     {
-        ENABLE,
-        DISABLE
+        ENABLE = 1,
+        DISABLE = 0
     }
 
+    /// <summary>Written as the client component's Flags: 1 is enabled, 0 disabled.</summary>
     public enum ComplianceSettingStatus
     {
-        ENABLE,
-        DISABLE
+        ENABLE = 1,
+        DISABLE = 0
     }
 
     /// <summary>What an inventory import brings in: the data class and its reporting class.</summary>

@@ -256,15 +256,20 @@ namespace Security.Tests.Sdk
             using (Lab(out WqlConnectionManager connection, out MIKCore core, out BaselineConfigurationItem baseline))
             {
                 string collectionId = SdkServer.AddCollection(connection, "Lab machines");
+                // Both agents switched off on the site first: Flags 0. The policy's audit log turns
+                // the inventory agent on, the deployment the compliance agent.
+                const string agents = "SELECT * FROM SMS_SCI_ClientComp WHERE ItemName = 'Configuration Management Agent' OR ItemName = 'Hardware Inventory Agent'";
+                Assert.Equal(ReturnType.SUCCESS, new MIKCI(core.mikSCCM).EnableDisableDCMClientAgent("ABC", ComplianceSettingStatus.DISABLE));
+                Assert.Equal(ReturnType.SUCCESS, MIKHardwareInventory.CreateInventory(HardwareInventoryFeatureType.SS_AUDIT_LOG, core.mikSCCM).EnableOrDisableHardwareInventoryClientAgent(connection, "ABC", HardwareInventoryStatus.DISABLE));
+                Assert.All(Query(connection, agents), agent => Assert.Equal("0", agent["Flags"].StringValue));
                 core.CreatePolicy(FeatureType.SURE_START_POLICY, baseline, Input(FeatureType.SURE_START_POLICY, "Enable"));
 
                 Assert.Equal(MIKResult.INVALID_COLLECTION_POOL, core.DeployPolicy(baseline, null));
                 MIKResult result = core.DeployPolicy(baseline, collectionId);
 
                 IResultObject compliance = Query(connection, "SELECT * FROM SMS_SCI_ClientComp WHERE ClientComponentName = 'Configuration Management Agent' AND FileType = 1").Single();
-                Assert.Equal("0", compliance["Flags"].StringValue);
                 Assert.Equal(600, compliance.EmbeddedProperties["ScriptExecutionTimeout"]["Value"].IntegerValue);
-                Assert.All(Query(connection, "SELECT * FROM SMS_SCI_ClientComp WHERE ItemName = 'Hardware Inventory Agent'"), agent => Assert.Equal("0", agent["Flags"].StringValue));
+                Assert.All(Query(connection, agents), agent => Assert.Equal("1", agent["Flags"].StringValue));
                 var settingsIds = Query(connection, "SELECT * FROM SMS_ClientSettingsAssignment WHERE CollectionID = '" + collectionId + "'").Select(a => a["ClientSettingsID"].IntegerValue);
                 var deployedSettings = Query(connection, "SELECT * FROM SMS_ClientSettings").Where(s => settingsIds.Contains(s["SettingsID"].IntegerValue)).Select(s => s["Name"].StringValue);
                 Assert.Equal(new[] { "IXVEVO Sure Start Audit Log", "MIK CI Deployment" }, deployedSettings.OrderBy(n => n));
