@@ -14,8 +14,9 @@ namespace IXVEVO.Server.MIK.SDKCore
         NO_ERROR = SUCCESS,
         MIKARG_NO_ERROR = SUCCESS,
         MIK_PASS = SUCCESS,
+        // 015's name for CheckForP21Keys finding both keys.
+        ERROR_OPERATION_FAIL = SUCCESS,
         FAILED,
-        ERROR_OPERATION_FAIL = FAILED,
         MIKARG_ERROR = FAILED,
         FAILED_TO_CONNECT_WITH_SCCM_SERVER,
         FAILED_TO_CREATE_POLICY,

@@ -21,9 +21,13 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.BiosPasswordPlugin
             this.mikCore = mikCore;
         }
 
+        /// <summary>
+        /// Shows that the site's certificates are stored; the certificate fields stay for the
+        /// first provisioning and for replacing them.
+        /// </summary>
         public Visibility DisplayCertInfo
         {
-            set { certInfoPanel.Visibility = value; }
+            set { certInfo.Visibility = value; }
         }
 
         /// <summary>
