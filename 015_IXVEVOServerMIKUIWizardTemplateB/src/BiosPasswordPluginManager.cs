@@ -19,6 +19,24 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.BiosPasswordPlugin
         {
         }
 
+        /// <summary>
+        /// The Sure Admin page reads its settings from the password policy as the strings it
+        /// stored; the SDK gives them back as BCUData.
+        /// </summary>
+        public override bool RetrievePolicy(MIKCore mikCore, dynamic baselineConfigurationItem, out List<string> failedPolicies)
+        {
+            bool retrieved = base.RetrievePolicy(mikCore, (object)baselineConfigurationItem, out failedPolicies);
+            Dictionary<string, object> biosPassword = this[FeatureType.Bios_Password_Manager];
+            foreach (string key in new[] { "DoEnableBEAM", "ExportType", "KeyName", "ExportPath" })
+            {
+                if (biosPassword.TryGetValue(key, out object value) && value is BCUData data)
+                {
+                    biosPassword[key] = data.propertyValue;
+                }
+            }
+            return retrieved;
+        }
+
         public override PolicySaveHandler SavePolicy
         {
             get { return SaveBiosPasswordPolicy; }

@@ -74,11 +74,13 @@ namespace Security.Tests.Start
                 Assert.True(reader.RetrievePolicy(core, baseline, out failed));
                 Assert.Equal("Enable", reader[FeatureType.Enhanced_BIOS_Auth_Mode]["DoEnableBEAM"]);
                 Assert.Equal("bW9kdWx1cw==", reader[FeatureType.Enhanced_BIOS_Auth_Mode]["LocalAccessKey"]);
-                Assert.Equal("LabKey", ((BCUData)reader[FeatureType.Bios_Password_Manager]["KeyName"]).propertyValue);
+                // The Sure Admin page reads its settings from the password policy as strings.
+                Assert.Equal("Enable", reader[FeatureType.Bios_Password_Manager]["DoEnableBEAM"]);
+                Assert.Equal("LabKey", reader[FeatureType.Bios_Password_Manager]["KeyName"]);
 
                 Assert.True(Manager().SavePolicy(core, baseline, Pages("NewKey"), out failed, true));
                 reader.RetrievePolicy(core, baseline, out failed);
-                Assert.Equal("NewKey", ((BCUData)reader[FeatureType.Bios_Password_Manager]["KeyName"]).propertyValue);
+                Assert.Equal("NewKey", reader[FeatureType.Bios_Password_Manager]["KeyName"]);
             }
             finally
             {
