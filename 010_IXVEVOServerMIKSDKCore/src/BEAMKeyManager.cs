@@ -26,11 +26,12 @@ namespace IXVEVO.Server.MIK.SDKCore
 
         /// <summary>
         /// Later calls for the same site server return the existing instance; a call for another
-        /// site server replaces it, so each site signs with its own keys and counters.
+        /// site server replaces it, so each site signs with its own keys and counters. A kept
+        /// instance whose connection was closed (its core was collected) is replaced as well.
         /// </summary>
         public static BEAMKeyManager Instance(MIKSCCM mikSCCM)
         {
-            if (instance == null || instance.m_MIKSCCM.GetSiteServerName() != mikSCCM.GetSiteServerName())
+            if (instance == null || !instance.m_MIKSCCM.m_bIsConnected || instance.m_MIKSCCM.GetSiteServerName() != mikSCCM.GetSiteServerName())
             {
                 instance = new BEAMKeyManager(mikSCCM);
             }

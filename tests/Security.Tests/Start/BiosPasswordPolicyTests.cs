@@ -23,7 +23,7 @@ namespace Security.Tests.Start
         }
 
         /// <summary>The dictionaries the pages fill: a new password set on devices without one, Sure Admin on.</summary>
-        private static Dictionary<FeatureType, Dictionary<string, object>> Pages(string keyName)
+        internal static Dictionary<FeatureType, Dictionary<string, object>> Pages(string keyName)
         {
             return new Dictionary<FeatureType, Dictionary<string, object>>
             {
@@ -45,7 +45,7 @@ namespace Security.Tests.Start
             };
         }
 
-        private static BiosPasswordPluginManager Manager()
+        internal static BiosPasswordPluginManager Manager()
         {
             return new BiosPasswordPluginManager(new Dictionary<FeatureType, Dictionary<string, object>>
             {

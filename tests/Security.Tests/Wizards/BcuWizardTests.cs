@@ -10,6 +10,7 @@ using IXVEVO.Server.MIK.SDKCore;
 using IXVEVO.Server.MIK.UIWizardTemplate.BCU;
 using Microsoft.ConfigurationManagement.DesiredConfigurationManagement;
 using Security.Tests.Sdk;
+using Security.Tests.Start;
 using Xunit;
 
 namespace Security.Tests.Wizards
@@ -57,10 +58,15 @@ namespace Security.Tests.Wizards
                 MIKCore core = SdkServer.Core(connection);
                 PolicyJobTests.StoreSigningKeys(core);
                 core.CreateEmptyBaseline("Lab", out BaselineConfigurationItem baseline);
-                core.CreatePolicy(FeatureType.BiosPassword, baseline, new Dictionary<string, object> { { "CurrentPassword", new BCUData(true, PropertyAccessMode.RD_WR, "Firm1") } });
-                BaselineHelper.SelectedBaselineConfigurationItem = baseline;
                 try
                 {
+                    // The nested BIOS Password wizard saves the baseline's password with a core of its own;
+                    // closing resets the key manager, and collecting that core closes its connection (~MIKCore).
+                    MIKCore nested = SdkServer.Core(connection);
+                    Assert.True(BiosPasswordPolicyTests.Manager().SavePolicy(nested, baseline, BiosPasswordPolicyTests.Pages("LabKey"), out _, false));
+                    nested.ResetBeamManager();
+                    nested.mikSCCM.CloseConnection();
+
                     // BIOSConfigurationUI: the manager holds the wizard's dictionary; the page's choices go into it.
                     var manager = new BCUInformationManager(FeatureType.BIOS);
                     manager.SetDictionary(new Dictionary<string, object>(), FeatureType.BIOS);
@@ -69,7 +75,7 @@ namespace Security.Tests.Wizards
                     Save(manager, core, baseline, false);
 
                     string virtualization = Remediation(core, baseline, "VirtualizationTechnology");
-                    Assert.Contains("<put name='VirtualizationTechnology' password='Firm1'>Enable</put>", virtualization);
+                    Assert.Contains("<put name='VirtualizationTechnology' password='UFNXRA4A'>Enable</put>", virtualization);
                     // One signature per BIOS setting behind the alias and BIOS value the alias value stands for.
                     foreach (string biosName in new[] { "Virtualization Technology (VTx)", "Virtualization Technology (VT)" })
                     {
