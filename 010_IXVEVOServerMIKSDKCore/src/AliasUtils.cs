@@ -7,8 +7,9 @@ namespace IXVEVO.Server.MIK.SDKCore
     {
         /// <summary>
         /// The BIOS values an alias setting's value stands for, as the embedded alias file lists
-        /// them for each BIOS setting behind the alias (e.g. "Enable" and "Enabled"). A value the
-        /// file lists no BIOS values for stands for itself.
+        /// them for each BIOS setting behind the alias (e.g. "Enable" and "Enabled"). The value is
+        /// the alias value's name or its label (the BIOS settings view keeps the label). A value
+        /// the file lists no BIOS values for stands for itself.
         /// </summary>
         public static List<string> GetActualSettingValueList(string aliasName, string aliasValue)
         {
@@ -19,7 +20,7 @@ namespace IXVEVO.Server.MIK.SDKCore
             {
                 foreach (AliasSetting.SettingDefinition settingDefinition in aliasSetting.Settings)
                 {
-                    SettingValue settingValue = settingDefinition.Values.Find(value => value.Name == aliasValue);
+                    SettingValue settingValue = settingDefinition.Values.Find(value => value.Name == aliasValue || value.Label == aliasValue);
                     if (settingValue == null)
                     {
                         continue;

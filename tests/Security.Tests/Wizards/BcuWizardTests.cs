@@ -67,15 +67,15 @@ namespace Security.Tests.Wizards
                     nested.ResetBeamManager();
                     nested.mikSCCM.CloseConnection();
 
-                    // BIOSConfigurationUI: the manager holds the wizard's dictionary; the page's choices go into it.
+                    // BIOSConfigurationUI: the manager holds the wizard's dictionary; the page's choices (a listed value's label) go into it.
                     var manager = new BCUInformationManager(FeatureType.BIOS);
                     manager.SetDictionary(new Dictionary<string, object>(), FeatureType.BIOS);
-                    manager[FeatureType.BIOS]["VirtualizationTechnology"] = Chosen("VirtualizationTechnology", "Enable");
+                    manager[FeatureType.BIOS]["VirtualizationTechnology"] = Chosen("VirtualizationTechnology", "Enabled");
                     manager[FeatureType.BIOS]["AssetTrackingNumber"] = Chosen("AssetTrackingNumber", "ASSET-0042");
                     Save(manager, core, baseline, false);
 
                     string virtualization = Remediation(core, baseline, "VirtualizationTechnology");
-                    Assert.Contains("<put name='VirtualizationTechnology' password='UFNXRA4A'>Enable</put>", virtualization);
+                    Assert.Contains("<put name='VirtualizationTechnology' password='UFNXRA4A'>Enabled</put>", virtualization);
                     // One signature per BIOS setting behind the alias and BIOS value the alias value stands for.
                     foreach (string biosName in new[] { "Virtualization Technology (VTx)", "Virtualization Technology (VT)" })
                     {
@@ -90,7 +90,7 @@ namespace Security.Tests.Wizards
                     Assert.True(reader.RetrievePolicy(core, baseline, out _));
                     Dictionary<string, object> stored = reader[FeatureType.BIOS];
                     Assert.Equal("ASSET-0043", ((BCUData)stored["AssetTrackingNumber"]).propertyValue);
-                    Assert.Equal("Enable", ((BCUData)stored["VirtualizationTechnology"]).propertyValue);
+                    Assert.Equal("Enabled", ((BCUData)stored["VirtualizationTechnology"]).propertyValue);
                     Assert.Contains(">ASSET-0043</put>", Remediation(core, baseline, "AssetTrackingNumber"));
                 }
                 finally
