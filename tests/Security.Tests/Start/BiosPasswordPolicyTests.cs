@@ -23,7 +23,7 @@ namespace Security.Tests.Start
         }
 
         /// <summary>The dictionaries the pages fill: a new password set on devices without one, Sure Admin on.</summary>
-        private static Dictionary<FeatureType, Dictionary<string, object>> Pages(string keyName)
+        internal static Dictionary<FeatureType, Dictionary<string, object>> Pages(string keyName)
         {
             return new Dictionary<FeatureType, Dictionary<string, object>>
             {
@@ -45,7 +45,7 @@ namespace Security.Tests.Start
             };
         }
 
-        private static BiosPasswordPluginManager Manager()
+        internal static BiosPasswordPluginManager Manager()
         {
             return new BiosPasswordPluginManager(new Dictionary<FeatureType, Dictionary<string, object>>
             {
@@ -74,11 +74,13 @@ namespace Security.Tests.Start
                 Assert.True(reader.RetrievePolicy(core, baseline, out failed));
                 Assert.Equal("Enable", reader[FeatureType.Enhanced_BIOS_Auth_Mode]["DoEnableBEAM"]);
                 Assert.Equal("bW9kdWx1cw==", reader[FeatureType.Enhanced_BIOS_Auth_Mode]["LocalAccessKey"]);
-                Assert.Equal("LabKey", ((BCUData)reader[FeatureType.Bios_Password_Manager]["KeyName"]).propertyValue);
+                // The Sure Admin page reads its settings from the password policy as strings.
+                Assert.Equal("Enable", reader[FeatureType.Bios_Password_Manager]["DoEnableBEAM"]);
+                Assert.Equal("LabKey", reader[FeatureType.Bios_Password_Manager]["KeyName"]);
 
                 Assert.True(Manager().SavePolicy(core, baseline, Pages("NewKey"), out failed, true));
                 reader.RetrievePolicy(core, baseline, out failed);
-                Assert.Equal("NewKey", ((BCUData)reader[FeatureType.Bios_Password_Manager]["KeyName"]).propertyValue);
+                Assert.Equal("NewKey", reader[FeatureType.Bios_Password_Manager]["KeyName"]);
             }
             finally
             {
