@@ -14,6 +14,7 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.BiosPasswordPlugin
     public partial class ProvisioningPage : UserControl, ITabbedPluginPage
     {
         private readonly MIKCore mikCore;
+        private bool submitted;
 
         public ProvisioningPage(MIKCore mikCore, bool isEditPolicy)
         {
@@ -31,9 +32,12 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.BiosPasswordPlugin
         }
 
         /// <summary>
-        /// True once both certificates were stored from this page.
+        /// True once the certificates are stored: from this page now, or before (shown by DisplayCertInfo).
         /// </summary>
-        public bool IsCertificateSubmitted { get; private set; }
+        public bool IsCertificateSubmitted
+        {
+            get { return submitted || certInfo.Visibility == Visibility.Visible; }
+        }
 
         /// <summary>
         /// The selected command's label; empty when none is selected.
@@ -76,8 +80,8 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.BiosPasswordPlugin
             {
                 result = mikCore.StoreP21Certificate(P21Certificate.KEY_ENFORCEMENT, tbKeyEndorCert.Text, certPassBox.SecurePassword);
             }
-            IsCertificateSubmitted = result == MIKResult.SUCCESS;
-            StatusLbl.Text = IsCertificateSubmitted ? "The certificates have been stored on the site." : "The certificates could not be stored: " + result;
+            submitted = result == MIKResult.SUCCESS;
+            StatusLbl.Text = submitted ? "The certificates have been stored on the site." : "The certificates could not be stored: " + result;
             LogService.GetInstance().Info(StatusLbl.Text);
         }
 
