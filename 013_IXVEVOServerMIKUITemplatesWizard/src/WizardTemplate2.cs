@@ -429,6 +429,8 @@ namespace IXVEVO.Server.MIK.UI.Templates.WizardTemplate
                     {
                         throw new PolicyNotInitializedException("No Task Sequence Selected");
                     }
+                    //Set form title
+                    this.Text = SDKCore.MIKPlugin.GetPolicyName(featureType, taskSequence);
                 }
                 else if (editPolicy)
                 {
