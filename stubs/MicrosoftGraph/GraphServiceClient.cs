@@ -56,9 +56,6 @@ namespace Microsoft.Graph
 
     public class User : DirectoryObject
     {
-        public string DisplayName { get; set; }
-        public string Mail { get; set; }
-        public string UserPrincipalName { get; set; }
     }
 
     public class Group : DirectoryObject
