@@ -1,6 +1,5 @@
 using IXVEVO.Server.MIK.Report.Properties;
 using IXVEVO.Server.MIK.Logger;
-using IXVEVO.Server.MIK.Report.dialog;
 using IXVEVO.Server.MIK.UI.Controls;
 using System;
 using System.Collections.Generic;

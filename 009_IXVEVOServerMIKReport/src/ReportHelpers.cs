@@ -152,12 +152,3 @@ namespace IXVEVO.Server.MIK.Report
         }
     }
 }
-
-// The report shell's dialogs are not in the tree; BulletinReportPage imports their namespace.
-// A namespace exists for the compiler only when it holds a type, so it holds this marker.
-namespace IXVEVO.Server.MIK.Report.dialog
-{
-    internal static class NamespaceMarker
-    {
-    }
-}

@@ -27,13 +27,15 @@ namespace IXVEVO.Server.MIK.SDKCore
         /// <summary>
         /// Later calls for the same site server return the existing instance; a call for another
         /// site server replaces it, so each site signs with its own keys and counters. A kept
-        /// instance whose connection was closed (its core was collected) is replaced as well.
+        /// instance whose connection was closed (its core was collected) is replaced as well. A
+        /// replacement is reset, so its first signing call loads its own keys and counters.
         /// </summary>
         public static BEAMKeyManager Instance(MIKSCCM mikSCCM)
         {
             if (instance == null || !instance.m_MIKSCCM.m_bIsConnected || instance.m_MIKSCCM.GetSiteServerName() != mikSCCM.GetSiteServerName())
             {
                 instance = new BEAMKeyManager(mikSCCM);
+                Reset();
             }
 
             return instance;
@@ -58,7 +60,7 @@ namespace IXVEVO.Server.MIK.SDKCore
 
         private void Init()
         {
-            if (!isInit || replayCounterMgr == null)
+            if (!isInit)
             {
                 SignatureConfign signatureConfign = RetrieveSignatureConfign();
                 
@@ -140,9 +142,9 @@ namespace IXVEVO.Server.MIK.SDKCore
 
         public void SaveCounters()
         {
-            // Counters are saved only after Init has run on this instance; before that there is
-            // nothing loaded to save.
-            if(isInit && replayCounterMgr != null) replayCounterMgr.SaveCounters();
+            // Counters are saved only after Init has run; before that there is nothing loaded to
+            // save.
+            if(isInit) replayCounterMgr.SaveCounters();
         }
     }
 }

@@ -122,7 +122,7 @@ namespace IXVEVO.Server.MIK.SDKCore
                     else
                     {
                         // Retrigger Hardware Inventory so that the Software String has been updated
-                        RetriggerHardwareInventoryDeployment(configurationBaseline is string ? GetSpecificConfigurationBaseline(configurationBaseline) : configurationBaseline);
+                        RetriggerHardwareInventoryDeployment(configurationBaseline);
 
                         log.Info(string.Format("Successfully stored the Configuration Item \"{0}\" and linked it to Configuration Baseline \"{1}\"", sPluginName, baselineName));
                     }

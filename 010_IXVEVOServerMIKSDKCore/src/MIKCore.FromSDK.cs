@@ -54,54 +54,6 @@ namespace IXVEVO.Server.MIK.SDKCore
         }
 
         /// <summary>
-        /// this api is used for recipe policy creation . This function creates configuration items and configuration baseline for the recipe
-        /// </summary>
-        /// <param name="ConfigurationBaseline">properties of the baseline</param>
-        /// <param name="recipeName">name of the recipe</param>
-        /// <param name="DiscoveryScriptPath">path to discovery script</param>
-        /// <param name="RemediationScriptPath">path to remediation script</param>
-        /// <param name="ProviderInfo">a dictionary of provider info </param>
-        /// <param name="pluginPropertiesDictionarys">dictionary containing the plugin info</param>
-        /// <returns>MIKResult</returns>
-        public MIKResult CreateRecipePolicy(ConfigurationBaselineProperties ConfigurationBaseline, string recipeName, string DiscoveryScriptPath, string RemediationScriptPath, Dictionary<string, string> ProviderInfo, Dictionary<string, object> pluginPropertiesDictionarys)
-        {
-            try
-            {
-                string configurationBaselineName = ConfigurationBaseline.Name;
-                string psBiosStr = "";
-                // The "withPassword" key must be present, or the indexer throws
-                // KeyNotFoundException. That exception is caught below and reported as
-                // FAILED_TO_CREATE_POLICY. A null or empty value skips encoding and leaves the
-                // entry as it is.
-                if (!string.IsNullOrEmpty((string)pluginPropertiesDictionarys["withPassword"]))
-                {
-                    string strWithPassword = (string)pluginPropertiesDictionarys["withPassword"];
-                    CreateBiosPassword(strWithPassword, ref psBiosStr);
-                    // The caller's dictionary is changed in place, so after this call it holds the
-                    // encoded string rather than the plain password.
-                    pluginPropertiesDictionarys["withPassword"] = psBiosStr;
-                }
-
-                // The password must be encoded before the plugin is built, because the plugin
-                // receives this dictionary.
-                recipePlugin = new IXVEVO.Server.MIK.SDK.Plugins.RecipePlugin(this.mikSCCM, configurationBaselineName, recipeName, DiscoveryScriptPath, RemediationScriptPath, ProviderInfo, pluginPropertiesDictionarys);
-
-                // The item name is set from the same baseline and recipe names that
-                // GetSpecificConfigurationBaselines compares against.
-                recipePlugin.SetConfigurationItemName(configurationBaselineName, recipeName);
-                recipePlugin.SetRecipeType(recipeName);
-
-                return CreateRecipePolicyInternalCall(ConfigurationBaseline, recipePlugin);
-            }
-            catch (Exception e)
-            {
-                log.Error(e.Message);
-
-                return MIKResult.FAILED_TO_CREATE_POLICY;
-            }
-        }
-
-        /// <summary>
         /// Creates MSI application
         /// </summary>
         /// <param name="sAppTitle">Application Title</param>

@@ -1,12 +1,13 @@
 using System.IO;
+using IXVEVO.Server.MIK.SDKCore;
 using Microsoft.ConfigurationManagement.ManagementProvider;
 
 namespace IXVEVO.Server.MIK.SDK
 {
     /// <summary>
     /// Install Application step (SMS_TaskSequence_InstallApplicationAction). Create*Application
-    /// puts the installer's folder on the server as a package with a program named after the step
-    /// that runs the installer silently, by DeployementType (an InstalltionType value).
+    /// creates, through MIKCore, the application named after the step with a deployment type that
+    /// runs the installer silently, by DeployementType (an InstalltionType value).
     /// </summary>
     public class InstallApplication : TaskSequenceAction
     {
@@ -23,29 +24,17 @@ namespace IXVEVO.Server.MIK.SDK
 
         public bool CreateMsiApplication()
         {
-            return CreateApplication(string.Format("msiexec /i \"{0}\" /q", Path.GetFileName(installerPath)));
+            return MIKCore.GetInstance(connection).CreateMsiApplicationandDeploymentType(name, description, installerPath) == 0;
         }
 
         public bool CreateScriptApplication()
         {
-            return CreateApplication("powershell.exe -ExecutionPolicy Bypass -file \"" + installerPath + "\"");
+            return MIKCore.GetInstance(connection).CreateApplicationAndDeploymentType(name, description, installerPath) == 0;
         }
 
         public bool CreateExeApplication()
         {
-            return CreateApplication("\"" + Path.GetFileName(installerPath) + "\" /S");
-        }
-
-        private bool CreateApplication(string installCommandLine)
-        {
-            MIKAppManagement app = new MIKAppManagement(connection);
-            IResultObject package = app.CreatePackage(name, description, Path.GetDirectoryName(installerPath));
-            if (package == null)
-            {
-                log.Error("Unable to create the application " + name);
-                return false;
-            }
-            return app.CreateProgram(package["PackageID"].StringValue, name, description, installCommandLine) != null;
+            return MIKCore.GetInstance(connection).CreateExeAndDeploymentType(name, description, installerPath, Path.GetDirectoryName(installerPath)) == 0;
         }
 
         public IResultObject GetInstalledApplication()

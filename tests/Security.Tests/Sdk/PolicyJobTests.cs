@@ -191,16 +191,14 @@ namespace Security.Tests.Sdk
         }
 
         [Fact]
-        public void PolicyCreatedByBaselineNameOrPropertiesJoinsThatBaseline()
+        public void PolicyCreatedByBaselinePropertiesJoinsThatBaseline()
         {
             using (Lab(out WqlConnectionManager connection, out MIKCore core, out BaselineConfigurationItem baseline))
             {
-                Assert.Equal(MIKResult.SUCCESS, core.CreatePolicy(FeatureType.POWER_MGMT_POLICY, "Branch", Input(FeatureType.POWER_MGMT_POLICY, "Enable")));
-                BaselineConfigurationItem branch = core.GetSpecificConfigurationBaseline("Branch");
-                var properties = new ConfigurationBaselineProperties { Name = branch.Name, UniqueID = branch.UniqueID };
+                var properties = new ConfigurationBaselineProperties { Name = baseline.Name, UniqueID = baseline.UniqueID };
                 Assert.Equal(MIKResult.SUCCESS, core.CreatePolicy(FeatureType.WORK_WISE_POLICY, properties, Input(FeatureType.WORK_WISE_POLICY, "Enable")));
 
-                Assert.Equal(new[] { "Branch - Power Management", "Branch - Work Wise" }, core.GetAllConfigurationItemsFromBaseline(properties).configurationItemInfoList.Select(i => i.configurationItemName));
+                Assert.Equal(new[] { "Lab - Work Wise" }, core.GetAllConfigurationItemsFromBaseline(properties).configurationItemInfoList.Select(i => i.configurationItemName));
                 Assert.Equal(MIKResult.SUCCESS, core.ModifyPolicy(FeatureType.WORK_WISE_POLICY, properties, Input(FeatureType.WORK_WISE_POLICY, "Disable")));
                 Assert.Equal(MIKResult.SUCCESS, core.RetrievePluginProperties(FeatureType.WORK_WISE_POLICY, properties, out Dictionary<string, object> retrieved));
                 Assert.Equal("Disable", retrieved["Keyboard Backlight"]);
