@@ -34,11 +34,6 @@ namespace IXVEVO.Server.MIK.Logger
             Write("ERROR", message + " " + exception, memberName, null, 0);
         }
 
-        public void Error(Exception exception, string memberName = "", string sourceFilePath = "", int sourceLineNumber = 0)
-        {
-            Write("ERROR", Convert.ToString(exception), memberName, sourceFilePath, sourceLineNumber);
-        }
-
         public void Info(object message, string memberName = "", string sourceFilePath = "", int sourceLineNumber = 0)
         {
             Write("INFO", Convert.ToString(message), memberName, sourceFilePath, sourceLineNumber);

@@ -45,8 +45,6 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.BiosPasswordPlugin
         private bool SaveBiosPasswordPolicy(MIKCore mikCore, object item, Dictionary<FeatureType, Dictionary<string, object>> dictionaryMap,
             out List<string> failedPolicies, bool editFlag)
         {
-            // Provisioning takes its password from the selected baseline.
-            BaselineHelper.SelectedBaselineConfigurationItem = item as BaselineConfigurationItem;
             bool saved = base.SavePolicy(mikCore, item, dictionaryMap, out failedPolicies, editFlag);
             mikCore.SaveCounters();
             LogService.GetInstance().Info(string.Format("BIOS password policies saved: {0}", saved));

@@ -100,7 +100,7 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.GALRIREX
                 if (!string.IsNullOrEmpty(mikCore.GetTSPackageID(baseline)))
                 {
                     result = SDKCore.MIKResult.TSAlreadyExists;
-                    ShowTaskSequenceExists(baseline);
+                    MessageBox.Show(String.Format("{0} already exists! Close Window and select a new baseline.", baseline));
                 }
                 else
                 {
@@ -122,15 +122,6 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.GALRIREX
             if (failedPolicies.Count == 0)
                 return true;
             return false;
-        }
-
-        /// <summary>
-        /// Tells the user that the baseline's task sequence exists. The prompt stands apart from
-        /// SavePolicyHandler, so the save itself needs no WPF where it runs.
-        /// </summary>
-        private static void ShowTaskSequenceExists(string baseline)
-        {
-            MessageBox.Show(String.Format("{0} already exists! Close Window and select a new baseline.", baseline));
         }
 
         /// <summary>

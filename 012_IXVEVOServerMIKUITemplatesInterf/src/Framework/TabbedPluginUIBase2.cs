@@ -14,7 +14,7 @@ namespace IXVEVO.Server.MIK.UI.Templates.Interfaces
     /// implements ITabbedPluginPage. A plugin builds both in its constructor and overrides what
     /// it shows.
     /// </summary>
-    public abstract class TabbedPluginUIBase2 : IPluginWizardUI, ITabbedPluginPage
+    public abstract class TabbedPluginUIBase2 : IPluginWizardUI
     {
         protected IPluginInformationManager pluginInfoManager;
         protected NavigationController2 navController;
@@ -123,16 +123,6 @@ namespace IXVEVO.Server.MIK.UI.Templates.Interfaces
         protected void FeatureDictionaryChanged(FeatureType featureType, Dictionary<string, object> featureDictionary)
         {
             PopulateUIFromPluginDictionary(pluginInfoManager);
-        }
-
-        void ITabbedPluginPage.PopulateUIFromPluginDictionary(IPluginInformationManager pluginInformationManager)
-        {
-            PopulateUIFromPluginDictionary(pluginInformationManager);
-        }
-
-        void ITabbedPluginPage.PopulatePluginDictionaryFromUI(IPluginInformationManager pluginInformationManager)
-        {
-            PopulatePluginDictionaryFromUI();
         }
     }
 }

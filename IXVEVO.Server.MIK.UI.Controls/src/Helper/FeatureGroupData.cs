@@ -1,7 +1,8 @@
 namespace WPFUserControls.Helper
 {
     /// <summary>
-    /// The texts of one feature group of a settings page: its label, its description and its value.
+    /// The texts of one feature group of a settings page that the page shows: its label and its
+    /// description.
     /// </summary>
     public class FeatureGroupData
     {
@@ -9,11 +10,9 @@ namespace WPFUserControls.Helper
         {
             Label = label;
             Description = description;
-            Value = value;
         }
 
         public string Label { get; }
         public string Description { get; }
-        public string Value { get; }
     }
 }

@@ -62,10 +62,11 @@ namespace Security.Tests.Start
             try
             {
                 core.CreateEmptyBaseline("Lab", out BaselineConfigurationItem baseline);
+                // The wizard's baseline step selects the baseline before the plugin saves.
+                BaselineHelper.SelectedBaselineConfigurationItem = baseline;
 
                 Assert.True(Manager().SavePolicy(core, baseline, Pages("LabKey"), out List<string> failed, false));
                 Assert.Empty(failed);
-                Assert.Same(baseline, BaselineHelper.SelectedBaselineConfigurationItem);
                 // Provisioning and Client Security read the plain password, the firmware settings the encoded one.
                 Assert.Equal("Secret1", BaselineHelper.GetBaselinePassword(baseline, FeatureType.P21_PROVISION_POLICY, core));
                 Assert.Equal("UFNXRA4A", BaselineHelper.GetBaselinePassword(baseline, FeatureType.BCU_POLICY, core));

@@ -58,6 +58,8 @@ namespace Security.Tests.Wizards
                 MIKCore core = SdkServer.Core(connection);
                 PolicyJobTests.StoreSigningKeys(core);
                 core.CreateEmptyBaseline("Lab", out BaselineConfigurationItem baseline);
+                // The wizard's baseline step selects the baseline before the plugins save.
+                BaselineHelper.SelectedBaselineConfigurationItem = baseline;
                 try
                 {
                     // The nested BIOS Password wizard saves the baseline's password with a core of its own;
