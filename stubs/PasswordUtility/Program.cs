@@ -25,11 +25,11 @@ namespace PasswordUtility
             return 0;
         }
 
-        /// <summary>The text after an option such as /p or /f, with the quotes the caller put around it removed.</summary>
+        /// <summary>The text after an option such as /p or /f, as is: the runtime already removed the quotes and escapes the caller put around it, so a quote in the password stays.</summary>
         private static string Option(string[] args, string name)
         {
             string arg = args.FirstOrDefault(a => a.StartsWith(name, StringComparison.OrdinalIgnoreCase));
-            return arg == null ? null : arg.Substring(name.Length).Trim('"');
+            return arg == null ? null : arg.Substring(name.Length);
         }
     }
 }
