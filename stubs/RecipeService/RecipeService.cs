@@ -23,10 +23,10 @@ namespace RecipeService
         /// <summary>Base address ending in "/", the value RECIPE_ENV takes.</summary>
         public string BaseUri { get; private set; }
 
-        /// <summary>Starts the service on a free port of 127.0.0.1, serving the given data folder.</summary>
-        public static RecipeService Start(string dataFolder = null)
+        /// <summary>Starts the service on a free port of 127.0.0.1, serving the data folder copied beside it (RecipeServiceData).</summary>
+        public static RecipeService Start()
         {
-            return new RecipeService(dataFolder ?? Path.Combine(Path.GetDirectoryName(new Uri(typeof(RecipeService).Assembly.CodeBase).LocalPath), "RecipeServiceData"));
+            return new RecipeService(Path.Combine(Path.GetDirectoryName(new Uri(typeof(RecipeService).Assembly.CodeBase).LocalPath), "RecipeServiceData"));
         }
 
         private RecipeService(string data)
@@ -112,9 +112,9 @@ namespace RecipeService
             listener.Close();
         }
 
-        public static void Main(string[] args)
+        public static void Main()
         {
-            using (RecipeService service = Start(args.Length > 0 ? args[0] : null))
+            using (RecipeService service = Start())
             {
                 Console.WriteLine("RECIPE_ENV=" + service.BaseUri);
                 Console.WriteLine("Press Enter to stop.");
