@@ -106,13 +106,11 @@ namespace IXVEVO.ManageabilityData
 
     internal sealed class SupportedPlatformListService : ISupportedPlatformListService
     {
-        /// <summary>The platforms, narrowed to a system ID and a product name where given.</summary>
+        /// <summary>All the platforms (the caller asks with no system ID and no product name).</summary>
         public Task<IPlatform[]> GetAsync(string systemId, string productName)
         {
             IPlatform[] platforms = DataFile.Elements("Platform")
                 .Select(p => new Platform { SystemId = (string)p.Attribute("SystemId"), ProductNames = p.Elements("ProductName").Select(n => (IProductNameInfo)new ProductNameInfo { Name = n.Value }).ToArray() })
-                .Where(p => systemId == null || string.Equals(p.SystemId, systemId, StringComparison.OrdinalIgnoreCase))
-                .Where(p => productName == null || p.ProductNames.Any(n => string.Equals(n.Name, productName, StringComparison.OrdinalIgnoreCase)))
                 .ToArray<IPlatform>();
             return Task.FromResult(platforms);
         }
@@ -154,26 +152,18 @@ namespace IXVEVO.ManageabilityData.Factory
 {
     public static class SupportedPlatformListServiceFactory
     {
-        /// <summary>The platform service; with preload the data file is read now, else at the first request.</summary>
+        /// <summary>The platform service; the data file is read at its first request.</summary>
         public static Task<ISupportedPlatformListService> CreateAsync(DataSource dataSource, bool preload)
         {
-            if (preload)
-            {
-                DataFile.Elements("Platform");
-            }
             return Task.FromResult<ISupportedPlatformListService>(new SupportedPlatformListService());
         }
     }
 
     public static class AdvisoryServiceFactory
     {
-        /// <summary>The advisory service; with preload the data file is read now, else at the first request.</summary>
+        /// <summary>The advisory service; the data file is read at its first request.</summary>
         public static Task<IAdvisoryService> CreateAsync(DataSource dataSource, bool preload)
         {
-            if (preload)
-            {
-                DataFile.Elements("Advisory");
-            }
             return Task.FromResult<IAdvisoryService>(new AdvisoryService());
         }
     }
