@@ -133,10 +133,7 @@ namespace Microsoft.Graph
             using (var request = new HttpRequestMessage(method, url) { Content = content })
             {
                 await client.AuthenticationProvider.AuthenticateRequestAsync(request);
-                string reason = request.Headers.Authorization == null
-                    ? "The request carries no access token"
-                    : "No account is signed in to this service, so the access token is not accepted";
-                throw new ServiceException(GraphErrorCode.AuthenticationFailure, $"{reason} ({method} {url}).");
+                throw new ServiceException(GraphErrorCode.AuthenticationFailure, $"No account is signed in to this service, so the access token is not accepted ({method} {url}).");
             }
         }
     }
