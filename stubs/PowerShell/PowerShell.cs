@@ -85,12 +85,11 @@ namespace System.Management.Automation
     /// <summary>An object in the pipeline, its properties adapted by name.</summary>
     public sealed class PSObject
     {
-        public PSObject(object obj)
+        public PSObject(CimInstance instance)
         {
-            CimInstance instance = obj as CimInstance;
             Properties = new PSMemberInfoCollection<PSPropertyInfo>(name =>
             {
-                CimProperty property = instance == null ? null : instance.CimInstanceProperties[name];
+                CimProperty property = instance.CimInstanceProperties[name];
                 return property == null ? null : new PSPropertyInfo(property.Value);
             });
         }
