@@ -13,7 +13,7 @@ namespace Xceed.Wpf.Toolkit
     public class TimePicker : TextBox
     {
         public static readonly DependencyProperty ValueProperty = DependencyProperty.Register("Value", typeof(DateTime?), typeof(TimePicker),
-            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((TimePicker)d).ShowValue()));
+            new PropertyMetadata(null, (d, e) => ((TimePicker)d).ShowValue()));
 
         public DateTime? Value
         {
