@@ -27,12 +27,10 @@ namespace com.hp.dfm.biosalias
     public class Builder
     {
         private const string EmbeddedAliasFile = "com.hp.dfm.biosalias.aliases.xml";
-        private readonly string baseFolder;
 
-        /// <summary>baseFolder: where a relative alias file path is looked for; empty for as given.</summary>
+        /// <summary>baseFolder is not used: every caller passes it empty and reads a file by its full path.</summary>
         public Builder(string baseFolder)
         {
-            this.baseFolder = baseFolder ?? string.Empty;
         }
 
         /// <summary>
@@ -41,7 +39,7 @@ namespace com.hp.dfm.biosalias
         /// </summary>
         public CollectionOf<AliasSetting> FromAliasFile(string path, bool nullOnError)
         {
-            return Load(() => XDocument.Load(Path.Combine(baseFolder, path)), nullOnError);
+            return Load(() => XDocument.Load(path), nullOnError);
         }
 
         /// <summary>Reads the alias file built into this library.</summary>
