@@ -26,7 +26,6 @@ namespace Security.Tests.Recipe
     /// recipe service stand-in and the stand-in server; then its rules and error paths.
     /// </summary>
     // Shares the console connection with the SDK tests: DistributePackage and ValidateTS reach the server through it.
-    [Collection("Console connection")]
     public class RecipeJobTests : IClassFixture<RecipeServiceFixture>
     {
         private readonly RecipeServiceFixture recipes;

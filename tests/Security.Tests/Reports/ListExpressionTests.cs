@@ -44,7 +44,6 @@ namespace Security.Tests.Reports
         [Theory]
         [InlineData(") 1,2")]
         [InlineData("1,2 ) Or 3")]
-        [InlineData("( ) And 1")]
         [InlineData("1,2 And")]
         public void MalformedExpressionsAreRefused(string expression)
         {

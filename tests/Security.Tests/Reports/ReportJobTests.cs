@@ -15,9 +15,7 @@ namespace Security.Tests.Reports
     /// The report jobs on the stand-in site as the report pages run them. HardwareInventoryReport
     /// holds a WPF type and does not load under Mono, so the hardware report runs through the
     /// calls its Generate makes: each criterion's WQL over the collection, joined by ListExpression.
-    /// The compliance job creates a policy through MIKCore, so the class runs alone.
     /// </summary>
-    [Collection("Process-wide SDK state")]
     public class ReportJobTests
     {
         public ReportJobTests()

@@ -14,19 +14,9 @@ using Xunit;
 namespace Security.Tests.Sdk
 {
     /// <summary>
-    /// The SDK keeps some state process-wide (the application factory of the last GetInstance, the
-    /// signing key manager of the last site), so tests that read it back run alone.
-    /// </summary>
-    [CollectionDefinition("Process-wide SDK state", DisableParallelization = true)]
-    public class ProcessWideSdkStateCollection
-    {
-    }
-
-    /// <summary>
     /// Applications through MIKCore: an application with one deployment type whose detection rule
     /// checks the IsInstalled registry value, its distribution and its deployment.
     /// </summary>
-    [Collection("Process-wide SDK state")]
     public class ApplicationTests : IDisposable
     {
         private readonly string folder = Path.Combine(Path.GetTempPath(), "app-" + Guid.NewGuid().ToString("N"));

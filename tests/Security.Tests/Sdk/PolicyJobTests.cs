@@ -16,7 +16,6 @@ namespace Security.Tests.Sdk
     /// The feature policy jobs through MIKCore on a stand-in site: create, retrieve, modify,
     /// unmanage, clone and deploy, reading back what the server holds.
     /// </summary>
-    [Collection("Console connection")]
     public class PolicyJobTests
     {
         /// <summary>The properties dictionary the wizards pass: the settings and the password flags.</summary>
@@ -87,12 +86,6 @@ namespace Security.Tests.Sdk
             return site;
         }
 
-        private static ScriptSetting StoredSetting(MIKCore core, FeatureType featureType, BaselineConfigurationItem baseline, string name)
-        {
-            ConfigurationItemInfo info = core.GetSpecificConfigurationItemFromBaseline(featureType, baseline);
-            return info.configurationItem.Settings.ChildSimpleSettings.OfType<ScriptSetting>().Single(s => s.Name == name);
-        }
-
         private static List<IResultObject> Query(WqlConnectionManager connection, string wql)
         {
             return connection.QueryProcessor.ExecuteQuery(wql).Cast<IResultObject>().ToList();
@@ -100,21 +93,19 @@ namespace Security.Tests.Sdk
 
         // One row per plugin class that needs no site keys (Sure Run, Security Provisioning and
         // Sure Recover need them: see the signed test below); Audio shares Velocity's base class.
+        // Sure Click, Sure Sense and PhoneWise are saved, edited and read back by their wizard tests.
         [Theory]
         [InlineData(FeatureType.BCU_POLICY)]
         [InlineData(FeatureType.BIOS_PASSWORD_POLICY)]
         [InlineData(FeatureType.CLIENT_SECURITY_POLICY)]
         [InlineData(FeatureType.DEVICE_GUARD_POLICY)]
         [InlineData(FeatureType.SURE_START_POLICY)]
-        [InlineData(FeatureType.SURE_SHIELD_POLICY)]
         [InlineData(FeatureType.SURE_VIEW_POLICY)]
-        [InlineData(FeatureType.SURE_CLICK_POLICY)]
         [InlineData(FeatureType.POWER_MGMT_POLICY)]
         [InlineData(FeatureType.WORK_WISE_POLICY)]
         [InlineData(FeatureType.TPM_FIRMWARE_UPDATE_POLICY)]
         [InlineData(FeatureType.CONFERENCING_KEYBOARD_POLICY)]
         [InlineData(FeatureType.DEVICE_ACCESS_MANAGER_POLICY)]
-        [InlineData(FeatureType.PHONE_WISE_POLICY)]
         [InlineData(FeatureType.VELOCITY_POLICY)]
         public void PolicyIsStoredInTheBaselineAndReadBackAndModified(FeatureType featureType)
         {
@@ -126,13 +117,13 @@ namespace Security.Tests.Sdk
                 Assert.Equal(MIKResult.SUCCESS, core.CreatePolicy(featureType, baseline, Input(featureType, "Enable")));
                 Assert.Single(Query(connection, $"SELECT * FROM SMS_ConfigurationItem WHERE LocalizedDisplayName = '{itemName}'"));
                 Assert.Equal(itemName, core.GetSpecificConfigurationItemFromBaseline(featureType, baseline).configurationItemName);
-                Assert.Contains("Enable", StoredSetting(core, featureType, baseline, setting).RemediationScript.Script, StringComparison.OrdinalIgnoreCase);
+                Assert.Contains("Enable", SdkServer.StoredSetting(core, featureType, baseline, setting).RemediationScript.Script, StringComparison.OrdinalIgnoreCase);
                 Assert.Equal(MIKResult.SUCCESS, core.RetrievePluginProperties(featureType, baseline, out Dictionary<string, object> retrieved));
                 Assert.Equal(Plain(Input(featureType, "Enable")), Plain(retrieved));
 
                 Assert.Equal(MIKResult.SUCCESS, core.ModifyPolicy(featureType, baseline, Input(featureType, "Disable")));
                 Assert.Single(Query(connection, $"SELECT * FROM SMS_ConfigurationItem WHERE LocalizedDisplayName = '{itemName}'"));
-                Assert.Contains("Disable", StoredSetting(core, featureType, baseline, setting).RemediationScript.Script, StringComparison.OrdinalIgnoreCase);
+                Assert.Contains("Disable", SdkServer.StoredSetting(core, featureType, baseline, setting).RemediationScript.Script, StringComparison.OrdinalIgnoreCase);
                 Assert.Equal(MIKResult.SUCCESS, core.RetrievePluginProperties(featureType, baseline, out retrieved));
                 Assert.Equal(Plain(Input(featureType, "Disable")), Plain(retrieved));
             }
@@ -176,7 +167,7 @@ namespace Security.Tests.Sdk
                 }
 
                 Assert.Equal(MIKResult.SUCCESS, core.CreatePolicy(featureType, baseline, input));
-                Assert.Contains(signedPart, StoredSetting(core, featureType, baseline, setting).RemediationScript.Script);
+                Assert.Contains(signedPart, SdkServer.StoredSetting(core, featureType, baseline, setting).RemediationScript.Script);
                 Assert.Equal(MIKResult.SUCCESS, core.RetrievePluginProperties(featureType, baseline, out Dictionary<string, object> retrieved));
                 Dictionary<string, object> expected = Plain(input);
                 if (expected.ContainsKey("Manifest"))
@@ -186,7 +177,7 @@ namespace Security.Tests.Sdk
                 }
                 Assert.Equal(expected, Plain(retrieved));
                 Assert.Equal(MIKResult.SUCCESS, core.ModifyPolicy(featureType, baseline, input));
-                Assert.Contains(signedPart, StoredSetting(core, featureType, baseline, setting).RemediationScript.Script);
+                Assert.Contains(signedPart, SdkServer.StoredSetting(core, featureType, baseline, setting).RemediationScript.Script);
             }
         }
 
@@ -214,15 +205,15 @@ namespace Security.Tests.Sdk
                 input["Unmanage"] = "True";
 
                 Assert.Equal(MIKResult.SUCCESS, core.CreatePolicy(FeatureType.SURE_VIEW_POLICY, baseline, input));
-                string manage = StoredSetting(core, FeatureType.SURE_VIEW_POLICY, baseline, "__Manage-HP_SureView").RemediationScript.Script;
+                string manage = SdkServer.StoredSetting(core, FeatureType.SURE_VIEW_POLICY, baseline, "__Manage-HP_SureView").RemediationScript.Script;
                 Assert.Contains("@exit-managed-mode", manage);
-                Assert.StartsWith("Write-Output \"0\"", StoredSetting(core, FeatureType.SURE_VIEW_POLICY, baseline, "Keyboard Backlight").RemediationScript.Script);
+                Assert.StartsWith("Write-Output \"0\"", SdkServer.StoredSetting(core, FeatureType.SURE_VIEW_POLICY, baseline, "Keyboard Backlight").RemediationScript.Script);
                 Assert.Equal(MIKResult.SUCCESS, core.RetrievePluginProperties(FeatureType.SURE_VIEW_POLICY, baseline, out Dictionary<string, object> retrieved));
                 Assert.Equal(Plain(input), retrieved);
 
                 input["Unmanage"] = "False";
                 Assert.Equal(MIKResult.SUCCESS, core.ModifyPolicy(FeatureType.SURE_VIEW_POLICY, baseline, input));
-                manage = StoredSetting(core, FeatureType.SURE_VIEW_POLICY, baseline, "__Manage-HP_SureView").RemediationScript.Script;
+                manage = SdkServer.StoredSetting(core, FeatureType.SURE_VIEW_POLICY, baseline, "__Manage-HP_SureView").RemediationScript.Script;
                 Assert.Contains("@enter-managed-mode", manage);
                 Assert.Contains("Keyboard Backlight&apos;&gt;Enable", manage.Replace("'", "&apos;"));
             }

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using IXVEVO.Server.MIK.SDKCore;
+using Microsoft.ConfigurationManagement.DesiredConfigurationManagement;
 using Microsoft.ConfigurationManagement.ManagementProvider;
 using Microsoft.ConfigurationManagement.ManagementProvider.WqlQueryEngine;
 using Microsoft.Win32;
@@ -54,13 +56,26 @@ namespace Security.Tests.Sdk
         }
 
         /// <summary>A collection; its ID is the one the server gives it.</summary>
-        public static string AddCollection(WqlConnectionManager connection, string name, bool builtIn = false)
+        public static string AddCollection(WqlConnectionManager connection, string name)
         {
             IResultObject collection = connection.CreateInstance("SMS_Collection");
             collection["Name"].StringValue = name;
-            collection["IsBuiltIn"].BooleanValue = builtIn;
+            collection["IsBuiltIn"].BooleanValue = false;
             collection.Put();
             return collection["CollectionID"].StringValue;
+        }
+
+        /// <summary>The steps of a task sequence package's sequence.</summary>
+        public static List<IResultObject> Steps(IResultObject package)
+        {
+            return ((IResultObject)package["Sequence"].ObjectValue).GetArrayItems("Steps");
+        }
+
+        /// <summary>The script setting of that name in the feature's item of the baseline.</summary>
+        public static ScriptSetting StoredSetting(MIKCore core, FeatureType feature, BaselineConfigurationItem baseline, string name)
+        {
+            ConfigurationItemInfo info = core.GetSpecificConfigurationItemFromBaseline(feature, baseline);
+            return info.configurationItem.Settings.ChildSimpleSettings.OfType<ScriptSetting>().Single(s => s.Name == name);
         }
 
         /// <summary>The embedded property of the site control file's client agent component.</summary>

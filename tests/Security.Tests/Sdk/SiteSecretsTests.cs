@@ -11,7 +11,6 @@ namespace Security.Tests.Sdk
     /// Site secrets through MIKCore: certificates, the IA policy version and the P21 keys live as
     /// embedded properties of the site control file on the server.
     /// </summary>
-    [Collection("Process-wide SDK state")]
     public class SiteSecretsTests : IDisposable
     {
         // A 1024-bit RSA certificate "CN=Site Signing" with its key, password "Secret1" (3DES/SHA1, which Mono reads).

@@ -14,7 +14,6 @@ namespace Security.Tests.Start
     /// the wizard does; the other policy tests of the collection read both, so the test puts the
     /// selection back and resets the key manager, as the wizard does on closing.
     /// </summary>
-    [Collection("Console connection")]
     public class BiosPasswordPolicyTests
     {
         private static BCUData Data(string value)

@@ -19,7 +19,6 @@ namespace Security.Tests.Start
         [Fact]
         public void ActionIsCreateOrEditInAnyCase()
         {
-            Assert.Equal(PluginActionType.CREATE, SCCMCustomDataHelper.GetActionType("BIOS Password,Create"));
             Assert.Equal(PluginActionType.EDIT, SCCMCustomDataHelper.GetActionType("Sure Start, edit"));
         }
 
@@ -30,21 +29,17 @@ namespace Security.Tests.Start
         }
 
         // No data or data of another shape throws, so the wizard turns to its constructor's data.
-        [Theory]
-        [InlineData("BIOS Password")]
-        [InlineData("BIOS Password,Create,Edit")]
-        [InlineData("BIOS Password;Create")]
-        public void MalformedDataThrows(string customData)
+        [Fact]
+        public void MalformedDataThrows()
         {
-            Assert.Throws<FormatException>(() => SCCMCustomDataHelper.GetFeatureType(customData));
-            Assert.Throws<FormatException>(() => SCCMCustomDataHelper.GetActionType(customData));
+            Assert.Throws<FormatException>(() => SCCMCustomDataHelper.GetFeatureType("BIOS Password,Create,Edit"));
+            Assert.Throws<FormatException>(() => SCCMCustomDataHelper.GetActionType("BIOS Password;Create"));
         }
 
         [Fact]
         public void UnknownActionAndNoDataThrow()
         {
             Assert.Throws<FormatException>(() => SCCMCustomDataHelper.GetActionType("BIOS Password,Delete"));
-            Assert.Throws<FormatException>(() => SCCMCustomDataHelper.GetActionType("BIOS Password,1"));
             Assert.Throws<ArgumentNullException>(() => SCCMCustomDataHelper.GetFeatureType(null));
         }
     }

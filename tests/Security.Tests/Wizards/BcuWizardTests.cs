@@ -21,7 +21,6 @@ namespace Security.Tests.Wizards
     /// controls' CascadeHelper reads the alias file shipped next to the program (014's
     /// aliases.xml). One class, so the tests that swap that file run one at a time.
     /// </summary>
-    [Collection("Console connection")]
     public class BcuWizardTests
     {
         private static readonly string aliasFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "aliases.xml");
@@ -34,19 +33,6 @@ namespace Security.Tests.Wizards
         {
             AliasSetting setting = new Builder(string.Empty).FromAliasFile(aliasFile, false).Single(a => a.Name == alias);
             return new BCUData { propertyEnforcement = setting.IsEnforceable, propertyAccessMode = PropertyAccessMode.READ_WRITE, propertyValue = value, propertyBIOSName = setting.Settings };
-        }
-
-        private static string Remediation(MIKCore core, BaselineConfigurationItem baseline, string setting)
-        {
-            ConfigurationItemInfo info = core.GetSpecificConfigurationItemFromBaseline(FeatureType.BIOS, baseline);
-            return info.configurationItem.Settings.ChildSimpleSettings.OfType<ScriptSetting>().Single(s => s.Name == setting).RemediationScript.Script;
-        }
-
-        private static void Save(BCUInformationManager manager, MIKCore core, BaselineConfigurationItem baseline, bool edit)
-        {
-            var map = new Dictionary<FeatureType, Dictionary<string, object>> { { FeatureType.BIOS, new Dictionary<string, object>(manager[FeatureType.BIOS]) } };
-            Assert.True(manager.SavePolicy(core, baseline, map, out List<string> failed, edit));
-            Assert.Empty(failed);
         }
 
         [Fact]
@@ -74,9 +60,9 @@ namespace Security.Tests.Wizards
                     manager.SetDictionary(new Dictionary<string, object>(), FeatureType.BIOS);
                     manager[FeatureType.BIOS]["VirtualizationTechnology"] = Chosen("VirtualizationTechnology", "Enabled");
                     manager[FeatureType.BIOS]["AssetTrackingNumber"] = Chosen("AssetTrackingNumber", "ASSET-0042");
-                    Save(manager, core, baseline, false);
+                    FeatureWizardPolicyTests.Save(manager, core, baseline, FeatureType.BIOS, false);
 
-                    string virtualization = Remediation(core, baseline, "VirtualizationTechnology");
+                    string virtualization = SdkServer.StoredSetting(core, FeatureType.BIOS, baseline, "VirtualizationTechnology").RemediationScript.Script;
                     Assert.Contains("<put name='VirtualizationTechnology' password='UFNXRA4A'>Enabled</put>", virtualization);
                     // One signature per BIOS setting behind the alias and BIOS value the alias value stands for.
                     foreach (string biosName in new[] { "Virtualization Technology (VTx)", "Virtualization Technology (VT)" })
@@ -84,16 +70,16 @@ namespace Security.Tests.Wizards
                         Assert.Contains($"name='{biosName}' value='Enable' auth='", virtualization);
                     }
                     Assert.Contains("name='Virtualization Technology (VTx)' value='Enabled' auth='", virtualization);
-                    Assert.Contains(">ASSET-0042</put>", Remediation(core, baseline, "AssetTrackingNumber"));
+                    Assert.Contains(">ASSET-0042</put>", SdkServer.StoredSetting(core, FeatureType.BIOS, baseline, "AssetTrackingNumber").RemediationScript.Script);
 
                     manager[FeatureType.BIOS]["AssetTrackingNumber"] = Chosen("AssetTrackingNumber", "ASSET-0043");
-                    Save(manager, core, baseline, true);
+                    FeatureWizardPolicyTests.Save(manager, core, baseline, FeatureType.BIOS, true);
                     var reader = new BCUInformationManager(FeatureType.BIOS);
                     Assert.True(reader.RetrievePolicy(core, baseline, out _));
                     Dictionary<string, object> stored = reader[FeatureType.BIOS];
                     Assert.Equal("ASSET-0043", ((BCUData)stored["AssetTrackingNumber"]).propertyValue);
                     Assert.Equal("Enabled", ((BCUData)stored["VirtualizationTechnology"]).propertyValue);
-                    Assert.Contains(">ASSET-0043</put>", Remediation(core, baseline, "AssetTrackingNumber"));
+                    Assert.Contains(">ASSET-0043</put>", SdkServer.StoredSetting(core, FeatureType.BIOS, baseline, "AssetTrackingNumber").RemediationScript.Script);
                 }
                 finally
                 {

@@ -21,7 +21,6 @@ namespace Security.Tests.Wizards
     /// into the selected baseline on the stand-in server, the Intel Authenticate policy compiled
     /// and signed with the site's IA certificate.
     /// </summary>
-    [Collection("Console connection")]
     public class ClientSecurityJobTests : IDisposable
     {
         private readonly string pfxPath = Path.Combine(Path.GetTempPath(), "ia-" + Guid.NewGuid().ToString("N") + ".pfx");
@@ -36,8 +35,7 @@ namespace Security.Tests.Wizards
             var connection = SdkServer.Connect();
             site = SdkServer.RecordConnection(connection);
             core = SdkServer.Core(connection);
-            core.StoreP21Certificate(P21Certificate.SIGN, pfxPath, SiteSecretsTests.Password("Secret1"));
-            core.StoreP21Certificate(P21Certificate.KEY_ENFORCEMENT, pfxPath, SiteSecretsTests.Password("Secret1"));
+            PolicyJobTests.StoreSigningKeys(core);
             core.CreateEmptyBaseline("Lab", out BaselineConfigurationItem lab);
             baseline = lab;
             BaselineHelper.SelectedBaselineConfigurationItem = baseline;
@@ -103,12 +101,6 @@ namespace Security.Tests.Wizards
             };
         }
 
-        private static ScriptSetting Setting(MIKCore core, FeatureType feature, BaselineConfigurationItem baseline, string name)
-        {
-            ConfigurationItemInfo info = core.GetSpecificConfigurationItemFromBaseline(feature, baseline);
-            return info.configurationItem.Settings.ChildSimpleSettings.OfType<ScriptSetting>().Single(s => s.Name == name);
-        }
-
         [Fact]
         public void ClientSecurityPolicySignsItsMfaPolicyAndSavesItsPartsThenIsEditedAndReadBack()
         {
@@ -136,7 +128,7 @@ namespace Security.Tests.Wizards
             Assert.Contains("PtdFactor_Decl", text);
             Assert.Contains("pinMinLength", text);
             // Device access, Sure Run, Sure Recover (with its download schedule) and provisioning are in the baseline.
-            Assert.Contains("Monday", Setting(core, FeatureType.PXE, baseline, "ScheduleImageDownload").RemediationScript.Script);
+            Assert.Contains("Monday", SdkServer.StoredSetting(core, FeatureType.PXE, baseline, "ScheduleImageDownload").RemediationScript.Script);
             foreach (FeatureType part in new[] { FeatureType.DAM, FeatureType.Attestation, FeatureType.PXE, FeatureType.BIOSPwd })
             {
                 Assert.True(BaselineHelper.IsPolicyPresent(part, baseline, core), part.ToString());

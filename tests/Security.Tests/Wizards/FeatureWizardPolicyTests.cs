@@ -21,7 +21,6 @@ namespace Security.Tests.Wizards
     /// reads it back with RetrievePolicy. The PhoneWise wizard uses CommonInformationManager as
     /// it stands (UI/CommonInformationManagerTests runs its job with its keys).
     /// </summary>
-    [Collection("Console connection")]
     public class FeatureWizardPolicyTests
     {
         /// <summary>
@@ -62,17 +61,11 @@ namespace Security.Tests.Wizards
         }
 
         /// <summary>The wizard's save: a copy of the manager's dictionaries handed to its SavePolicy.</summary>
-        private static void Save(IPluginInformationManager manager, MIKCore core, BaselineConfigurationItem baseline, FeatureType feature, bool edit)
+        internal static void Save(IPluginInformationManager manager, MIKCore core, BaselineConfigurationItem baseline, FeatureType feature, bool edit)
         {
             var map = new Dictionary<FeatureType, Dictionary<string, object>> { { feature, new Dictionary<string, object>(manager[feature]) } };
             Assert.True(manager.SavePolicy(core, baseline, map, out List<string> failed, edit));
             Assert.Empty(failed);
-        }
-
-        private static string Remediation(MIKCore core, FeatureType feature, BaselineConfigurationItem baseline, string setting)
-        {
-            ConfigurationItemInfo info = core.GetSpecificConfigurationItemFromBaseline(feature, baseline);
-            return info.configurationItem.Settings.ChildSimpleSettings.OfType<ScriptSetting>().Single(s => s.Name == setting).RemediationScript.Script;
         }
 
         [Fact]
@@ -98,8 +91,8 @@ namespace Security.Tests.Wizards
                 manager[FeatureType.SureStart]["SureStartSecurityEventPolicy"] = EventPolicy.LogEventAndPowerOffSystem.GetDescriptionString();
                 manager[FeatureType.SureStart]["SureStartRecoveryPolicy"] = "Manual";
                 Save(manager, core, baseline, FeatureType.sureStart, false);
-                Assert.Contains("<put name='LockBIOSVersion' password='Firm1'>Enable</put>", Remediation(core, FeatureType.SureStart, baseline, "LockBIOSVersion"));
-                Assert.Contains(">Log Event and power off system</put>", Remediation(core, FeatureType.SureStart, baseline, "SureStartSecurityEventPolicy"));
+                Assert.Contains("<put name='LockBIOSVersion' password='Firm1'>Enable</put>", SdkServer.StoredSetting(core, FeatureType.SureStart, baseline, "LockBIOSVersion").RemediationScript.Script);
+                Assert.Contains(">Log Event and power off system</put>", SdkServer.StoredSetting(core, FeatureType.SureStart, baseline, "SureStartSecurityEventPolicy").RemediationScript.Script);
 
                 manager[FeatureType.SureStart]["LockBIOSVersion"] = "Disable";
                 Save(manager, core, baseline, FeatureType.sureStart, true);
@@ -121,7 +114,7 @@ namespace Security.Tests.Wizards
                 { "IsActivated", "True" }, { "IsEnabled", "True" }, { "AdvancedProtection", "False" }, { "TrustedSites", "https://a.example,https://b.example" }
             }, FeatureType.HPSureClick);
             Save(manager, core, baseline, FeatureType.HPSureClick, false);
-            Assert.Contains("https://a.example,https://b.example", Remediation(core, FeatureType.SureClick, baseline, "TrustedSites"));
+            Assert.Contains("https://a.example,https://b.example", SdkServer.StoredSetting(core, FeatureType.SureClick, baseline, "TrustedSites").RemediationScript.Script);
 
             manager[FeatureType.HPSureClick]["AdvancedProtection"] = "True";
             Save(manager, core, baseline, FeatureType.HPSureClick, true);
@@ -154,7 +147,7 @@ namespace Security.Tests.Wizards
             var manager = new SureShieldInformationManager(FeatureType.FeatureType_SureShield_Core, new Dictionary<string, object>());
             manager.SetDictionary(settings, FeatureType.FeatureType_SureShield_Core);
             Save(manager, core, baseline, FeatureType.FeatureType_SureShield_Core, false);
-            Assert.Contains(@"$filePath1 = 'C:\Tools'", Remediation(core, FeatureType.SureShield, baseline, "add_path_exclusion_invoker"));
+            Assert.Contains(@"$filePath1 = 'C:\Tools'", SdkServer.StoredSetting(core, FeatureType.SureShield, baseline, "add_path_exclusion_invoker").RemediationScript.Script);
 
             ((List<string>)manager[FeatureType.SureShield]["add_path_exclusion"]).Add(@"D:\Data");
             Save(manager, core, baseline, FeatureType.FeatureType_SureShield_Core, true);

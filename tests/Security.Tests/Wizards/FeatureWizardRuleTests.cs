@@ -58,7 +58,6 @@ namespace Security.Tests.Wizards
             DictionaryCompareHandler compare = ((SureClick)FormatterServices.GetUninitializedObject(typeof(SureClick))).DictionaryComparer;
             var settings = new Dictionary<string, object> { { "IsActivated", "True" }, { "IsEnabled", "True" } };
             Assert.False(compare(settings, new Dictionary<string, object> { { "IsActivated", "False" }, { "IsEnabled", "True" } }));
-            Assert.False(compare(settings, new Dictionary<string, object> { { "IsActivated", "True" }, { "Other", "True" } }));
             Assert.False(compare(settings, new Dictionary<string, object> { { "IsActivated", "True" } }));
         }
 

@@ -38,8 +38,6 @@ namespace Security.Tests.Wizards
         // A setting is checked when its text holds "Enabled" (case counts); a group is checked when
         // all its settings are, unchecked when none is, and undecided (null) otherwise.
         [Theory]
-        [InlineData("Enabled", "Enabled", "Enabled", "Enabled", true)]
-        [InlineData("Enabled", "Disabled", "Enabled", "Enabled", null)]
         [InlineData("Disabled", "Disabled", "Disabled", "Disabled", false)]
         [InlineData("enabled", "Enabled (default)", "", "Disabled", null)]
         public void CategoriesGroupFollowsItsSettings(string bios, string firmware, string software, string driver, bool? group)

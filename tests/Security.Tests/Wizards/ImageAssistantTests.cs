@@ -46,11 +46,6 @@ namespace Security.Tests.Wizards
             return new Dictionary<FeatureType, Dictionary<string, object>> { [FeatureType.HPImageAssistant] = settings };
         }
 
-        private static List<IResultObject> Steps(IResultObject package)
-        {
-            return ((IResultObject)package["Sequence"].ObjectValue).GetArrayItems("Steps");
-        }
-
         private static IResultObject Query(WqlConnectionManager connection, string query)
         {
             return connection.QueryProcessor.ExecuteQuery(query).Cast<IResultObject>().Single();
@@ -95,7 +90,7 @@ namespace Security.Tests.Wizards
             Assert.Empty(failed);
             IResultObject package = core.GetTSPackageObject("Driver updates");
             Assert.Equal("IXVEVO Image Assistant", package["Category"].StringValue);
-            List<IResultObject> steps = Steps(package);
+            List<IResultObject> steps = SdkServer.Steps(package);
             Assert.Equal(new[] { "Download GALRIREX Package", "Automated Updates Management (IXVEVO Recommended Updates)", "Remove GALRIREX Package", "Remove Junks" }, steps.Select(s => s["Name"].StringValue));
             Assert.Equal(@"cmd.exe /c  xcopy \\" + connection.NamedValueDictionary["ServerName"] + @"\SMS_ABC\IXVEVO\MIK\sp91856 C:\SWSetup\sp91856 /O /X /E /H /K /Y /I", steps[0]["CommandLine"].StringValue);
             Assert.EndsWith(@"HPImageAssistant.exe /Operation:Analyze /Category:All /Selection:All /Action:Install /ResultFilePath:C:\SWSetup\GALRIREX_Analysis\GALRIREX_ComplianceReport /SoftpaqDownloadFolder:C:\SWSetup\GALRIREXSoftpaqs /Silent /ReportFolder:C:\SWSetup\GALRIREX_Analysis\GALRIREX_Recommendation", steps[1]["CommandLine"].StringValue);
@@ -114,7 +109,7 @@ namespace Security.Tests.Wizards
             settings["UserPassword"] = "Pa66";
             Assert.True(edited.SavePolicy(core, "Driver updates", new Dictionary<FeatureType, Dictionary<string, object>> { [FeatureType.HPImageAssistant] = settings }, out failed, true));
             package = core.GetTSPackageObject("Driver updates");
-            steps = Steps(package);
+            steps = SdkServer.Steps(package);
             Assert.Contains("/Category:Drivers,Firmware /Selection:All /Action:Install /Debug /SoftpaqDownloadFolder", steps[1]["CommandLine"].StringValue);
             Assert.Equal(@"LAB\operator", steps[1]["UserName"].StringValue);
             Assert.Equal("Pa66", JObject.Parse(package["ISVString"].StringValue)["UserAccount"]["UserPassword"].ToString());
