@@ -24,7 +24,7 @@ namespace ConsoleHost
         [STAThread]
         private static int Main(string[] args)
         {
-            if (args.Length != 1 && !(args.Length == 2 && args[0] == "report"))
+            if (args.Length != 1 && !(args.Length == 2 && args[0] == "report" && (args[1] == "hardware" || args[1] == "bulletin")))
             {
                 Console.Error.WriteLine("usage: ConsoleHost \"<feature display name>,<Create|Edit>\" | report hardware|bulletin | recipes");
                 return 2;
