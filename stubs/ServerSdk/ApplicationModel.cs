@@ -52,7 +52,6 @@ namespace Microsoft.ConfigurationManagement.ApplicationManagement
         }
 
         public string Title { get; set; }
-        public bool AutoDistribute { get; set; }
         public AppDisplayInfoCollection DisplayInfo { get; private set; }
         public List<DeploymentType> DeploymentTypes { get; private set; }
     }
@@ -208,10 +207,7 @@ namespace Microsoft.ConfigurationManagement.AdminConsole.AppManFoundation
             result["CI_UniqueID"].StringValue = uniqueId;
             result["ModelName"].StringValue = uniqueId;
             result["LocalizedDisplayName"].StringValue = application.Title;
-            result["CIType_ID"].IntegerValue = (int)ConfigurationItemType.Application;
-            result["CIVersion"].IntegerValue = application.Version.Value;
             result["IsLatest"].BooleanValue = true;
-            result["AutoDistribute"].BooleanValue = application.AutoDistribute;
             bool hasContent = application.DeploymentTypes.Any(d => d.Installer.Contents.Count > 0);
             if (hasContent && !store.Of("SMS_ObjectContentInfo").Any(r => r["ObjectID"].StringValue == uniqueId))
             {

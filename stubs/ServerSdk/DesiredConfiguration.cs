@@ -20,15 +20,11 @@ namespace Microsoft.ConfigurationManagement.DesiredConfigurationManagement
     {
         Application = 1,
         Baseline = 2,
-        ConfigurationBaseline = Baseline,
-        BaselineConfigurationItem = Baseline,
         Setting = 3,
-        DeclaredSetting = Setting,
     }
 
     public enum ConfigurationItemSettingSourceType
     {
-        CIM,
         WQL,
         Script,
         Registry,
@@ -41,7 +37,6 @@ namespace Microsoft.ConfigurationManagement.DesiredConfigurationManagement
 
     public enum ScriptingLanguage
     {
-        VBScript,
         PowerShell,
     }
 
@@ -125,7 +120,7 @@ namespace Microsoft.ConfigurationManagement.DesiredConfigurationManagement
                 }
                 return Connection.Store.Of("SMS_BaselineAssignment")
                     .Where(a => string.Equals(a["AssignedCI_UniqueID"].StringValue, UniqueID, StringComparison.OrdinalIgnoreCase))
-                    .Select(a => new BaselineAssignment(a["AssignmentName"].StringValue, a["TargetCollectionID"].StringValue, a["CollectionName"].StringValue))
+                    .Select(a => new BaselineAssignment(a["CollectionName"].StringValue))
                     .ToList();
             }
         }
@@ -133,15 +128,11 @@ namespace Microsoft.ConfigurationManagement.DesiredConfigurationManagement
 
     public class BaselineAssignment
     {
-        internal BaselineAssignment(string assignmentName, string collectionId, string collectionName)
+        internal BaselineAssignment(string collectionName)
         {
-            AssignmentName = assignmentName;
-            CollectionID = collectionId;
             CollectionName = collectionName;
         }
 
-        public string AssignmentName { get; private set; }
-        public string CollectionID { get; private set; }
         public string CollectionName { get; private set; }
     }
 
@@ -370,7 +361,7 @@ namespace Microsoft.ConfigurationManagement.AdminConsole.DesiredConfigurationMan
         private static readonly string[] StoredClasses = { "SMS_ConfigurationItem", "SMS_ConfigurationBaselineInfo" };
         private readonly ConnectionManagerBase connection;
 
-        public ConsoleDcmConnection(ConnectionManagerBase connection, object owner = null)
+        public ConsoleDcmConnection(ConnectionManagerBase connection, object owner)
         {
             this.connection = connection;
         }
@@ -391,10 +382,6 @@ namespace Microsoft.ConfigurationManagement.AdminConsole.DesiredConfigurationMan
             {
                 WqlResultObject stored = Store.Of(className).FirstOrDefault(r => string.Equals(r["CI_UniqueID"].StringValue, item.UniqueID, StringComparison.OrdinalIgnoreCase));
                 IResultObject instance = stored != null ? stored.CopyFor(connection) : connection.CreateInstance(className);
-                if (stored == null && className != "SMS_ConfigurationItem")
-                {
-                    instance["CI_ID"].IntegerValue = GetCiId(item.UniqueID);
-                }
                 instance["CI_UniqueID"].StringValue = item.UniqueID;
                 instance["ModelName"].StringValue = item.ModelName;
                 instance["LocalizedDisplayName"].StringValue = item.Name;
@@ -403,11 +390,6 @@ namespace Microsoft.ConfigurationManagement.AdminConsole.DesiredConfigurationMan
                 instance["IsLatest"].BooleanValue = true;
                 instance.Put();
             }
-        }
-
-        private int GetCiId(string uniqueId)
-        {
-            return Store.Of("SMS_ConfigurationItem").First(r => string.Equals(r["CI_UniqueID"].StringValue, uniqueId, StringComparison.OrdinalIgnoreCase))["CI_ID"].IntegerValue;
         }
 
         /// <summary>The stored item (its latest version); null when the server has none.</summary>
