@@ -71,24 +71,11 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider
         public long LongValue { get => Raw == null ? 0 : Convert.ToInt64(Raw, CultureInfo.InvariantCulture); set => Raw = value; }
         public bool BooleanValue { get => Raw != null && Wql.Normalize(Raw) == "1"; set => Raw = value; }
         public object ObjectValue { get => Raw; set => Raw = value; }
-        public object[] ObjectArrayValue { get => Raw as object[]; set => Raw = value; }
+        public object[] ObjectArrayValue => Raw as object[];
         public int[] IntegerArrayValue { get => Raw as int[]; set => Raw = value; }
         public byte[] ByteArrayValue { get => Raw as byte[]; set => Raw = value; }
 
-        public DateTime DateTimeValue
-        {
-            get
-            {
-                object value = Raw;
-                if (value is string text)
-                {
-                    // DMTF form yyyymmddHHMMSS.mmmmmmsUUU; the offset is taken as local time.
-                    return DateTime.ParseExact(text.Substring(0, 14), "yyyyMMddHHmmss", CultureInfo.InvariantCulture).AddTicks(long.Parse(text.Substring(15, 6), CultureInfo.InvariantCulture) * 10);
-                }
-                return value == null ? DateTime.MinValue : (DateTime)value;
-            }
-            set { Raw = value; }
-        }
+        public DateTime DateTimeValue { get => Raw == null ? DateTime.MinValue : (DateTime)Raw; set => Raw = value; }
     }
 
     /// <summary>Runs WQL against the connected server.</summary>
@@ -118,10 +105,7 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider
             { "SMS_Package", new KeyValuePair<string, bool>("PackageID", true) },
             { "SMS_TaskSequencePackage", new KeyValuePair<string, bool>("PackageID", true) },
             { "SMS_Advertisement", new KeyValuePair<string, bool>("AdvertisementID", true) },
-            { "SMS_Query", new KeyValuePair<string, bool>("QueryID", true) },
             { "SMS_ClientSettings", new KeyValuePair<string, bool>("SettingsID", false) },
-            { "SMS_BaselineAssignment", new KeyValuePair<string, bool>("AssignmentID", false) },
-            { "SMS_ApplicationAssignment", new KeyValuePair<string, bool>("AssignmentID", false) },
             { "SMS_ConfigurationItem", new KeyValuePair<string, bool>("CI_ID", false) },
             { "SMS_Application", new KeyValuePair<string, bool>("CI_ID", false) },
         };
@@ -169,7 +153,7 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider
 
         public IResultObject CreateEmbeddedObjectInstance(string className)
         {
-            return new WqlResultObject(this, className);
+            return CreateInstance(className);
         }
 
         /// <summary>Path form: Class.Key='v',Key2=5 (single or double quotes).</summary>
@@ -241,11 +225,9 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider
                     rules.Add((IResultObject)inParams["collectionRule"]);
                     target.SetArrayItems("CollectionRules", rules);
                     target.Put();
-                    outParams["ReturnValue"].IntegerValue = 0;
                     break;
                 case "SMS_COLLECTION.REQUESTREFRESH":
                     RefreshMembership(target);
-                    outParams["ReturnValue"].IntegerValue = 0;
                     break;
                 default:
                     throw new SmsException(string.Format("The method {0} is not available on {1}.", methodName, className));
@@ -269,9 +251,7 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider
             WqlResultObject report = Store.Of("SMS_InventoryReport").FirstOrDefault(r => Wql.Normalize(r.Value("InventoryReportID")) == Wql.Normalize(reportId));
             IResultObject instance = report != null ? report.CopyFor(this) : CreateInstance("SMS_InventoryReport");
             instance["InventoryReportID"].StringValue = reportId;
-            instance["ImportType"].ObjectValue = inParams["ImportType"];
             instance["MofBuffer"].StringValue = mof;
-            instance["ImportComplete"].BooleanValue = true;
             List<IResultObject> reportClasses = instance.GetArrayItems("ReportClasses");
             foreach (Match match in Regex.Matches(mof, @"SMS_Group_Name\(""([^""]*)""\),\s*SMS_Class_ID\(""([^""]*)""\)[^\]]*\]\s*class[^{]*\{([^}]*)\}"))
             {
@@ -363,7 +343,7 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider
 
         /// <summary>
         /// The server's views of a deployment: SMS_AdvertisementInfo (package and collection names),
-        /// SMS_ClassicDeploymentStatus (devices targeted, none reported yet) and one
+        /// SMS_ClassicDeploymentStatus (devices targeted) and one
         /// SMS_ClassicDeploymentAssetDetails per device of the collection, with status "Unknown".
         /// </summary>
         private void PublishDeployment(WqlResultObject advertisement)
@@ -379,26 +359,22 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider
             {
                 Store.Of(view).RemoveAll(r => Wql.Normalize(r.Value("AdvertisementID")) == advertisementId);
             }
-            List<IResultObject> rows = views.Take(2).Select(CreateInstance).ToList();
-            rows[0]["AdvertisementName"].StringValue = advertisement["AdvertisementName"].StringValue;
-            rows[0]["PackageType"].IntegerValue = taskSequence != null ? 4 : 0;
-            rows[0]["PresentTime"].ObjectValue = advertisement.Value("PresentTime");
-            rows[1]["NumberTargeted"].IntegerValue = devices.Count;
-            rows[1]["NumberUnknown"].IntegerValue = devices.Count;
-            rows[1]["NumberSuccess"].IntegerValue = 0;
-            rows[1]["NumberErrors"].IntegerValue = 0;
+            IResultObject info = CreateInstance("SMS_AdvertisementInfo");
+            info["PackageType"].IntegerValue = taskSequence != null ? 4 : 0;
+            info["PresentTime"].ObjectValue = advertisement.Value("PresentTime");
+            IResultObject status = CreateInstance("SMS_ClassicDeploymentStatus");
+            status["NumberTargeted"].IntegerValue = devices.Count;
+            List<IResultObject> rows = new List<IResultObject> { info, status };
             foreach (WqlResultObject device in devices)
             {
-                IResultObject row = CreateInstance(views[2]);
+                IResultObject row = CreateInstance("SMS_ClassicDeploymentAssetDetails");
                 row["DeviceName"].StringValue = device["Name"].StringValue;
-                row["ResourceID"].IntegerValue = device["ResourceID"].IntegerValue;
                 row["StatusDescription"].StringValue = "Unknown";
                 rows.Add(row);
             }
             foreach (IResultObject row in rows)
             {
                 row["AdvertisementID"].StringValue = advertisement["AdvertisementID"].StringValue;
-                row["DeploymentID"].StringValue = advertisement["AdvertisementID"].StringValue;
                 row["PackageID"].StringValue = advertisement["PackageID"].StringValue;
                 row["PackageName"].StringValue = package == null ? null : package["Name"].StringValue;
                 row["CollectionID"].StringValue = advertisement["CollectionID"].StringValue;
@@ -459,14 +435,10 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider
             }
         }
 
-        /// <summary>The code of the site stored as SMS_Site; "SMS" (the built-in prefix) until one is stored.</summary>
+        /// <summary>The code of the site stored as SMS_Site.</summary>
         internal string SiteCode
         {
-            get
-            {
-                WqlResultObject site = Of("SMS_Site").FirstOrDefault();
-                return site == null ? "SMS" : site["SiteCode"].StringValue;
-            }
+            get { return Of("SMS_Site").First()["SiteCode"].StringValue; }
         }
 
         internal List<WqlResultObject> Of(string className)
@@ -515,7 +487,7 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider.WqlQueryEngine
         public ResultProperty this[string propertyName] => new ResultProperty(properties, propertyName);
         public Dictionary<string, IResultObject> EmbeddedProperties { get; set; }
         public ConnectionManagerBase ConnectionManager => connection;
-        public List<GenericsItem> GenericsArray => generics ?? new List<GenericsItem> { new GenericsItem(this) };
+        public List<GenericsItem> GenericsArray => generics;
 
         public Dictionary<string, string> PropertyList
         {
@@ -680,7 +652,7 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider.WqlQueryEngine
         /// <summary>The class itself, for calling its static methods.</summary>
         public IResultObject GetClassObject(string className)
         {
-            return new WqlResultObject(this, className);
+            return CreateInstance(className);
         }
     }
 }
