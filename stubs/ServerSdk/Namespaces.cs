@@ -1,16 +1,13 @@
 // Stand-in for the management server's SDK, written from the project's callers: the SDK
-// namespaces the project's files import without taking a type from them. A namespace exists for
-// the compiler only when it holds a type, so each holds one internal marker. The last three are
-// named only by alias directives that nothing uses; as namespaces they clash with no type name.
+// namespaces the project's built files import without taking a type from them. A namespace exists
+// for the compiler only when it or a namespace inside it holds a type, so each one with no type
+// inside holds one internal marker. The last three are named only by alias directives that
+// nothing uses; as namespaces they clash with no type name.
 
 namespace AdminUI.AppManFoundation { internal static class NamespaceMarker { } }
-namespace AdminUI.DcmObjectWrapper { internal static class NamespaceMarker { } }
-namespace AdminUI.WqlQueryEngine { internal static class NamespaceMarker { } }
 namespace ConfigMgrCBDK { internal static class NamespaceMarker { } }
 namespace DcmObjectModel { internal static class NamespaceMarker { } }
-namespace Microsoft.ConfigurationManagement.AdminConsole.Administration.Sites { internal static class NamespaceMarker { } }
 namespace Microsoft.ConfigurationManagement.AdminConsole.Administration.Sites.Subscriptions { internal static class NamespaceMarker { } }
-namespace Microsoft.ConfigurationManagement.AdminConsole.AppManFoundation.Settings.DefinitionModel { internal static class NamespaceMarker { } }
 namespace Microsoft.ConfigurationManagement.AdminConsole.AppManFoundation.Settings.DefinitionModel.Rules { internal static class NamespaceMarker { } }
 namespace Microsoft.ConfigurationManagement.AdminConsole.AppModelEx { internal static class NamespaceMarker { } }
 namespace Microsoft.ConfigurationManagement.AdminConsole.Application.Wizards.DeploymentTypeWizard.VirtualEnvironment { internal static class NamespaceMarker { } }
@@ -26,9 +23,6 @@ namespace Microsoft.ConfigurationManagement.AdminConsole.Properties { internal s
 namespace Microsoft.ConfigurationManagement.AdminConsole.SrvRpt { internal static class NamespaceMarker { } }
 namespace Microsoft.ConfigurationManagement.AdminConsole.TaskSequence.Common { internal static class NamespaceMarker { } }
 namespace Microsoft.ConfigurationManagement.AdminConsole.TaskSequence.Wizards { internal static class NamespaceMarker { } }
-namespace Microsoft.ConfigurationManagement.AdminConsole.Wql { internal static class NamespaceMarker { } }
-namespace Microsoft.ConfigurationManagement.ApplicationManagement.Deployment { internal static class NamespaceMarker { } }
-namespace Microsoft.ConfigurationManagement.ApplicationManagement.Enums { internal static class NamespaceMarker { } }
 namespace Microsoft.ConfigurationManagement.ApplicationManagement.Extender { internal static class NamespaceMarker { } }
 namespace Microsoft.ConfigurationManagement.ApplicationManagement.Serialization { internal static class NamespaceMarker { } }
 namespace Microsoft.ConfigurationManagement.ApplicationManagement.Validation { internal static class NamespaceMarker { } }
@@ -36,21 +30,12 @@ namespace Microsoft.ConfigurationManagement.CIProvider { internal static class N
 namespace Microsoft.ConfigurationManagement.CM.CIProvider { internal static class NamespaceMarker { } }
 namespace Microsoft.ConfigurationManagement.CM.DesiredConfigurationManagement { internal static class NamespaceMarker { } }
 namespace Microsoft.ConfigurationManagement.Cmdlets.CI.Client { internal static class NamespaceMarker { } }
-namespace Microsoft.ConfigurationManagement.DesiredConfigurationManagement.ConfigurationItemSettings { internal static class NamespaceMarker { } }
 namespace Microsoft.ConfigurationManagement.DesiredConfigurationManagement.ConfigurationItemSettings.DataTypes { internal static class NamespaceMarker { } }
 namespace Microsoft.ConfigurationManagement.DesiredConfigurationManagement.Configurations { internal static class NamespaceMarker { } }
-namespace Microsoft.ConfigurationManagement.DesiredConfigurationManagement.CustomSettings { internal static class NamespaceMarker { } }
 namespace Microsoft.ConfigurationManagement.DesiredConfigurationManagement.CustomSettings.Discovery { internal static class NamespaceMarker { } }
-namespace Microsoft.ConfigurationManagement.DesiredConfigurationManagement.Deployment { internal static class NamespaceMarker { } }
-namespace Microsoft.ConfigurationManagement.DesiredConfigurationManagement.Expressions { internal static class NamespaceMarker { } }
 namespace Microsoft.ConfigurationManagement.DesiredConfigurationManagement.Expressions.ComplexConstants { internal static class NamespaceMarker { } }
-namespace Microsoft.ConfigurationManagement.DesiredConfigurationManagement.Expressions.Expression { internal static class NamespaceMarker { } }
-namespace Microsoft.ConfigurationManagement.DesiredConfigurationManagement.Expressions.Nodes { internal static class NamespaceMarker { } }
-namespace Microsoft.ConfigurationManagement.DesiredConfigurationManagement.Operations { internal static class NamespaceMarker { } }
 namespace Microsoft.ConfigurationManagement.DesiredConfigurationManagement.Operators { internal static class NamespaceMarker { } }
 namespace Microsoft.ConfigurationManagement.DesiredConfigurationManagement.Rules { internal static class NamespaceMarker { } }
-namespace Microsoft.ConfigurationManagement.DesiredConfigurationManagement.Settings { internal static class NamespaceMarker { } }
-namespace Microsoft.ConfigurationManagement.ManagementProvider.Commands.ThirdParty.ComputerManagement { internal static class NamespaceMarker { } }
 namespace Microsoft.ConfigurationManagement.Messaging.Framework { internal static class NamespaceMarker { } }
 namespace Microsoft.ConfigurationManagement.Security.Cryptography.Pkcs { internal static class NamespaceMarker { } }
 namespace Microsoft.ConfigurationManagement.Security.Cryptography.X509Certificates { internal static class NamespaceMarker { } }
@@ -58,7 +43,6 @@ namespace Microsoft.ConfigurationManagement.StatusReporting { internal static cl
 namespace Microsoft.SystemsManagementServer.AdminUI.DcmObjectWrapper { internal static class NamespaceMarker { } }
 namespace Microsoft.SystemsManagementServer.DesiredConfigurationManagement.Authoring { internal static class NamespaceMarker { } }
 namespace Microsoft.SystemsManagementServer.DesiredConfigurationManagement.ConfigurationItemSettings { internal static class NamespaceMarker { } }
-namespace Microsoft.SystemsManagementServer.DesiredConfigurationManagement.CustomRuleCapability { internal static class NamespaceMarker { } }
 namespace Microsoft.SystemsManagementServer.DesiredConfigurationManagement.DataTypes { internal static class NamespaceMarker { } }
 namespace Microsoft.SystemsManagementServer.DesiredConfigurationManagement.ExpressionOperators { internal static class NamespaceMarker { } }
 namespace SMS_CI_ContentPackage_SchemaVersion.v4 { internal static class NamespaceMarker { } }
