@@ -198,7 +198,7 @@ namespace Microsoft.ConfigurationManagement.AdminConsole.AppManFoundation
             application.Version = application.Version.GetValueOrDefault() + 1;
             string uniqueId = application.Scope + "/" + application.Name;
             store.Models[uniqueId] = application;
-            IResultObject stored = store.Of("SMS_Application").FirstOrDefault(r => r["CI_UniqueID"].StringValue == uniqueId);
+            IResultObject stored = store.Of("SMS_Application").Find(ServerStore.Having("CI_UniqueID", uniqueId));
             if (stored != null && wrapper.InnerResultObject["CI_UniqueID"].StringValue != uniqueId)
             {
                 wrapper.InnerResultObject = ((ManagementProvider.WqlQueryEngine.WqlResultObject)stored).CopyFor(connection);
@@ -209,7 +209,7 @@ namespace Microsoft.ConfigurationManagement.AdminConsole.AppManFoundation
             result["LocalizedDisplayName"].StringValue = application.Title;
             result["IsLatest"].BooleanValue = true;
             bool hasContent = application.DeploymentTypes.Any(d => d.Installer.Contents.Count > 0);
-            if (hasContent && !store.Of("SMS_ObjectContentInfo").Any(r => r["ObjectID"].StringValue == uniqueId))
+            if (hasContent && !store.Of("SMS_ObjectContentInfo").Exists(ServerStore.Having("ObjectID", uniqueId)))
             {
                 IResultObject contentInfo = connection.CreateInstance("SMS_ObjectContentInfo");
                 contentInfo["ObjectID"].StringValue = uniqueId;

@@ -119,7 +119,7 @@ namespace Microsoft.ConfigurationManagement.DesiredConfigurationManagement
                     return Enumerable.Empty<BaselineAssignment>();
                 }
                 return Connection.Store.Of("SMS_BaselineAssignment")
-                    .Where(a => string.Equals(a["AssignedCI_UniqueID"].StringValue, UniqueID, StringComparison.OrdinalIgnoreCase))
+                    .FindAll(ServerStore.Having("AssignedCI_UniqueID", UniqueID))
                     .Select(a => new BaselineAssignment(a["CollectionName"].StringValue))
                     .ToList();
             }
@@ -380,7 +380,7 @@ namespace Microsoft.ConfigurationManagement.AdminConsole.DesiredConfigurationMan
             }
             foreach (string className in baseline != null ? StoredClasses : StoredClasses.Take(1))
             {
-                WqlResultObject stored = Store.Of(className).FirstOrDefault(r => string.Equals(r["CI_UniqueID"].StringValue, item.UniqueID, StringComparison.OrdinalIgnoreCase));
+                WqlResultObject stored = Store.Of(className).Find(ServerStore.Having("CI_UniqueID", item.UniqueID));
                 IResultObject instance = stored != null ? stored.CopyFor(connection) : connection.CreateInstance(className);
                 instance["CI_UniqueID"].StringValue = item.UniqueID;
                 instance["ModelName"].StringValue = item.ModelName;

@@ -156,47 +156,17 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider
             return CreateInstance(className);
         }
 
-        /// <summary>Path form: Class.Key='v',Key2=5 (single or double quotes).</summary>
+        /// <summary>Path form: Class.Key='v',Key2=5 (values hold no comma, equals sign or quote).</summary>
         public IResultObject GetInstance(string objectPath)
         {
             int dot = objectPath.IndexOf('.');
-            string className = objectPath.Substring(0, dot);
-            Dictionary<string, string> keys = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-            foreach (string pair in SplitKeys(objectPath.Substring(dot + 1)))
-            {
-                int eq = pair.IndexOf('=');
-                keys[pair.Substring(0, eq).Trim()] = pair.Substring(eq + 1).Trim().Trim('\'', '"');
-            }
-            WqlResultObject record = Store.Of(className).FirstOrDefault(r => keys.All(k => Wql.Normalize(r.Value(k.Key)) == Wql.Normalize(k.Value)));
+            string[] keys = objectPath.Substring(dot + 1).Split(',', '=').Select(k => k.Trim('\'')).ToArray();
+            WqlResultObject record = Store.Of(objectPath.Substring(0, dot)).Find(ServerStore.Having(keys));
             if (record == null)
             {
                 throw new SmsException("Instance not found: " + objectPath);
             }
             return record.CopyFor(this);
-        }
-
-        private static IEnumerable<string> SplitKeys(string keyList)
-        {
-            int start = 0;
-            char quote = '\0';
-            for (int i = 0; i < keyList.Length; i++)
-            {
-                char c = keyList[i];
-                if (quote != '\0')
-                {
-                    quote = c == quote ? '\0' : quote;
-                }
-                else if (c == '\'' || c == '"')
-                {
-                    quote = c;
-                }
-                else if (c == ',')
-                {
-                    yield return keyList.Substring(start, i - start);
-                    start = i + 1;
-                }
-            }
-            yield return keyList.Substring(start);
         }
 
         public IResultObject ExecuteMethod(string className, string methodName, Dictionary<string, object> inParams)
@@ -213,7 +183,7 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider
                     WqlResultObject package = (WqlResultObject)inParams["TaskSequencePackage"];
                     package.SetSingleItem("Sequence", (IResultObject)inParams["TaskSequence"]);
                     package.Put();
-                    Store.Of("SMS_TaskSequencePackageReference").RemoveAll(r => Wql.Normalize(r.Value("PackageID")) == Wql.Normalize(package["PackageID"].StringValue));
+                    Store.Of("SMS_TaskSequencePackageReference").RemoveAll(ServerStore.Having("PackageID", package["PackageID"].StringValue));
                     AddPackageReferences(package["PackageID"].StringValue, (IResultObject)inParams["TaskSequence"]);
                     outParams["SavedTaskSequencePackagePath"].StringValue = string.Format("SMS_TaskSequencePackage.PackageID=\"{0}\"", package["PackageID"].StringValue);
                     break;
@@ -248,7 +218,7 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider
                 return 1;
             }
             string reportId = Convert.ToString(inParams["InventoryReportID"], CultureInfo.InvariantCulture);
-            WqlResultObject report = Store.Of("SMS_InventoryReport").FirstOrDefault(r => Wql.Normalize(r.Value("InventoryReportID")) == Wql.Normalize(reportId));
+            WqlResultObject report = Store.Of("SMS_InventoryReport").Find(ServerStore.Having("InventoryReportID", reportId));
             IResultObject instance = report != null ? report.CopyFor(this) : CreateInstance("SMS_InventoryReport");
             instance["InventoryReportID"].StringValue = reportId;
             instance["MofBuffer"].StringValue = mof;
@@ -256,7 +226,7 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider
             foreach (Match match in Regex.Matches(mof, @"SMS_Group_Name\(""([^""]*)""\),\s*SMS_Class_ID\(""([^""]*)""\)[^\]]*\]\s*class[^{]*\{([^}]*)\}"))
             {
                 string classId = match.Groups[2].Value;
-                if (!Store.Of("SMS_InventoryClass").Any(r => Wql.Normalize(r.Value("SMSClassID")) == classId))
+                if (!Store.Of("SMS_InventoryClass").Exists(ServerStore.Having("SMSClassID", classId)))
                 {
                     IResultObject inventoryClass = CreateInstance("SMS_InventoryClass");
                     inventoryClass["SMSClassID"].StringValue = classId;
@@ -280,7 +250,7 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider
             foreach (IResultObject step in parent.GetArrayItems("Steps").Where(s => s != null))
             {
                 string refId = step["PackageID"].StringValue;
-                if (refId != null && !Store.Of("SMS_TaskSequencePackageReference").Any(r => Wql.Normalize(r.Value("PackageID")) == Wql.Normalize(packageId) && Wql.Normalize(r.Value("RefPackageID")) == Wql.Normalize(refId)))
+                if (refId != null && !Store.Of("SMS_TaskSequencePackageReference").Exists(ServerStore.Having("PackageID", packageId, "RefPackageID", refId)))
                 {
                     IResultObject reference = CreateInstance("SMS_TaskSequencePackageReference");
                     reference["PackageID"].StringValue = packageId;
@@ -296,11 +266,11 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider
         {
             string collectionId = collection["CollectionID"].StringValue;
             List<WqlResultObject> members = Store.Of("SMS_FullCollectionMembership");
-            members.RemoveAll(m => Wql.Normalize(m.Value("CollectionID")) == Wql.Normalize(collectionId));
+            members.RemoveAll(ServerStore.Having("CollectionID", collectionId));
             foreach (IResultObject rule in collection.GetArrayItems("CollectionRules"))
             {
                 string resourceId = rule["ResourceID"].StringValue;
-                WqlResultObject resource = Store.Of("SMS_R_System").FirstOrDefault(r => Wql.Normalize(r.Value("ResourceID")) == resourceId);
+                WqlResultObject resource = Store.Of("SMS_R_System").Find(ServerStore.Having("ResourceID", resourceId));
                 IResultObject member = CreateInstance("SMS_FullCollectionMembership");
                 member["CollectionID"].StringValue = collectionId;
                 member["ResourceID"].IntegerValue = rule["ResourceID"].IntegerValue;
@@ -322,7 +292,7 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider
                 {
                     item[key.Key].ObjectValue = key.Value ? (object)Store.NewSiteId() : Store.NextNumber();
                 }
-                origin = records.FirstOrDefault(r => Wql.Normalize(r.Value(key.Key)) == Wql.Normalize(item.Value(key.Key)));
+                origin = records.Find(ServerStore.Having(key.Key, item.Value(key.Key)));
             }
             if (item.ClassName.Equals("SMS_BaselineAssignment", StringComparison.OrdinalIgnoreCase))
             {
@@ -348,16 +318,15 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider
         /// </summary>
         private void PublishDeployment(WqlResultObject advertisement)
         {
-            string advertisementId = Wql.Normalize(advertisement.Value("AdvertisementID"));
-            string collectionId = Wql.Normalize(advertisement.Value("CollectionID"));
-            WqlResultObject taskSequence = Store.Of("SMS_TaskSequencePackage").FirstOrDefault(r => Wql.Normalize(r.Value("PackageID")) == Wql.Normalize(advertisement.Value("PackageID")));
-            WqlResultObject package = taskSequence ?? Store.Of("SMS_Package").FirstOrDefault(r => Wql.Normalize(r.Value("PackageID")) == Wql.Normalize(advertisement.Value("PackageID")));
-            WqlResultObject collection = Store.Of("SMS_Collection").FirstOrDefault(r => Wql.Normalize(r.Value("CollectionID")) == collectionId);
-            List<WqlResultObject> devices = Store.Of("SMS_FullCollectionMembership").Where(m => Wql.Normalize(m.Value("CollectionID")) == collectionId).ToList();
+            object collectionId = advertisement.Value("CollectionID");
+            WqlResultObject taskSequence = Store.Of("SMS_TaskSequencePackage").Find(ServerStore.Having("PackageID", advertisement.Value("PackageID")));
+            WqlResultObject package = taskSequence ?? Store.Of("SMS_Package").Find(ServerStore.Having("PackageID", advertisement.Value("PackageID")));
+            WqlResultObject collection = Store.Of("SMS_Collection").Find(ServerStore.Having("CollectionID", collectionId));
+            List<WqlResultObject> devices = Store.Of("SMS_FullCollectionMembership").FindAll(ServerStore.Having("CollectionID", collectionId));
             string[] views = { "SMS_AdvertisementInfo", "SMS_ClassicDeploymentStatus", "SMS_ClassicDeploymentAssetDetails" };
             foreach (string view in views)
             {
-                Store.Of(view).RemoveAll(r => Wql.Normalize(r.Value("AdvertisementID")) == advertisementId);
+                Store.Of(view).RemoveAll(ServerStore.Having("AdvertisementID", advertisement.Value("AdvertisementID")));
             }
             IResultObject info = CreateInstance("SMS_AdvertisementInfo");
             info["PackageType"].IntegerValue = taskSequence != null ? 4 : 0;
@@ -387,13 +356,13 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider
         private void CompleteBaselineAssignment(WqlResultObject assignment)
         {
             int[] assigned = assignment["AssignedCIs"].IntegerArrayValue;
-            WqlResultObject ci = assigned == null || assigned.Length == 0 ? null : Store.Of("SMS_ConfigurationItem").FirstOrDefault(r => Wql.Normalize(r.Value("CI_ID")) == Wql.Normalize(assigned[0]));
+            WqlResultObject ci = assigned == null || assigned.Length == 0 ? null : Store.Of("SMS_ConfigurationItem").Find(ServerStore.Having("CI_ID", assigned[0]));
             if (ci != null)
             {
                 assignment["AssignedCI_UniqueID"].StringValue = ci["CI_UniqueID"].StringValue;
             }
             string collectionId = assignment["TargetCollectionID"].StringValue;
-            WqlResultObject collection = Store.Of("SMS_Collection").FirstOrDefault(r => Wql.Normalize(r.Value("CollectionID")) == Wql.Normalize(collectionId));
+            WqlResultObject collection = Store.Of("SMS_Collection").Find(ServerStore.Having("CollectionID", collectionId));
             if (collection != null)
             {
                 assignment["CollectionName"].StringValue = collection["Name"].StringValue;
@@ -450,6 +419,12 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider
                 classes[className] = records;
             }
             return records;
+        }
+
+        /// <summary>Whether an instance has the values (property name, value, ...), each compared as WQL '=' compares.</summary>
+        internal static Predicate<WqlResultObject> Having(params object[] namesAndValues)
+        {
+            return record => Enumerable.Range(0, namesAndValues.Length / 2).All(i => Wql.Equal(record.Value((string)namesAndValues[2 * i]), namesAndValues[2 * i + 1]));
         }
 
         internal int NextNumber()

@@ -1,8 +1,8 @@
 // Stand-in for the management server's SDK, written from the project's callers: the WQL engine
 // of the in-memory server. It answers the forms the code sends:
 //   SELECT * | column, Class.column ... FROM Class [[INNER] JOIN Class ON a.x = b.y]... [WHERE condition]
-// with =, !=, <>, <, >, <=, >=, LIKE (% and _), AND, OR, NOT and parentheses. String comparison
-// ignores case, as WQL does; true/false compare equal to 1/0.
+// with =, !=, LIKE (% and _), AND, OR, NOT and parentheses, on properties, quoted strings and
+// unsigned numbers. String comparison ignores case, as WQL does; true/false compare equal to 1/0.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -150,13 +150,9 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider
             {
                 return token.Substring(1);
             }
-            if (char.IsDigit(token[0]) || token[0] == '-' || token.Equals("TRUE", StringComparison.OrdinalIgnoreCase) || token.Equals("FALSE", StringComparison.OrdinalIgnoreCase))
+            if (char.IsDigit(token[0]))
             {
                 return token;
-            }
-            if (token.Equals("NULL", StringComparison.OrdinalIgnoreCase))
-            {
-                return null;
             }
             int dot = token.LastIndexOf('.');
             if (dot > 0)
@@ -167,20 +163,21 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider
             return classNames.Select(c => row[c].Value(token)).FirstOrDefault(v => v != null);
         }
 
+        /// <summary>Whether two values are equal as '=' compares them: as numbers when both are, else as text ignoring case.</summary>
+        internal static bool Equal(object left, object right)
+        {
+            string a = Normalize(left), b = Normalize(right);
+            double x, y;
+            bool numbers = double.TryParse(a, NumberStyles.Float, CultureInfo.InvariantCulture, out x) & double.TryParse(b, NumberStyles.Float, CultureInfo.InvariantCulture, out y);
+            return numbers ? x.Equals(y) : string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
+        }
+
         private bool Compare(string op, string left, string right)
         {
-            double a, b;
-            bool numbers = double.TryParse(left, NumberStyles.Float, CultureInfo.InvariantCulture, out a) & double.TryParse(right, NumberStyles.Float, CultureInfo.InvariantCulture, out b);
-            int order = numbers ? a.CompareTo(b) : string.Compare(left, right, StringComparison.OrdinalIgnoreCase);
             switch (op)
             {
-                case "=": return order == 0;
-                case "!=":
-                case "<>": return order != 0;
-                case "<": return left != null && right != null && order < 0;
-                case ">": return left != null && right != null && order > 0;
-                case "<=": return left != null && right != null && order <= 0;
-                case ">=": return left != null && right != null && order >= 0;
+                case "=": return Equal(left, right);
+                case "!=": return !Equal(left, right);
                 case "LIKE":
                     string pattern = "^" + Regex.Escape(right ?? string.Empty).Replace("%", ".*").Replace("_", ".") + "$";
                     return left != null && Regex.IsMatch(left, pattern, RegexOptions.IgnoreCase | RegexOptions.Singleline);
@@ -211,9 +208,9 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider
                     i++;
                     list.Add(literal.ToString());
                 }
-                else if ("=<>!".IndexOf(c) >= 0)
+                else if (c == '=' || c == '!')
                 {
-                    i += i + 1 < query.Length && "=>".IndexOf(query[i + 1]) >= 0 ? 2 : 1;
+                    i += c == '!' ? 2 : 1;
                     list.Add(query.Substring(start, i - start));
                 }
                 else if ("(),*".IndexOf(c) >= 0)
@@ -223,7 +220,7 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider
                 }
                 else
                 {
-                    while (i < query.Length && (char.IsLetterOrDigit(query[i]) || "_.-".IndexOf(query[i]) >= 0))
+                    while (i < query.Length && (char.IsLetterOrDigit(query[i]) || "_.".IndexOf(query[i]) >= 0))
                     {
                         i++;
                     }
