@@ -71,24 +71,11 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider
         public long LongValue { get => Raw == null ? 0 : Convert.ToInt64(Raw, CultureInfo.InvariantCulture); set => Raw = value; }
         public bool BooleanValue { get => Raw != null && Wql.Normalize(Raw) == "1"; set => Raw = value; }
         public object ObjectValue { get => Raw; set => Raw = value; }
-        public object[] ObjectArrayValue { get => Raw as object[]; set => Raw = value; }
+        public object[] ObjectArrayValue => Raw as object[];
         public int[] IntegerArrayValue { get => Raw as int[]; set => Raw = value; }
         public byte[] ByteArrayValue { get => Raw as byte[]; set => Raw = value; }
 
-        public DateTime DateTimeValue
-        {
-            get
-            {
-                object value = Raw;
-                if (value is string text)
-                {
-                    // DMTF form yyyymmddHHMMSS.mmmmmmsUUU; the offset is taken as local time.
-                    return DateTime.ParseExact(text.Substring(0, 14), "yyyyMMddHHmmss", CultureInfo.InvariantCulture).AddTicks(long.Parse(text.Substring(15, 6), CultureInfo.InvariantCulture) * 10);
-                }
-                return value == null ? DateTime.MinValue : (DateTime)value;
-            }
-            set { Raw = value; }
-        }
+        public DateTime DateTimeValue { get => Raw == null ? DateTime.MinValue : (DateTime)Raw; set => Raw = value; }
     }
 
     /// <summary>Runs WQL against the connected server.</summary>
@@ -118,10 +105,7 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider
             { "SMS_Package", new KeyValuePair<string, bool>("PackageID", true) },
             { "SMS_TaskSequencePackage", new KeyValuePair<string, bool>("PackageID", true) },
             { "SMS_Advertisement", new KeyValuePair<string, bool>("AdvertisementID", true) },
-            { "SMS_Query", new KeyValuePair<string, bool>("QueryID", true) },
             { "SMS_ClientSettings", new KeyValuePair<string, bool>("SettingsID", false) },
-            { "SMS_BaselineAssignment", new KeyValuePair<string, bool>("AssignmentID", false) },
-            { "SMS_ApplicationAssignment", new KeyValuePair<string, bool>("AssignmentID", false) },
             { "SMS_ConfigurationItem", new KeyValuePair<string, bool>("CI_ID", false) },
             { "SMS_Application", new KeyValuePair<string, bool>("CI_ID", false) },
         };
@@ -169,50 +153,20 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider
 
         public IResultObject CreateEmbeddedObjectInstance(string className)
         {
-            return new WqlResultObject(this, className);
+            return CreateInstance(className);
         }
 
-        /// <summary>Path form: Class.Key='v',Key2=5 (single or double quotes).</summary>
+        /// <summary>Path form: Class.Key='v',Key2=5 (values hold no comma, equals sign or quote).</summary>
         public IResultObject GetInstance(string objectPath)
         {
             int dot = objectPath.IndexOf('.');
-            string className = objectPath.Substring(0, dot);
-            Dictionary<string, string> keys = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-            foreach (string pair in SplitKeys(objectPath.Substring(dot + 1)))
-            {
-                int eq = pair.IndexOf('=');
-                keys[pair.Substring(0, eq).Trim()] = pair.Substring(eq + 1).Trim().Trim('\'', '"');
-            }
-            WqlResultObject record = Store.Of(className).FirstOrDefault(r => keys.All(k => Wql.Normalize(r.Value(k.Key)) == Wql.Normalize(k.Value)));
+            string[] keys = objectPath.Substring(dot + 1).Split(',', '=').Select(k => k.Trim('\'')).ToArray();
+            WqlResultObject record = Store.Of(objectPath.Substring(0, dot)).Find(ServerStore.Having(keys));
             if (record == null)
             {
                 throw new SmsException("Instance not found: " + objectPath);
             }
             return record.CopyFor(this);
-        }
-
-        private static IEnumerable<string> SplitKeys(string keyList)
-        {
-            int start = 0;
-            char quote = '\0';
-            for (int i = 0; i < keyList.Length; i++)
-            {
-                char c = keyList[i];
-                if (quote != '\0')
-                {
-                    quote = c == quote ? '\0' : quote;
-                }
-                else if (c == '\'' || c == '"')
-                {
-                    quote = c;
-                }
-                else if (c == ',')
-                {
-                    yield return keyList.Substring(start, i - start);
-                    start = i + 1;
-                }
-            }
-            yield return keyList.Substring(start);
         }
 
         public IResultObject ExecuteMethod(string className, string methodName, Dictionary<string, object> inParams)
@@ -229,7 +183,7 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider
                     WqlResultObject package = (WqlResultObject)inParams["TaskSequencePackage"];
                     package.SetSingleItem("Sequence", (IResultObject)inParams["TaskSequence"]);
                     package.Put();
-                    Store.Of("SMS_TaskSequencePackageReference").RemoveAll(r => Wql.Normalize(r.Value("PackageID")) == Wql.Normalize(package["PackageID"].StringValue));
+                    Store.Of("SMS_TaskSequencePackageReference").RemoveAll(ServerStore.Having("PackageID", package["PackageID"].StringValue));
                     AddPackageReferences(package["PackageID"].StringValue, (IResultObject)inParams["TaskSequence"]);
                     outParams["SavedTaskSequencePackagePath"].StringValue = string.Format("SMS_TaskSequencePackage.PackageID=\"{0}\"", package["PackageID"].StringValue);
                     break;
@@ -241,11 +195,9 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider
                     rules.Add((IResultObject)inParams["collectionRule"]);
                     target.SetArrayItems("CollectionRules", rules);
                     target.Put();
-                    outParams["ReturnValue"].IntegerValue = 0;
                     break;
                 case "SMS_COLLECTION.REQUESTREFRESH":
                     RefreshMembership(target);
-                    outParams["ReturnValue"].IntegerValue = 0;
                     break;
                 default:
                     throw new SmsException(string.Format("The method {0} is not available on {1}.", methodName, className));
@@ -266,17 +218,15 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider
                 return 1;
             }
             string reportId = Convert.ToString(inParams["InventoryReportID"], CultureInfo.InvariantCulture);
-            WqlResultObject report = Store.Of("SMS_InventoryReport").FirstOrDefault(r => Wql.Normalize(r.Value("InventoryReportID")) == Wql.Normalize(reportId));
+            WqlResultObject report = Store.Of("SMS_InventoryReport").Find(ServerStore.Having("InventoryReportID", reportId));
             IResultObject instance = report != null ? report.CopyFor(this) : CreateInstance("SMS_InventoryReport");
             instance["InventoryReportID"].StringValue = reportId;
-            instance["ImportType"].ObjectValue = inParams["ImportType"];
             instance["MofBuffer"].StringValue = mof;
-            instance["ImportComplete"].BooleanValue = true;
             List<IResultObject> reportClasses = instance.GetArrayItems("ReportClasses");
             foreach (Match match in Regex.Matches(mof, @"SMS_Group_Name\(""([^""]*)""\),\s*SMS_Class_ID\(""([^""]*)""\)[^\]]*\]\s*class[^{]*\{([^}]*)\}"))
             {
                 string classId = match.Groups[2].Value;
-                if (!Store.Of("SMS_InventoryClass").Any(r => Wql.Normalize(r.Value("SMSClassID")) == classId))
+                if (!Store.Of("SMS_InventoryClass").Exists(ServerStore.Having("SMSClassID", classId)))
                 {
                     IResultObject inventoryClass = CreateInstance("SMS_InventoryClass");
                     inventoryClass["SMSClassID"].StringValue = classId;
@@ -300,7 +250,7 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider
             foreach (IResultObject step in parent.GetArrayItems("Steps").Where(s => s != null))
             {
                 string refId = step["PackageID"].StringValue;
-                if (refId != null && !Store.Of("SMS_TaskSequencePackageReference").Any(r => Wql.Normalize(r.Value("PackageID")) == Wql.Normalize(packageId) && Wql.Normalize(r.Value("RefPackageID")) == Wql.Normalize(refId)))
+                if (refId != null && !Store.Of("SMS_TaskSequencePackageReference").Exists(ServerStore.Having("PackageID", packageId, "RefPackageID", refId)))
                 {
                     IResultObject reference = CreateInstance("SMS_TaskSequencePackageReference");
                     reference["PackageID"].StringValue = packageId;
@@ -316,11 +266,11 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider
         {
             string collectionId = collection["CollectionID"].StringValue;
             List<WqlResultObject> members = Store.Of("SMS_FullCollectionMembership");
-            members.RemoveAll(m => Wql.Normalize(m.Value("CollectionID")) == Wql.Normalize(collectionId));
+            members.RemoveAll(ServerStore.Having("CollectionID", collectionId));
             foreach (IResultObject rule in collection.GetArrayItems("CollectionRules"))
             {
                 string resourceId = rule["ResourceID"].StringValue;
-                WqlResultObject resource = Store.Of("SMS_R_System").FirstOrDefault(r => Wql.Normalize(r.Value("ResourceID")) == resourceId);
+                WqlResultObject resource = Store.Of("SMS_R_System").Find(ServerStore.Having("ResourceID", resourceId));
                 IResultObject member = CreateInstance("SMS_FullCollectionMembership");
                 member["CollectionID"].StringValue = collectionId;
                 member["ResourceID"].IntegerValue = rule["ResourceID"].IntegerValue;
@@ -342,7 +292,7 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider
                 {
                     item[key.Key].ObjectValue = key.Value ? (object)Store.NewSiteId() : Store.NextNumber();
                 }
-                origin = records.FirstOrDefault(r => Wql.Normalize(r.Value(key.Key)) == Wql.Normalize(item.Value(key.Key)));
+                origin = records.Find(ServerStore.Having(key.Key, item.Value(key.Key)));
             }
             if (item.ClassName.Equals("SMS_BaselineAssignment", StringComparison.OrdinalIgnoreCase))
             {
@@ -363,42 +313,37 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider
 
         /// <summary>
         /// The server's views of a deployment: SMS_AdvertisementInfo (package and collection names),
-        /// SMS_ClassicDeploymentStatus (devices targeted, none reported yet) and one
+        /// SMS_ClassicDeploymentStatus (devices targeted) and one
         /// SMS_ClassicDeploymentAssetDetails per device of the collection, with status "Unknown".
         /// </summary>
         private void PublishDeployment(WqlResultObject advertisement)
         {
-            string advertisementId = Wql.Normalize(advertisement.Value("AdvertisementID"));
-            string collectionId = Wql.Normalize(advertisement.Value("CollectionID"));
-            WqlResultObject taskSequence = Store.Of("SMS_TaskSequencePackage").FirstOrDefault(r => Wql.Normalize(r.Value("PackageID")) == Wql.Normalize(advertisement.Value("PackageID")));
-            WqlResultObject package = taskSequence ?? Store.Of("SMS_Package").FirstOrDefault(r => Wql.Normalize(r.Value("PackageID")) == Wql.Normalize(advertisement.Value("PackageID")));
-            WqlResultObject collection = Store.Of("SMS_Collection").FirstOrDefault(r => Wql.Normalize(r.Value("CollectionID")) == collectionId);
-            List<WqlResultObject> devices = Store.Of("SMS_FullCollectionMembership").Where(m => Wql.Normalize(m.Value("CollectionID")) == collectionId).ToList();
+            object collectionId = advertisement.Value("CollectionID");
+            WqlResultObject taskSequence = Store.Of("SMS_TaskSequencePackage").Find(ServerStore.Having("PackageID", advertisement.Value("PackageID")));
+            WqlResultObject package = taskSequence ?? Store.Of("SMS_Package").Find(ServerStore.Having("PackageID", advertisement.Value("PackageID")));
+            WqlResultObject collection = Store.Of("SMS_Collection").Find(ServerStore.Having("CollectionID", collectionId));
+            List<WqlResultObject> devices = Store.Of("SMS_FullCollectionMembership").FindAll(ServerStore.Having("CollectionID", collectionId));
             string[] views = { "SMS_AdvertisementInfo", "SMS_ClassicDeploymentStatus", "SMS_ClassicDeploymentAssetDetails" };
             foreach (string view in views)
             {
-                Store.Of(view).RemoveAll(r => Wql.Normalize(r.Value("AdvertisementID")) == advertisementId);
+                Store.Of(view).RemoveAll(ServerStore.Having("AdvertisementID", advertisement.Value("AdvertisementID")));
             }
-            List<IResultObject> rows = views.Take(2).Select(CreateInstance).ToList();
-            rows[0]["AdvertisementName"].StringValue = advertisement["AdvertisementName"].StringValue;
-            rows[0]["PackageType"].IntegerValue = taskSequence != null ? 4 : 0;
-            rows[0]["PresentTime"].ObjectValue = advertisement.Value("PresentTime");
-            rows[1]["NumberTargeted"].IntegerValue = devices.Count;
-            rows[1]["NumberUnknown"].IntegerValue = devices.Count;
-            rows[1]["NumberSuccess"].IntegerValue = 0;
-            rows[1]["NumberErrors"].IntegerValue = 0;
+            IResultObject info = CreateInstance("SMS_AdvertisementInfo");
+            info["PackageType"].IntegerValue = taskSequence != null ? 4 : 0;
+            info["PresentTime"].ObjectValue = advertisement.Value("PresentTime");
+            IResultObject status = CreateInstance("SMS_ClassicDeploymentStatus");
+            status["NumberTargeted"].IntegerValue = devices.Count;
+            List<IResultObject> rows = new List<IResultObject> { info, status };
             foreach (WqlResultObject device in devices)
             {
-                IResultObject row = CreateInstance(views[2]);
+                IResultObject row = CreateInstance("SMS_ClassicDeploymentAssetDetails");
                 row["DeviceName"].StringValue = device["Name"].StringValue;
-                row["ResourceID"].IntegerValue = device["ResourceID"].IntegerValue;
                 row["StatusDescription"].StringValue = "Unknown";
                 rows.Add(row);
             }
             foreach (IResultObject row in rows)
             {
                 row["AdvertisementID"].StringValue = advertisement["AdvertisementID"].StringValue;
-                row["DeploymentID"].StringValue = advertisement["AdvertisementID"].StringValue;
                 row["PackageID"].StringValue = advertisement["PackageID"].StringValue;
                 row["PackageName"].StringValue = package == null ? null : package["Name"].StringValue;
                 row["CollectionID"].StringValue = advertisement["CollectionID"].StringValue;
@@ -411,13 +356,13 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider
         private void CompleteBaselineAssignment(WqlResultObject assignment)
         {
             int[] assigned = assignment["AssignedCIs"].IntegerArrayValue;
-            WqlResultObject ci = assigned == null || assigned.Length == 0 ? null : Store.Of("SMS_ConfigurationItem").FirstOrDefault(r => Wql.Normalize(r.Value("CI_ID")) == Wql.Normalize(assigned[0]));
+            WqlResultObject ci = assigned == null || assigned.Length == 0 ? null : Store.Of("SMS_ConfigurationItem").Find(ServerStore.Having("CI_ID", assigned[0]));
             if (ci != null)
             {
                 assignment["AssignedCI_UniqueID"].StringValue = ci["CI_UniqueID"].StringValue;
             }
             string collectionId = assignment["TargetCollectionID"].StringValue;
-            WqlResultObject collection = Store.Of("SMS_Collection").FirstOrDefault(r => Wql.Normalize(r.Value("CollectionID")) == Wql.Normalize(collectionId));
+            WqlResultObject collection = Store.Of("SMS_Collection").Find(ServerStore.Having("CollectionID", collectionId));
             if (collection != null)
             {
                 assignment["CollectionName"].StringValue = collection["Name"].StringValue;
@@ -459,14 +404,10 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider
             }
         }
 
-        /// <summary>The code of the site stored as SMS_Site; "SMS" (the built-in prefix) until one is stored.</summary>
+        /// <summary>The code of the site stored as SMS_Site.</summary>
         internal string SiteCode
         {
-            get
-            {
-                WqlResultObject site = Of("SMS_Site").FirstOrDefault();
-                return site == null ? "SMS" : site["SiteCode"].StringValue;
-            }
+            get { return Of("SMS_Site").First()["SiteCode"].StringValue; }
         }
 
         internal List<WqlResultObject> Of(string className)
@@ -478,6 +419,12 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider
                 classes[className] = records;
             }
             return records;
+        }
+
+        /// <summary>Whether an instance has the values (property name, value, ...), each compared as WQL '=' compares.</summary>
+        internal static Predicate<WqlResultObject> Having(params object[] namesAndValues)
+        {
+            return record => Enumerable.Range(0, namesAndValues.Length / 2).All(i => Wql.Equal(record.Value((string)namesAndValues[2 * i]), namesAndValues[2 * i + 1]));
         }
 
         internal int NextNumber()
@@ -515,7 +462,7 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider.WqlQueryEngine
         public ResultProperty this[string propertyName] => new ResultProperty(properties, propertyName);
         public Dictionary<string, IResultObject> EmbeddedProperties { get; set; }
         public ConnectionManagerBase ConnectionManager => connection;
-        public List<GenericsItem> GenericsArray => generics ?? new List<GenericsItem> { new GenericsItem(this) };
+        public List<GenericsItem> GenericsArray => generics;
 
         public Dictionary<string, string> PropertyList
         {
@@ -680,7 +627,7 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider.WqlQueryEngine
         /// <summary>The class itself, for calling its static methods.</summary>
         public IResultObject GetClassObject(string className)
         {
-            return new WqlResultObject(this, className);
+            return CreateInstance(className);
         }
     }
 }
