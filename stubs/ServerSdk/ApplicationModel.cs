@@ -52,7 +52,6 @@ namespace Microsoft.ConfigurationManagement.ApplicationManagement
         }
 
         public string Title { get; set; }
-        public bool AutoDistribute { get; set; }
         public AppDisplayInfoCollection DisplayInfo { get; private set; }
         public List<DeploymentType> DeploymentTypes { get; private set; }
     }
@@ -199,7 +198,7 @@ namespace Microsoft.ConfigurationManagement.AdminConsole.AppManFoundation
             application.Version = application.Version.GetValueOrDefault() + 1;
             string uniqueId = application.Scope + "/" + application.Name;
             store.Models[uniqueId] = application;
-            IResultObject stored = store.Of("SMS_Application").FirstOrDefault(r => r["CI_UniqueID"].StringValue == uniqueId);
+            IResultObject stored = store.Of("SMS_Application").Find(ServerStore.Having("CI_UniqueID", uniqueId));
             if (stored != null && wrapper.InnerResultObject["CI_UniqueID"].StringValue != uniqueId)
             {
                 wrapper.InnerResultObject = ((ManagementProvider.WqlQueryEngine.WqlResultObject)stored).CopyFor(connection);
@@ -208,12 +207,9 @@ namespace Microsoft.ConfigurationManagement.AdminConsole.AppManFoundation
             result["CI_UniqueID"].StringValue = uniqueId;
             result["ModelName"].StringValue = uniqueId;
             result["LocalizedDisplayName"].StringValue = application.Title;
-            result["CIType_ID"].IntegerValue = (int)ConfigurationItemType.Application;
-            result["CIVersion"].IntegerValue = application.Version.Value;
             result["IsLatest"].BooleanValue = true;
-            result["AutoDistribute"].BooleanValue = application.AutoDistribute;
             bool hasContent = application.DeploymentTypes.Any(d => d.Installer.Contents.Count > 0);
-            if (hasContent && !store.Of("SMS_ObjectContentInfo").Any(r => r["ObjectID"].StringValue == uniqueId))
+            if (hasContent && !store.Of("SMS_ObjectContentInfo").Exists(ServerStore.Having("ObjectID", uniqueId)))
             {
                 IResultObject contentInfo = connection.CreateInstance("SMS_ObjectContentInfo");
                 contentInfo["ObjectID"].StringValue = uniqueId;
