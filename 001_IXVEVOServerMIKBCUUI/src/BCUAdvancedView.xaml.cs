@@ -48,7 +48,8 @@ namespace IXVEVO.Server.MIK.BCU.UI
                 // The language key is the culture name up to its first hyphen, so "en-US" gives
                 // "en". It is used as the key into the Labels and Descriptions dictionaries when
                 // searching.
-                _currentLanguage= _currentCulture.Substring(0,_currentCulture.IndexOf('-'));
+                int hyphenIndex = _currentCulture.IndexOf('-');
+                _currentLanguage= hyphenIndex < 0 ? _currentCulture : _currentCulture.Substring(0,hyphenIndex);
                 _logger                 = LogService.GetInstance();
 
                 InitializeComponent();
