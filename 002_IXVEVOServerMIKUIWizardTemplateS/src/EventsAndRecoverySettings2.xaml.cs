@@ -37,7 +37,7 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.SureStart
                 SetValue(SecurityEventPolicyProperty, value);
                 // Passes the value read back through the getter, so listeners see whatever the
                 // dependency property holds after SetValue.
-                notifyParent?.Invoke("SecurityEventPolicy", SecurityEventPolicy);
+                notifyParent?.Invoke("SureStartSecurityEventPolicy", SecurityEventPolicy);
             }
         }
 
