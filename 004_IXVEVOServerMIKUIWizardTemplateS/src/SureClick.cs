@@ -49,7 +49,7 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.SureClick
                 PopulatePluginDictionaryFromUI();
                 var dict = new Dictionary<string, object>();
 
-                dict.Add("SureClickState", pluginInfoManager[FeatureType.HPSureClick]["SureClickState"]);
+                dict.Add("SureClickState", pluginInfoManager[FeatureType.HPSureClick]["IsActivated"]);
 
                 return dict;
             }
