@@ -81,7 +81,7 @@ namespace IXVEVO.Server.MIK.SDK
             // which InvokeHPPasswordUtility reports as BCU_NOT_INSTALLED.
             foreach (ManagementObject obj in searcher.Get())
             {
-                m_BCUInstallLocation = (obj["InstallLocation"]).ToString();
+                m_BCUInstallLocation = Convert.ToString(obj["InstallLocation"]);
                 break;
             }
 

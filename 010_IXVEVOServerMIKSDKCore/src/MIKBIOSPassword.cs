@@ -74,7 +74,7 @@ namespace IXVEVO.Server.MIK.SDKCore
             // and InvokeHPPasswordUtility reports BCU_NOT_INSTALLED.
             foreach (ManagementObject app in objSearcher.Get())
             {
-                m_BCUInstallLocation = app["InstallLocation"].ToString();
+                m_BCUInstallLocation = Convert.ToString(app["InstallLocation"]);
                 break;
             }
         }
