@@ -9,7 +9,7 @@ using System;
 
 namespace IXVEVO.Server.MIK.SDK
 {
-    public class MIKCI : MIKClientSettings
+    public partial class MIKCI : MIKClientSettings
     {
         private static ILogger log;
 
