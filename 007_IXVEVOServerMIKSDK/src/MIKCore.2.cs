@@ -64,11 +64,18 @@ namespace IXVEVO.Server.MIK.SDK
             string sSmsDistroQuery = "SELECT * FROM SMS_SystemResourceList WHERE RoleName='SMS Distribution Point' AND ServerName='" + EscapeWqlString(sDistributionPointName) + "'";
             var result = conManager.QueryProcessor.ExecuteQuery(sSmsDistroQuery);
             // Every matching row overwrites the NAL path and site code, so the last row wins. With
-            // no match, both stay unset and Put still runs.
+            // no match, the method returns 1 without saving.
+            bool bServerFound = false;
             foreach (IResultObject oSystemRes in result)
             {
                 distributionPoint["ServerNALPath"].StringValue = oSystemRes["NALPath"].StringValue;
                 distributionPoint["SiteCode"].StringValue = oSystemRes["SiteCode"].StringValue;
+                bServerFound = true;
+            }
+            if (!bServerFound)
+            {
+                log.Error("Unable to retrieve the distribution point \"" + sDistributionPointName + "\""); /*ERROR LOGS*/
+                return 1;
             }
 
             // Put runs without a try block, so an SDK failure here reaches the caller as an
@@ -337,7 +344,7 @@ namespace IXVEVO.Server.MIK.SDK
             {
                 var dps = GetAllDistributionPoints();
                 // If no distribution point is found, dpName stays empty. DistributeApplication
-                // then matches no server, and Put runs with no NAL path or site code.
+                // then matches no server and returns 1.
                 var dpName = "";
 
                 if (dps != null)
@@ -350,9 +357,12 @@ namespace IXVEVO.Server.MIK.SDK
                     }
                 }
 
-                // The return code from DistributeApplication is ignored, so this method returns 0
-                // even when distribution fails.
-                DistributeApplication(sAppTitle, dpName);
+                // A failure code from DistributeApplication is returned to the caller.
+                int iDistResult = DistributeApplication(sAppTitle, dpName);
+                if (iDistResult != 0)
+                {
+                    return iDistResult;
+                }
             }
             catch (Exception e)
             {
@@ -376,9 +386,9 @@ namespace IXVEVO.Server.MIK.SDK
             var sFilePath = Path.GetDirectoryName(sScriptPath);
 
             log.Info("sScriptPath = " + sScriptPath); /* DEBUG LOGS */
-            // ExecutionPolicy Bypass lets the script run whatever policy the client has. The full
-            // local path is quoted into the command, unlike the MSI and EXE variants.
-            string sInstallCommandLine = "powershell.exe -ExecutionPolicy Bypass -file \"" + sScriptPath + "\"";
+            // ExecutionPolicy Bypass lets the script run whatever policy the client has. Only the
+            // file name is quoted into the command, as in the MSI and EXE variants.
+            string sInstallCommandLine = "powershell.exe -ExecutionPolicy Bypass -file \"" + sFileName + "\"";
             log.Info("sInstallCommandLine = " + sInstallCommandLine); /* DEBUG LOGS */
             Application oApp = CreateApplication(sAppTitle, sAppDescription, CultureInfo.CurrentCulture.TwoLetterISOLanguageName);
             if (oApp == null)
@@ -405,8 +415,12 @@ namespace IXVEVO.Server.MIK.SDK
                     }
                 }
 
-                // As in the MSI variant, the distribution result is discarded.
-                DistributeApplication(sAppTitle, dpName);
+                // A failure code from DistributeApplication is returned to the caller.
+                int iDistResult = DistributeApplication(sAppTitle, dpName);
+                if (iDistResult != 0)
+                {
+                    return iDistResult;
+                }
             }
             catch (Exception e)
             {
@@ -452,8 +466,12 @@ namespace IXVEVO.Server.MIK.SDK
                     }
                 }
 
-                // The distribution result is not checked here either.
-                DistributeApplication(sAppTitle, dpName);
+                // A failure code from DistributeApplication is returned to the caller.
+                int iDistResult = DistributeApplication(sAppTitle, dpName);
+                if (iDistResult != 0)
+                {
+                    return iDistResult;
+                }
             }
             catch (Exception e)
             {
