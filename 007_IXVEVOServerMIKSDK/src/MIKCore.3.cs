@@ -131,17 +131,19 @@ namespace IXVEVO.Server.MIK.SDK
                 // see the specific reason.
                 if (result != MIKResult.SUCCESS)
                 {
-                    log.Error(string.Format("Failed to create the Configuration Item \"{0}\" and link it to Configuration Baseline \"{1}\"", ciName, configurationBaseline.Name));
+                    log.Error(string.Format("Failed to create the Configuration Item \"{0}\" and link it to Configuration Baseline \"{1}\"", ciName, configurationBaselineName));
                     return result;
                 }
                 // Inventory is redeployed only after the item has been stored and linked. When
-                // storing fails, the newly enabled inventory classes are not redeployed.
-                RetriggerHardwareInventoryDeployment(configurationBaseline);
-                log.Info(String.Format("Successfully stored the Configuration Item \"{0}\" and linked it to Configuration Baseline \"{1}\"", ciName, configurationBaseline.Name));
+                // storing fails, the newly enabled inventory classes are not redeployed. A baseline
+                // given by name is new and has no assignments, so there is nothing to redeploy.
+                if (!(configurationBaseline is string))
+                    RetriggerHardwareInventoryDeployment(configurationBaseline);
+                log.Info(String.Format("Successfully stored the Configuration Item \"{0}\" and linked it to Configuration Baseline \"{1}\"", ciName, configurationBaselineName));
             }
             catch (Exception e)
             {
-                log.Error(String.Format("Failed to create the Configuration Item \"{0}\" and link it to Configuration Baseline \"{1}\"", ciName, configurationBaseline.Name), e);
+                log.Error(String.Format("Failed to create the Configuration Item \"{0}\" and link it to Configuration Baseline \"{1}\"", ciName, configurationBaselineName), e);
                 return MIKResult.FAILED_TO_CREATE_POLICY;
             }
 
