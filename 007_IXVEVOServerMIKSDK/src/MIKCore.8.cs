@@ -498,7 +498,7 @@ namespace IXVEVO.Server.MIK.SDK
             try
             {
                 P21Utils p21Utils = new P21Utils(mikSCCM);
-                MIKResult result = p21Utils.StoreP21Certificate(propertyName, filePath, new SecureString());
+                MIKResult result = p21Utils.StoreP21Certificate(propertyName, filePath, password);
                 if (result != MIKResult.SUCCESS)
                 {
                     return result;
