@@ -303,7 +303,7 @@ namespace IXVEVO.Server.MIK.SDK
             }
 
             // create an installer object
-            MsiInstaller installer = new Microsoft.ConfigurationManagement.ApplicationManagement.MsiInstaller();
+            ScriptInstaller installer = new Microsoft.ConfigurationManagement.ApplicationManagement.ScriptInstaller();
 
             // setup installation parameters
             installer.RequiresElevatedRights = true;
@@ -354,9 +354,10 @@ namespace IXVEVO.Server.MIK.SDK
             // This title carries an " Installer" suffix, which sets it apart from the deployment
             // type titled with the bare application name.
             adeploymentTypeMsi.Title = sAppTitle + " Installer";
+            adeploymentTypeMsi.Description = sAppDescription;
             enhancedDetectionMethod.Rule = rule;
 
-            // merge this enhanced detection method in our Msi Installer instance
+            // merge this enhanced detection method in our Script Installer instance
             installer.EnhancedDetectionMethod = enhancedDetectionMethod;
 
             // forces the silent UI
@@ -410,7 +411,7 @@ namespace IXVEVO.Server.MIK.SDK
             adeploymentType.Title = sAppTitle;
             adeploymentType.Description = sAppDescription;
             log.Info("Successfully created the deployment type");
-            return adeploymentType;
+            return adeploymentTypeMsi;
         }
 
         /// create an application Deployment Type based on an EXE file
