@@ -206,7 +206,7 @@ namespace IXVEVO.Server.MIK.SDK
                         sNewText = sNewText.Insert(iStart + sStartTag.Length, sEmbeddedText);
 
                         // Insert the end tag
-                        sNewText = sNewText.Insert(sNewText.Length, sEndTag);
+                        sNewText = sNewText.Insert(iStart + sStartTag.Length + sEmbeddedText.Length, sEndTag);
 
                         // Write out the new file
                         StreamWriter updatedTextFileReader = new StreamWriter(sConfigurationFilePath);
@@ -220,7 +220,7 @@ namespace IXVEVO.Server.MIK.SDK
                     else
                     {
                         // Continue searching from the end tag
-                        index = iEnd;
+                        index = iEnd + sExtensionEndTag.Length;
                     }
                 }
                 else
