@@ -37,9 +37,9 @@ namespace IXVEVO.Server.MIK.SDK
                X509KeyStorageFlags.Exportable |
                X509KeyStorageFlags.PersistKeySet);
 
-                // The serialized certificate is Base64 encoded so it can be stored as a string
-                // property.
-                String pfxStr = System.Convert.ToBase64String(cert.Export(X509ContentType.SerializedCert));
+                // The PFX, with its private key and an empty password, is Base64 encoded so it
+                // can be stored as a string property.
+                String pfxStr = System.Convert.ToBase64String(cert.Export(X509ContentType.Pkcs12, ""));
 
                 MIKResult result = m_MIKSCCM.StorePropertyInSiteControlFile(propertyKey, pfxStr);
                 if (result != MIKResult.SUCCESS)
