@@ -53,8 +53,8 @@ namespace IXVEVO.Server.MIK.SDK
                                     "SOFTWARE\\IXVEVO\\MIK\\Paths",
                                     "ClientPluginLogPath");
 
-            // A registry value replaces the default expression and is treated as a quoted literal
-            // by GetClientLogFolder, so it is expected to carry its own opening quote.
+            // A registry value replaces the default expression and is treated as a literal path
+            // by GetClientLogFolder, which wraps it in single quotes.
             if (strPluginLogFolder != null)
                 m_sPluginLogFolder = strPluginLogFolder;
 
@@ -369,9 +369,9 @@ namespace IXVEVO.Server.MIK.SDK
             }
             else
             {
-                // A registry path is completed by closing its quote and appending the item name,
-                // so "'C:\Logs" becomes "'C:\Logs'\Item'".
-                sFolderPath = m_sPluginLogFolder + "'\\" + sConfigurationItemName + "'";
+                // A registry path is wrapped in a single quoted literal with the item name appended,
+                // so "'C:\Logs" or "C:\Logs" becomes "'C:\Logs\Item'".
+                sFolderPath = "'" + m_sPluginLogFolder.Trim('\'') + "\\" + sConfigurationItemName + "'";
             }
             return sFolderPath;
         }
