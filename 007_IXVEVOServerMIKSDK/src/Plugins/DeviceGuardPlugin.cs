@@ -161,7 +161,7 @@ namespace IXVEVO.Server.MIK.SDK.Plugins
                     // Replace the placeholder with actual 'Set' method that is executed via MIK
                     strScriptRemediation = psGenerator.GeneratePSRemediationContent(this.featureType, this.sPluginName, providerInfo, siamGetXmlString, siamSetXmlString, strRegistryPropertyName, value, strGetMethodName);
                 }
-                else if (key.Equals("FeatureType") || key.Equals("Unmanage") || bUnmanagedAttribs)
+                else if (key.Equals("FeatureType") || key.Equals("Unmanage") || (bUnmanagedAttribs && !pluginPropertiesIgnoreList.ContainsKey(key)))
                 {
                     strRegistryPropertyName = key;
                     // The discovery script echoes the requested value, so the IsEquals rule built
@@ -172,7 +172,7 @@ namespace IXVEVO.Server.MIK.SDK.Plugins
                 }
                 else
                 {
-                    // Unrecognised keys, including the password entry when the plugin is managed,
+                    // Unrecognised keys, including the password entries, whether managed or not,
                     // produce no CI setting.
                     continue;
                 }
