@@ -371,7 +371,11 @@ namespace IXVEVO.Server.MIK.SDK.Plugins
 
             // Sign the data
             byte[] p21SignatureBlob;
-            p21Util.SignP21Data(P21Data.sP21CertificateKEKey, p21DataBlob, out p21SignatureBlob);
+            result = p21Util.SignP21Data(P21Data.sP21CertificateKEKey, p21DataBlob, out p21SignatureBlob);
+            if (result != MIKResult.SUCCESS)
+            {
+                return result;
+            }
 
             string p21SignatureBase64 = Convert.ToBase64String(p21SignatureBlob);
 
@@ -423,7 +427,11 @@ namespace IXVEVO.Server.MIK.SDK.Plugins
 
             // Sign the data
             byte[] p21SignatureBlob;
-            p21Util.SignP21Data(P21Data.sP21CertificateKEKey, p21DataBlob, out p21SignatureBlob);
+            result = p21Util.SignP21Data(P21Data.sP21CertificateKEKey, p21DataBlob, out p21SignatureBlob);
+            if (result != MIKResult.SUCCESS)
+            {
+                return result;
+            }
 
             string p21SignatureBase64 = Convert.ToBase64String(p21SignatureBlob);
 
@@ -482,7 +490,7 @@ namespace IXVEVO.Server.MIK.SDK.Plugins
             byte[] p21SignatureBlob;
             try
             {
-                // Unlike the initial and update paths, this path checks the result of SignP21Data
+                // As in the initial and update paths, this path checks the result of SignP21Data
                 // and returns early on failure.
                 result = p21Util.SignP21Data(P21Data.sP21CertificateKEKey, p21DataBlob, out p21SignatureBlob);
                 if (result != MIKResult.SUCCESS)
