@@ -388,12 +388,11 @@ namespace IXVEVO.Server.MIK.SDK.Plugins
                                 siamXmlPutWithPassword.CreateSiamPutXmlWithPassword(providerName,
                                      providerValue.Replace("\"", "`\""), ciPasswordValue);
                                 siamXmlObject.CreateSiamPutXmlWithPassword(providerName, providerValue.Replace("\"", "`\""), ciPasswordValue);
-                                string putWithPassword = FormatXMLString(siamXmlPutWithPassword.GetXMLString());
-                                // FormatXMLString turns every double quote into a single quote, so
-                                // this turns them back; for V2 the put XML must reach the
+                                // FormatXMLString turns every double quote into a single quote
+                                // unless asked to keep them; for V2 the put XML must reach the
                                 // remediation script with double quotes around its attribute
                                 // values.
-                                putWithPassword = putWithPassword.Replace('\'', '\"');
+                                string putWithPassword = FormatXMLString(siamXmlPutWithPassword.GetXMLString(), true);
                                 discoveryScript = psGenerator.GenerateDiscoveryScriptContent(passwordItemString,
                                     providerName, 
                                     providerValue.Replace("\"", "`\""));
@@ -511,7 +510,7 @@ namespace IXVEVO.Server.MIK.SDK.Plugins
         /// <summary>
         /// Formats the System Xml to make it easier to read and treat as a script
         /// </summary>
-        public string FormatXMLString(string xmlString)
+        public string FormatXMLString(string xmlString, bool keepDoubleQuotes = false)
         {
             MemoryStream memoryStream = new MemoryStream();
             // The writer uses UTF-16 and emits a byte order mark, which the StreamReader below
@@ -530,9 +529,9 @@ namespace IXVEVO.Server.MIK.SDK.Plugins
                 memoryStream.Position = 0;
                 StreamReader sReader = new StreamReader(memoryStream);
                 // Double quotes become single quotes so the XML can be put into the generated
-                // PowerShell text. Code that needs double quotes changes them back afterwards, as
-                // the SIAM V2 branch does.
-                string formattedXmlString = sReader.ReadToEnd().Replace("\"", "'");
+                // PowerShell text. Code that needs double quotes keeps them, as the SIAM V2
+                // branch does.
+                string formattedXmlString = keepDoubleQuotes ? sReader.ReadToEnd() : sReader.ReadToEnd().Replace("\"", "'");
                 return formattedXmlString;
             }
             catch (Exception) { return xmlString; }
