@@ -127,11 +127,11 @@ namespace IXVEVO.Server.MIK.SDK.Plugins
 
                     // FeatureType and Unmanage are bookkeeping entries, and an unmanaged policy
                     // must not touch the device, so these settings get a discovery script that
-                    // always reports "0" and a remediation script that only echoes the value.
+                    // only echoes the requested value and a remediation script that always reports "0".
                     if ((propertyName.Equals("FeatureType") || propertyName.Equals("Unmanage")) || bUnmanage)
                     {
-                        sRemediationScriptContent = String.Format("Write-Host \"{0}\"", objectValue);
-                        sDiscoveryScriptContent = "Write-Output \"0\"\r\n[System.Environment]::Exit(0)";
+                        sDiscoveryScriptContent = String.Format("Write-Host \"{0}\"", objectValue);
+                        sRemediationScriptContent = "Write-Output \"0\"\r\n[System.Environment]::Exit(0)";
                     }
                     else
                     {
