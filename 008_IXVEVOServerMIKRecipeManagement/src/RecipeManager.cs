@@ -1295,7 +1295,8 @@ namespace IXVEVO.Server.MIK.Recipe.Management
                     try
                     {
 
-                        if (step["option"] != null && step["option"]["condition"] != null)
+                        IResultObject condition = null;
+                        if (step["option"] != null && step["option"]["conditions"] != null)
                         {
                             TaskSequenceCondition TSCondition = new TaskSequenceCondition(this.connection);
                                 //conditions
@@ -1305,10 +1306,14 @@ namespace IXVEVO.Server.MIK.Recipe.Management
                                     TSCondition.AddExpression(expression);
                                 }
                                 TSCondition.GetConditions();
-                                TSCondition.SetConditions();
+                                condition = TSCondition.SetConditions();
                         }
 
                         IResultObject dynamicVariables = connection.CreateEmbeddedObjectInstance("SMS_TaskSequence_SetDynamicVariablesAction");
+                        if (condition != null)
+                        {
+                            dynamicVariables.SetSingleItem("Condition", condition);
+                        }
                         string name = step["properties"]["name"].ToString();
                         string desc = step["properties"]["description"].ToString();
                         dynamicVariables["Name"].StringValue = name.Length > 99 ? name.Substring(0, 99) : name;
