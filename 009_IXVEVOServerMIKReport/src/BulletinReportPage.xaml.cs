@@ -163,6 +163,7 @@ namespace IXVEVO.Server.MIK.Report
             {
                 return;
             }
+            this.bulletinReport.CriteriaList = this.reportEditor.ConditionStatements;
             if (!this.Report.IsValid)
             {
                 this.bulletinReport.CollectionName = "";
