@@ -91,6 +91,8 @@ namespace IXVEVO.Server.MIK.Report
 
             // The table takes some time to populate after the server is connected for the first time.
             // While loop is used to ensure that the table is initialised.
+            try
+            {
             while (true)
             {
                 // The same pipeline is invoked on every pass; this loop has no retry limit, so it
@@ -99,7 +101,7 @@ namespace IXVEVO.Server.MIK.Report
                 if (result != null)
                 {
                     //  Build the dictionary. 
-                    CimInstance[] reportInstances = result[0].Properties["ReportClasses"].Value as CimInstance[];
+                    CimInstance[] reportInstances = result.Count > 0 ? result[0].Properties["ReportClasses"].Value as CimInstance[] : new CimInstance[0];
                     // Dictionary.Add throws on a duplicate SMSClassID, and that exception escapes
                     // this method because it sits outside the try block below.
                     foreach (CimInstance inst in reportInstances)
@@ -127,6 +129,12 @@ namespace IXVEVO.Server.MIK.Report
                     LogService.GetInstance().Error(string.Format("Hardware inventory table not initialised, retrying ...."));
                     System.Threading.Thread.Sleep(500);
                 }
+            }
+            }
+            catch
+            {
+                hardwareInventoryDictionary = null;
+                throw;
             }
 
 
