@@ -125,10 +125,14 @@ namespace IXVEVO.Server.MIK.Report
             catch (Exception e)
             {
                 LogService.GetInstance().Error(e);                     
+                StatusMessageHelper.WriteMessage("");
+                MessageBox.Show(e.Message, Properties.Resources.ErrorMessageTitle);
+                btnBuildNewReport.IsEnabled = true;
+                return;
             }
             
-            // Always switches to the Run tab after an attempt, so an error shows the previous
-            // result view.
+            // Switches to the Run tab after a successful run; an error returns above and stays
+            // on the edit tab.
             tbcReportTab.SelectedIndex = 1;
             btnBuildNewReport.IsEnabled = true;
         }
