@@ -379,6 +379,7 @@ namespace IXVEVO.Server.MIK.Report
                 LogService.GetInstance().Info(qry);
                 try
                 {
+                    propertyItem.Value = "";
                     foreach (IResultObject value in connectionManager.QueryProcessor.ExecuteQuery(qry))
                     {
                         string fieldValue = "";
