@@ -133,12 +133,12 @@ namespace IXVEVO.Server.MIK.Report
                     }
 
                     IEnumerator itr = complianceInformationObjects.GetEnumerator();
+                    IResultObject complianceInformation = null;
                     while (itr.MoveNext())
                     {
-
+                        complianceInformation = itr.Current as IResultObject;
                     }
 
-                    IResultObject complianceInformation = itr.Current as IResultObject;
                     if (complianceInformation != null)
                     {
                         DateTime genDate = Convert.ToDateTime(complianceInformation.PropertyList["ComplianceStartDate"]);
@@ -201,12 +201,12 @@ namespace IXVEVO.Server.MIK.Report
                     }
 
                     IEnumerator itr = complianceInformationObjects.GetEnumerator();
+                    IResultObject complianceInformation = null;
                     while (itr.MoveNext())
                     {
-
+                        complianceInformation = itr.Current as IResultObject;
                     }
 
-                    IResultObject complianceInformation = itr.Current as IResultObject;
                     if (complianceInformation != null)
                     {
                         DateTime genDate = Convert.ToDateTime(complianceInformation.PropertyList["ComplianceStartDate"]);
