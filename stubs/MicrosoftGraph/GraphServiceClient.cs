@@ -73,6 +73,8 @@ namespace Microsoft.Graph
     /// <summary>One page of a collection the service returns.</summary>
     public class CollectionPage<T> : List<T>
     {
+        /// <summary>The request for the page after this one; null on the last page.</summary>
+        public GraphRequest<CollectionPage<T>> NextPageRequest { get; set; }
     }
 
     public class GraphServiceClient

@@ -207,11 +207,11 @@ namespace IXVEVO.Server.MIK.SDKCore.Helper.Azure
 
             try
             {
-               // Reads only the first page that Graph returns; later pages are not followed.
+               // Reads every page that Graph returns, following the next-page link.
                var groupRequest = await graphServiceClient.Groups.Request().GetAsync();
         
-                 // A null or empty page leaves the result empty rather than throwing.
-                 if (groupRequest?.Count > 0) {
+                 // A null or empty page ends the reading rather than throwing.
+                 while (groupRequest?.Count > 0) {
                      foreach (var group in groupRequest)
                      {
                         groups.Add( new Dictionary<string, string>()
@@ -227,6 +227,7 @@ namespace IXVEVO.Server.MIK.SDKCore.Helper.Azure
                             }
                         });
                      }
+                     groupRequest = groupRequest.NextPageRequest != null ? await groupRequest.NextPageRequest.GetAsync() : null;
                  }
             }
             catch (ServiceException ex)
@@ -262,11 +263,11 @@ namespace IXVEVO.Server.MIK.SDKCore.Helper.Azure
 
             try
             {
-               // Like the group list, only the first page of memberships is read.
+               // Like the group list, every page of memberships is read.
                var groupRequest = await graphServiceClient.Me.MemberOf.Request().GetAsync();
                 var groupEnumerator = groupRequest.GetEnumerator();
                   
-                 if (groupRequest?.Count > 0) {
+                 while (groupRequest?.Count > 0) {
                      foreach (var directoryObject in groupRequest)
                      {   
                          // memberOf also returns non-group directory objects such as roles; those
@@ -289,6 +290,7 @@ namespace IXVEVO.Server.MIK.SDKCore.Helper.Azure
                              }
                          });
                      }
+                     groupRequest = groupRequest.NextPageRequest != null ? await groupRequest.NextPageRequest.GetAsync() : null;
                  }
             }
             catch (ServiceException ex)
