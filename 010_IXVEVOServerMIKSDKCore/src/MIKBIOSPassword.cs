@@ -275,12 +275,13 @@ namespace IXVEVO.Server.MIK.SDKCore
             arguments.AppendFormat("/s /p\"{0}\" /f\"{1}\"", QuoteArgumentContent(password), QuoteArgumentContent(passwordBinFile));
 
             int milliseconds = 0;
+            Process process = null;
             try
             {
                 // The flag is reset before starting because the same instance may run the utility
                 // more than once.
                 m_PasswordUtilityExited = false;
-                Process process = new Process();
+                process = new Process();
                 process.StartInfo.CreateNoWindow = true;
                 process.StartInfo.FileName = passwordUtilityLocation;
                 process.StartInfo.Arguments = arguments.ToString();
@@ -314,7 +315,12 @@ namespace IXVEVO.Server.MIK.SDKCore
                 log.Error("Timeout occurred while creating password");
                 return MIKResult.TIMEOUT_OCCURRED_WHILE_CREATING_PASSWORD;
             }
-            // SUCCESS here means only that the process exited. Its exit code is not checked.
+            // SUCCESS here means the process exited with a zero exit code.
+            if (process.ExitCode != 0)
+            {
+                log.Error(string.Format("\"{0}\" exited with code {1}", m_HPPasswordUtility, process.ExitCode));
+                return MIKResult.FAILED;
+            }
             return MIKResult.SUCCESS;
         }
 
