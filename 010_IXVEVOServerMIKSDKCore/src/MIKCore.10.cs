@@ -237,6 +237,11 @@ namespace IXVEVO.Server.MIK.SDKCore
             IResultObject tsPackageObject = this.GetTSPackageObject(pluginName);
 
             IXVEVO.Server.MIK.SDK.IPluginBase iPluginBase =  MIKPluginFactory.GetTSPlugin(this.mikSCCM2, featureType, pluginName);
+            if (iPluginBase == null)
+            {
+                log.Error(string.Format("Unable to instantiate plugin class for feature type \"{0}\"", featureType.ToString()));
+                return IXVEVO.Server.MIK.SDKCore.MIKResult.UNABLE_TO_INSTANTIATE_CLASS;
+            }
             // The plugin must carry the existing package ID before settings are built, so the
             // modification targets that package rather than a new one.
             iPluginBase.PluginID = tsPackageObject["PackageID"].StringValue;
@@ -270,6 +275,11 @@ namespace IXVEVO.Server.MIK.SDKCore
             // found.
             if (string.IsNullOrEmpty(tsPackageID))
                 return IXVEVO.Server.MIK.SDKCore.MIKResult.INVALID_PACKAGE_ID;
+            if (iPluginBase == null)
+            {
+                log.Error(string.Format("Unable to instantiate plugin class for feature type \"{0}\"", featureType.ToString()));
+                return IXVEVO.Server.MIK.SDKCore.MIKResult.UNABLE_TO_INSTANTIATE_CLASS;
+            }
             iPluginBase.PluginID = tsPackageID;
 
             IXVEVO.Server.MIK.SDKCore.MIKResult result =  iPluginBase.RetrievePluginSettings(featureType, pluginName, out pluginPropertiesDictionary);
