@@ -441,9 +441,9 @@ namespace IXVEVO.Server.MIK.SDKCore
 
                 foreach (IResultObject resource in outcome)
                 {
-                    // An empty name takes the delete path; a new entry is first written with Value
+                    // An empty value takes the delete path; a new entry is first written with Value
                     // 0, then removed and the resource saved again.
-                    if (propertyName.Equals(""))
+                    if ("".Equals(propertyValue))
                     {
                         // Delete the existing key
                         bool result = WriteScfEmbeddedProperty(resource, propertyName, 0, propertyValue, "");
