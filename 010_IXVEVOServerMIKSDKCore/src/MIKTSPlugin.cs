@@ -145,10 +145,10 @@ namespace IXVEVO.Server.MIK.SDKCore
 
         public override MIKResult SavePluginSettings()
         {
-            // The result of CreateTSPackage is ignored, so a failed save still reports success;
+            // The result of CreateTSPackage is returned, so a failed save is reported;
             // PluginID stays empty in that case.
             MIKResult res = CreateTSPackage(tsObject);
-            return MIKResult.Success;
+            return res;
         }
         public override MIKResult ModifyPluginSettings()
         {
