@@ -683,7 +683,7 @@ namespace IXVEVO.Server.MIK.SDKCore
             }
             else
             {
-                sInputFolder = this.m_sPluginLogFolder + "'\\" + sQuotedName + "'";
+                sInputFolder = this.m_sPluginLogFolder + "\\" + sQuotedName + "'";
             }
             return sInputFolder;
         }
