@@ -267,6 +267,7 @@ namespace IXVEVO.Server.MIK.SDKCore.Plugins
         else if (generalPropKeyType.Equals("String"))
         {
           propertyValue = generalValue;
+          propertyBIOSName = new Builder(string.Empty).FromEmbeddedAliasFile(true)?.FirstOrDefault(a => a.Name == generalKey)?.Settings;
         }
         else
         {
