@@ -306,7 +306,7 @@ namespace IXVEVO.Server.MIK.SDKCore.Plugins
 
                         if (bIsBaselineUnmanaged)
                         {
-                            sScriptContent = $"Write-Host \"{value}\"";
+                            sScriptContent = $"Write-Host \"{EscapeForPSDoubleQuoted((string)value)}\"";
                             iaBlob = "Write-Output \"0\"\r\n[System.Environment]::Exit(0)";
                         }
                         else
@@ -388,6 +388,11 @@ namespace IXVEVO.Server.MIK.SDKCore.Plugins
             }
 
             return ReturnType.SUCCESS;
+        }
+
+        private static string EscapeForPSDoubleQuoted(string s)
+        {
+            return s.Replace("`", "``").Replace("\"", "`\"").Replace("$", "`$");
         }
 
         /// <summary>
