@@ -175,7 +175,7 @@ namespace IXVEVO.Server.MIK.SDKCore.Plugins {
 
                     // Only the exact string "Enabled" provisions. Any other value, including null
                     // or a different casing, takes the deprovision branch.
-                    if (ciPropertyValue.Equals("Enabled")) {
+                    if ("Enabled".Equals((object)ciPropertyValue)) {
                         // HEP Provisioning
                         MIKSiamXml execMikSiamXml = new MIKSiamXml();
                         // Provisioning and configuration each call UpdateP21CommandCounter, so one
