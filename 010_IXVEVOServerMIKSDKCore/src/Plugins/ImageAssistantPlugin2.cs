@@ -221,9 +221,9 @@ namespace IXVEVO.Server.MIK.SDKCore.Plugins
                 }
                 if (this.sPluginPropertiesDictionary.ContainsKey("UserPassword"))
                 {
-                    // Unlike CreateTSPackage, this path writes the password into the ISV string
+                    // As in CreateTSPackage, the password is not written into the ISV string
                     // stored on the package.
-                    uas.UserPassword = this.sPluginPropertiesDictionary["UserPassword"];
+                    uas.UserPassword = string.Empty;
                 }
 
                 ImageAssistantSettings hpSettings = new ImageAssistantSettings();
@@ -456,8 +456,7 @@ namespace IXVEVO.Server.MIK.SDKCore.Plugins
                 spFileName = softpaqListFilePath + fileName;
                 // Existing list files are never overwritten. A name taken once gives Name(2).txt.
                 // GetFiles with the plain file name as its pattern matches only that exact file,
-                // so the count is at most 1 and a third write produces Name(2).txt again and
-                // overwrites it.
+                // so the number is then raised until a name not yet taken is found.
                 if (!File.Exists(spFileName))
                 {
                     File.WriteAllLines(spFileName, softpaqList.ToArray());
@@ -466,8 +465,11 @@ namespace IXVEVO.Server.MIK.SDKCore.Plugins
                 {
                     int noOfFiles = Directory.GetFiles(@softpaqListFilePath, fileName).Count();
                     string onlyFileName = Path.GetFileNameWithoutExtension(spFileName);
-                    fileName = string.Format("{0}({1}).txt", onlyFileName, ++noOfFiles);
-                    spFileName = softpaqListFilePath + fileName;
+                    do
+                    {
+                        fileName = string.Format("{0}({1}).txt", onlyFileName, ++noOfFiles);
+                        spFileName = softpaqListFilePath + fileName;
+                    } while (File.Exists(spFileName));
                     File.WriteAllLines(spFileName, softpaqList.ToArray());
                 }
 
@@ -659,8 +661,14 @@ namespace IXVEVO.Server.MIK.SDKCore.Plugins
             if (recommendationList != null && recommendationList.Count > 0)
             {
                 List<IResultObject> groupStepsList = new List<IResultObject>();
+                int commandLineIndex = -1;
                 foreach (MachineDetails machine in recommendationList)
                 {
+                    if (string.IsNullOrEmpty(machine.MachineID))
+                    {
+                        continue;
+                    }
+                    commandLineIndex++;
                     // Step names are built from MachineName, so two machines with the same name
                     // give steps with the same name.
                     string stepName = string.Format("{0} Custom Configuration", machine.MachineName);
@@ -675,13 +683,10 @@ namespace IXVEVO.Server.MIK.SDKCore.Plugins
                     else
                     {
                         IResultObject wmiQueryObject = this.generateWMIQueryCondition(machine.MachineID);
-                        // The command line is picked by the machine's index in the full
-                        // recommendation list, so this only lines up while bdcCommandLineList
-                        // holds one entry per machine in the same order. The list builder skips
-                        // machines with an empty MachineID while this loop does not, so any
-                        // skipped machine shifts every later index onto another machine's command
-                        // line, or past the end of the list.
-                        IResultObject genericStepObject = this.generateCommandLineStep(stepName, stepDescription, wmiQueryObject, bdcCommandLineList.ElementAt(recommendationList.IndexOf(machine)));
+                        // The command line is picked by counting only machines with a MachineID,
+                        // the same machines the list builder keeps, so each index lines up with
+                        // that machine's entry in bdcCommandLineList.
+                        IResultObject genericStepObject = this.generateCommandLineStep(stepName, stepDescription, wmiQueryObject, bdcCommandLineList.ElementAt(commandLineIndex));
                         groupStepsList.Add(genericStepObject);
                     }
                 }

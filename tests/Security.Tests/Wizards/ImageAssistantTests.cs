@@ -112,7 +112,7 @@ namespace Security.Tests.Wizards
             steps = SdkServer.Steps(package);
             Assert.Contains("/Category:Drivers,Firmware /Selection:All /Action:Install /Debug /SoftpaqDownloadFolder", steps[1]["CommandLine"].StringValue);
             Assert.Equal(@"LAB\operator", steps[1]["UserName"].StringValue);
-            Assert.Equal("Pa66", JObject.Parse(package["ISVString"].StringValue)["UserAccount"]["UserPassword"].ToString());
+            Assert.Equal("", JObject.Parse(package["ISVString"].StringValue)["UserAccount"]["UserPassword"].ToString());
 
             // The deployment page deploys the sequence by name.
             Assert.True(PluginHelper.GALRIREXDeployHandler(core, "Driver updates", "dp1.example.net", "Finance"));
