@@ -974,10 +974,9 @@ namespace IXVEVO.Server.MIK.SDKCore.Plugins
                     {
                         if (pluginPropertiesDictionary["PlatformDriver"].Equals("Enable"))
                         {
-                            // This replaces the RE flags rather than adding to them, so enabling
-                            // drivers leaves INCLUDE_DRDVD as the only RE flag and drops rollback
-                            // prevention.
-                            prReConfigurationFlags = PRREConfigurationFlags.INCLUDE_DRDVD;
+                            // This adds INCLUDE_DRDVD to the RE flags, so enabling drivers keeps
+                            // rollback prevention.
+                            prReConfigurationFlags |= PRREConfigurationFlags.INCLUDE_DRDVD;
                         }
                     }
                 }
