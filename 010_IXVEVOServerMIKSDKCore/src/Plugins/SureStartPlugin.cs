@@ -84,7 +84,7 @@ namespace IXVEVO.Server.MIK.SDKCore.Plugins
             }
             else
             {
-                password = BaselineHelper.GetBaselinePassword(BaselineHelper.SelectedBaselineConfigurationItem, FeatureType.SURE_CLICK_POLICY);
+                password = BaselineHelper.GetBaselinePassword(BaselineHelper.SelectedBaselineConfigurationItem, FeatureType.SURE_START_POLICY);
             }
             Dictionary<string, MIKSiamXml> providerSiamXMLMap = new Dictionary<string, MIKSiamXml>();
 
