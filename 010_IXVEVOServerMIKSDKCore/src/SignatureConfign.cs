@@ -10,9 +10,9 @@ namespace IXVEVO.Server.MIK.SDKCore
         [DataMember]
         private string UUID;
         [DataMember]
-        public byte Version { get; }
+        public byte Version { get; private set; }
         [DataMember]
-        public byte RoleID { get; }
+        public byte RoleID { get; private set; }
         /// <summary>
         /// Parses a 32-character hex UUID into 16 bytes, two characters per byte; e.g. "0A1B..."
         /// gives 0x0A, 0x1B, and so on.
