@@ -96,6 +96,8 @@ namespace IXVEVO.Server.MIK.UI
         private void buttonDeploy_Click(object sender, RoutedEventArgs e)
         {
             var taskSequecnceID = taskSequencePackages[this.tsComboBox.Text];
+            if (this.dpComboBox.SelectedIndex < 0 || this.collectionComboBox.SelectedIndex < 0)
+                return;
             var distributionPointSelection = distributionPointsList.ElementAt(this.dpComboBox.SelectedIndex);
             var deviceCollection = collectionList.ElementAt(this.collectionComboBox.SelectedIndex);
             bool DeployStatus = false;
