@@ -50,7 +50,7 @@ namespace IXVEVO.Server.MIK.UI.Templates.Interfaces
             this.defaultDictionaryMap = defaultDictionaryMap;
             // pluginDictionaryMap starts out holding the same default dictionaries, so
             // GetDictionary returns the defaults until a feature is set or retrieved.
-            pluginDictionaryMap = defaultDictionaryMap;
+            pluginDictionaryMap = new Dictionary<FeatureType, Dictionary<string, object>>(defaultDictionaryMap);
             // Supported features are exactly the keys of the default map, in its enumeration
             // order.
             foreach (var feature in defaultDictionaryMap)
@@ -156,7 +156,7 @@ namespace IXVEVO.Server.MIK.UI.Templates.Interfaces
                     {
                         // The created package ID is recorded under the policy name so that
                         // DeployPlugin can later deploy every package saved here.
-                        tsPackages.Add(policyName, tsPackageId);
+                        tsPackages[policyName] = tsPackageId;
                     }
                 }
             }
