@@ -349,7 +349,7 @@ namespace IXVEVO.Server.MIK.UI.Templates.WizardTemplate
         /// <summary>
         /// Builds a shallow copy: each inner dictionary is new, but the values are shared. A
         /// mutable value changed in place still looks equal to the snapshot. A feature whose
-        /// dictionary is null makes CopyDict throw.
+        /// dictionary is null gets an empty copy.
         /// </summary>
         private Dictionary<FeatureType, Dictionary<string, object>> CloneDictionaryMap(IPluginInformationManager pluginInformationManager)
         {
@@ -364,7 +364,10 @@ namespace IXVEVO.Server.MIK.UI.Templates.WizardTemplate
                     Dictionary<string, object> pluginInformationDictionary = pluginInformationManager[ft];
                     Dictionary<string, object> clonedInformationDictionary = new Dictionary<string, object>();
 
-                    CopyDict(pluginInformationDictionary, clonedInformationDictionary);
+                    if (pluginInformationDictionary != null)
+                    {
+                        CopyDict(pluginInformationDictionary, clonedInformationDictionary);
+                    }
 
                     dictionaryMap.Add(ft, clonedInformationDictionary);
                 }
@@ -564,7 +567,8 @@ namespace IXVEVO.Server.MIK.UI.Templates.WizardTemplate
 
         /// <summary>
         /// This is an async void event handler, so an exception thrown after an await is not caught
-        /// here. The control is disabled while the save runs so the user cannot start a second save
+        /// by the caller; a failing plugin save is caught here and reported as a failed save. The
+        /// control is disabled while the save runs so the user cannot start a second save
         /// or edit the properties being saved.
         /// </summary>
         private async void WizardTemplateControl_SavePolicy()
@@ -603,23 +607,33 @@ namespace IXVEVO.Server.MIK.UI.Templates.WizardTemplate
             Dictionary<FeatureType, Dictionary<string, object>> dictMap = this.CloneDictionaryMap(pluginUI.PluginDataManager);
 
             SavePolicyResult savePolicyResult = null;
-            if (pluginUI.IsTaskSequencePolicy)
+            try
             {
-                savePolicyResult = await Task.Run(() => { return this.SavePolicy(objMIKCore, this.taskSequence, dictMap, editPolicy); });
+                if (pluginUI.IsTaskSequencePolicy)
+                {
+                    savePolicyResult = await Task.Run(() => { return this.SavePolicy(objMIKCore, this.taskSequence, dictMap, editPolicy); });
+                }
+                else
+                {
+                    savePolicyResult = await Task.Run(() => { return this.SavePolicy(objMIKCore, this.configurationBaseline, dictMap, editPolicy); });
+                }
             }
-            else
+            catch (Exception ex)
             {
-                savePolicyResult = await Task.Run(() => { return this.SavePolicy(objMIKCore, this.configurationBaseline, dictMap, editPolicy); });
+                LogService.GetInstance().Error(ex.Message);
+                savePolicyResult = new SavePolicyResult();
+                savePolicyResult.Success = false;
+                savePolicyResult.FailedPolicies = new List<string>();
             }
 
-            // FailedPolicies is set from an out parameter of the plugin save. Success is not read
-            // here, so a failure that leaves this list empty is shown as a successful save.
-            if (savePolicyResult.FailedPolicies.Count > 0)
+            // FailedPolicies is set from an out parameter of the plugin save. A failed save is
+            // detected from Success or from a non-empty failed list.
+            if (!savePolicyResult.Success || (savePolicyResult.FailedPolicies != null && savePolicyResult.FailedPolicies.Count > 0))
             {
                 this.wizardTemplateControl.StatusPanel.Animate = false;
                 this.wizardTemplateControl.StatusPanel.Prompt = Resources.UnableToSavePolicy;
                 //Only show detailed failed policy list if we are trying to save more than one policy.
-                if (dictMap.Count > 1)
+                if (dictMap.Count > 1 && savePolicyResult.FailedPolicies != null)
                 {
                     StringBuilder failureDetails = new StringBuilder();
                     failureDetails.Append(Resources.FailedPolicies);
