@@ -160,7 +160,7 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.BCU
 
                 // Takes the language part of the culture name, for example "de-DE" gives "de".
                 // This is used to look up labels and category titles.
-                _currentLanguage = _currentCulture.Substring(0, _currentCulture.IndexOf('-'));
+                _currentLanguage = _currentCulture.Split('-')[0];
 
                 Builder aliasBuilder = new Builder(string.Empty);
                 // The alias file next to the executable takes precedence. The embedded copy is
