@@ -357,10 +357,10 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.BiosPasswordPlugin
                 filePath = txtBoxKeyName.Text + ".jpg";
 
             LocalAccessKey accessKey = LocalAccessKey.GenerateKey(keyConfig, txtBoxPassphrase.Text);
-            _modulus = Convert.ToBase64String(accessKey.GetModulusByte());
+            string modulus = Convert.ToBase64String(accessKey.GetModulusByte());
             // The enrollment data is appended straight after the Base64 modulus with no separator.
             // Whoever reads Modulus must split it by knowing the length of the modulus part.
-            _modulus += GetKeyEnrollmentData(filePath, selected["Name"]);
+            modulus += GetKeyEnrollmentData(filePath, selected["Name"]);
 
             string path = Path.GetTempPath();
             // SaveQRFile returns the path of the file it wrote, and that path is the one opened
@@ -371,6 +371,9 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.BiosPasswordPlugin
             // selected comes from the group list filled by GetAzureGroup. activeDirectory is only
             // set after a sign-in attempt.
             bool result = await activeDirectory.UploadFileAsync(filePath, fileStream, selected["ID"]);
+            if (!result)
+                throw new IOException("Upload to OneDrive failed");
+            _modulus = modulus;
         }
 
         /// <summary>
@@ -487,7 +490,7 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.BiosPasswordPlugin
             // This pattern matches any run of 8 characters anywhere in the text.
             Regex hasMinMaxChars = new Regex(@".{8,15}");
             Regex hasLowerchar = new Regex(@"[a-z]+");
-            Regex hasSymbols = new Regex(@"[!@#$%^&*()_+=\[{\]};:|./?,-]+[^<>]");
+            Regex hasSymbols = new Regex(@"[!@#$%^&*()_+=\[{\]};:|./?,-]");
 
             //All validation
             if (hasLowerchar.IsMatch(txtBoxPassphrase.Text) == false)
