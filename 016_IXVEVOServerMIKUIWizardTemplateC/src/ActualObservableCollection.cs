@@ -60,7 +60,7 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.ClientSecurity
 
         public void NotifyCollectionChanged()
         {
-            base.OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset, this, this));
+            base.OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 
         /// <summary>
