@@ -86,9 +86,9 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.ClientSecurity
             ObservableCollection<CredentialTuple> credList = new ObservableCollection<CredentialTuple>();
 
             char[] separator = { ' ', ',' };
-            // Splitting on both space and comma means "3, 5" yields an empty field, and
-            // UInt32.Parse then throws FormatException; an empty input string throws too.
-            string[] credArray = credString.Split(separator);
+            // Splitting on both space and comma means "3, 5" yields an empty field; empty fields,
+            // including the one from an empty input string, are dropped.
+            string[] credArray = credString.Split(separator, StringSplitOptions.RemoveEmptyEntries);
 
             // Fields have been separated
             Dictionary<UInt32, string> currentFactorList = isIntelAuthEnabled ? factorPairListIAEnabled : factorPairListIADisabled; 
@@ -109,7 +109,7 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.ClientSecurity
             List<CredentialTuple> credList = new List<CredentialTuple>();
 
             char[] separator = { ' ', ','};
-            string[] credArray = credString.Split(separator);
+            string[] credArray = credString.Split(separator, StringSplitOptions.RemoveEmptyEntries);
 
             // Fields have been separated
             Dictionary<UInt32, string> currentFactorList = isIntelAuthEnabled ? factorPairListIAEnabled : factorPairListIADisabled; 
