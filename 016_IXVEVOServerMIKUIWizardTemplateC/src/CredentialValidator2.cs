@@ -182,9 +182,9 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.ClientSecurity
             {
                 foreach (CredentialTuple cred in credentialList)
                 {
-                    // Any existing entry holding the factor as first or second counts, including
+                    // Any existing entry holding the factor in any position counts, including
                     // another single entry of the same factor.
-                    if (cred.Primary.Equals(input.Primary) || (cred.Secondary.Equals(input.Primary)))
+                    if (cred.Primary.Equals(input.Primary) || (cred.Secondary.Equals(input.Primary)) || cred.Tertiary.Equals(input.Primary))
                     {
                         retVal = true;
                         credentialStrings.Add(cred.Primary);
