@@ -620,6 +620,9 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.ClientSecurity
                     // as it was. Bits above 64 are ignored, so 128 selects no day.
                     UInt16 selDays = Convert.ToUInt16(value);
                     int isallSelected = 0;
+                    // All Days is cleared before the days are set, so its Unchecked handler
+                    // cannot wipe the days applied below.
+                    SchAllDayVal = DISABLED;
 
                     if ((selDays & 2) != 0)
                     {
@@ -691,7 +694,7 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.ClientSecurity
                         SchSunDayVal = DISABLED;
                     }
 
-                    // The all-days box is set only after the seven days. When it changes to
+                    // The all-days box is checked only after the seven days. When it changes to
                     // checked, its handler re-checks every day and disables them, so 127 loads as
                     // a locked full week.
                     if (7 == isallSelected)
@@ -773,6 +776,9 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.ClientSecurity
             set
             {
                 int isallSelected = 0;
+                // All Days is cleared before the days are set, so its Unchecked handler
+                // cannot wipe the days applied below.
+                OSImageDownloadSchAllDay = DISABLED;
                 // Each token must equal a check box caption exactly: case-sensitive and untrimmed,
                 // so in "Monday, Friday" the second token does not match. An empty value splits
                 // into one empty token, which matches nothing and clears every box.
