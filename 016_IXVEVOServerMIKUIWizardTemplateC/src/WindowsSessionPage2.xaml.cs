@@ -355,7 +355,7 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.ClientSecurity
                 {
                     if (item.Primary.Equals(obj.Tertiary))
                     {
-                        if (item.Tertiary.Equals("No credential at all"))
+                        if (item.Secondary.Equals("No credential at all"))
                         {
                             allowedCredentials.CredentialList.Remove(item);
                             break;
