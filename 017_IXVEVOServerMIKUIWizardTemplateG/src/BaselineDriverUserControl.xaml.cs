@@ -286,7 +286,7 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.GALRIREX
                     // A product name seen in an earlier file keeps that file, and later files of
                     // the same model are ignored. Which file wins follows Directory.GetFiles
                     // order.
-                    if (!listOfComponents.Contains(productName.ProductName))
+                    if (productName != null && !listOfComponents.Contains(productName.ProductName))
                     {
                         listOfComponents.Add(productName.ProductName);
                         if (!this.ProcutNameandFileNameMap.ContainsKey(file))
@@ -305,8 +305,8 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.GALRIREX
         /// <returns>Target System Product Name</returns>
         private SystemInfo GetProductName(string filePath)
         {
-            // Returns null for an empty path or when loading fails with an XPathException; other
-            // exceptions propagate to the caller.
+            // Returns null for an empty path or when loading fails with an XPathException,
+            // XmlException or a missing SystemInfo node; other exceptions propagate to the caller.
             if (string.IsNullOrEmpty(filePath))
             {
                 return null;
@@ -324,6 +324,14 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.GALRIREX
             catch (XPathException xmlPathEx)
             {
                 log.Info("XML File is not valid ", xmlPathEx);
+            }
+            catch (XmlException xmlEx)
+            {
+                log.Info("XML File is not valid ", xmlEx);
+            }
+            catch (NullReferenceException nullRefEx)
+            {
+                log.Info("XML File is not valid ", nullRefEx);
             }
             return null;
         }
@@ -673,7 +681,10 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.GALRIREX
                     if (control.DataContext is CollectionViewGroup)
                     {
                         if ((((CollectionViewGroup)control.DataContext).Items[0] as Recommendation).Model != model)
+                        {
+                            control = default(T);
                             continue;
+                        }
                     }
                 }
                 else
@@ -916,6 +927,9 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.GALRIREX
             // source and the selection, then the shown list is rebuilt.
             var product_id = e.Uri.ToString();
             this.listOfRecommendation.Remove(product_id);
+            var fileKey = this.ProcutNameandFileNameMap.FirstOrDefault(kv => kv.Value.ProductName == product_id).Key;
+            if (fileKey != null)
+                this.ProcutNameandFileNameMap.Remove(fileKey);
             this.ComponentTypeCtrl.SelectedItemsList.Remove(product_id);
 
             this._components.Remove(product_id);
