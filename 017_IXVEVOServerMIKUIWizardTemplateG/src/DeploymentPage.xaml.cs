@@ -172,12 +172,16 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.GALRIREX
             }
         }
         /// <summary>
-        /// Both combo boxes share this handler. Any change of distribution point or collection
-        /// clears the status and re-enables Deploy, so a new deployment can follow a successful
-        /// one.
+        /// Both combo boxes share this handler. Any change of distribution point or collection,
+        /// made while no deployment is running, clears the status and re-enables Deploy, so a new
+        /// deployment can follow a successful one.
         /// </summary>
         private void collectionComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            if (worker.IsBusy)
+            {
+                return;
+            }
             buttonDeploy.IsEnabled = true;
             statusPanel.Prompt = string.Empty;
             statusPanel.Animate = false;
