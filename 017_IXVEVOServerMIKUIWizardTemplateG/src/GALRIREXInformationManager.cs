@@ -110,10 +110,10 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.GALRIREX
                     result = mikCore.CreateTSPolicy(SDKCore.FeatureType.DLTS, baseline, ((Dictionary<FeatureType, Dictionary<string, object>>)pluginDictionaryMap)[FeatureType.HPIAOS], out tsPackageId);
                 }
             }
-            // Runs on every outcome, including failure and the already-exists case, so a failed
-            // create may record a null package ID. Dictionary.Add throws ArgumentException if the
-            // same baseline is saved twice on one manager instance.
-            taskSequencePackageList.Add(baseline,tsPackageId);
+            // Recorded only on success; saving the same baseline again on one manager instance
+            // replaces its package ID.
+            if (result == SDKCore.MIKResult.Success)
+                taskSequencePackageList[baseline] = tsPackageId;
             if (result != SDKCore.MIKResult.Success)
                 failedPolicies.Add(configurationBaseline.Name);
 
