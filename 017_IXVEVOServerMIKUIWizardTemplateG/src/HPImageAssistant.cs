@@ -539,9 +539,9 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.GALRIREX
                 summaryView.ShowNextPage = true;
             }
 
-            // Success is judged only by galrirexSaveFlag. DoWork sets it to 1 on cancellation, so this
+            // Success is judged by e.Error and galrirexSaveFlag. DoWork sets it to 1 on cancellation, so this
             // branch is reached only after a save with no failed policies.
-            if (galrirexSaveFlag == 0)
+            if (e.Error == null && galrirexSaveFlag == 0)
             {
                 summaryView.StatusPanel.Prompt = "Policy saved successfully!";
                 summaryView.ShowNextPage = false;                
