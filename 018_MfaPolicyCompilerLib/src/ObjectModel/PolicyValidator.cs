@@ -186,6 +186,8 @@ namespace MfaPolicyCompilerLib.ObjectModel
             foreach (var parameterInstance in parameterInstances)
             {
                 ValidateParameterInstance(parameterDefinitions, parameterInstance);
+                if (!GetParameterDefinitionByName(parameterDefinitions, parameterInstance.DefinitionName).IsEnrollment)
+                    throw new MfaPolicyCompilerLibException("Overriding non-enrollment parameter in a factor declaration. Declaration: {0}, param:{1}", decl.Name, parameterInstance.DefinitionName);
             }
             // Factor-specific rules run only after every value has passed its generic type and
             // range check.
@@ -404,7 +406,7 @@ namespace MfaPolicyCompilerLib.ObjectModel
 
             // The first alternative accepts arcs starting with 0 or 1, such as "1.3.6". The second
             // accepts arcs starting with 2, such as "2.5.4".
-            var re = new Regex("(([0-1]\\.[0-3]{0,1}[0-9](\\.\\d+)*)|(2(\\.\\d+)+))");
+            var re = new Regex("^(([0-1]\\.[0-3]{0,1}[0-9](\\.\\d+)*)|(2(\\.\\d+)+))\\z");
             var m = re.Match(name);
             if (!m.Success)
                 throw new MfaPolicyCompilerLibException("{0} : Name doesn't meet format rules.", name);
