@@ -80,9 +80,9 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.ClientSecurity
         {
             System.Collections.ObjectModel.ObservableCollection<CredentialTuple> authTuples = new System.Collections.ObjectModel.ObservableCollection<CredentialTuple>();
             char[] delimiterChars = { ' ', ',' };
-            // Every piece must parse as uint. An empty string or adjacent delimiters such as ", "
-            // produce an empty piece, and uint.Parse throws FormatException.
-            string[] credStrings = credString.Split(delimiterChars);
+            // Every piece must parse as uint. The empty pieces that an empty string or adjacent
+            // delimiters such as ", " produce are dropped.
+            string[] credStrings = credString.Split(delimiterChars, StringSplitOptions.RemoveEmptyEntries);
             Dictionary<uint, string> factorPairList = isIntelAuthEnabled ? factorPairListIAEnabled : factorPairListIADisabled;
 
             foreach (string txt in credStrings)
@@ -99,7 +99,7 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.ClientSecurity
             List<CredentialTuple> authTuples = new List<CredentialTuple>();
             char[] delimiterChars = { ' ', ',' };
             // Same parsing rules as ConvertStringToCredentialList2.
-            string[] credStrings = credString.Split(delimiterChars);
+            string[] credStrings = credString.Split(delimiterChars, StringSplitOptions.RemoveEmptyEntries);
             Dictionary<uint, string> factorPairList = isIntelAuthEnabled ? factorPairListIAEnabled : factorPairListIADisabled;
 
             foreach (string txt in credStrings)
