@@ -168,7 +168,7 @@ namespace IXVEVO.Server.MIK.SDKCore
                 return null;
 
             // Create the installer.
-            MsiInstaller installer = new MsiInstaller();
+            ScriptInstaller installer = new ScriptInstaller();
             // The script runs with elevated rights in the system context and with a hidden UI, so
             // it never waits for a user to respond.
             installer.RequiresElevatedRights = true;
@@ -272,7 +272,7 @@ namespace IXVEVO.Server.MIK.SDKCore
                 return null;
             }
 
-            DeploymentType dt1 = new DeploymentType(installer, "MSI", "Native");
+            DeploymentType dt1 = new DeploymentType(installer, "Script", "Native");
             dt1.Title = sAppTitle;
             dt1.Description = sAppDescription;
 
@@ -384,12 +384,19 @@ namespace IXVEVO.Server.MIK.SDKCore
 
             IResultObject distributionPoints = connection.QueryProcessor.ExecuteQuery(query);
 
-            // If no distribution point matches, ServerNALPath and SiteCode stay unset and Put() is
-            // still called. If several match, the last one wins.
+            // If no distribution point matches, nothing is saved and 1 is returned. If several
+            // match, the last one wins.
+            bool bServerFound = false;
             foreach (IResultObject distributionPoint in distributionPoints)
             {
                 wqlResultObjectDp["ServerNALPath"].StringValue = distributionPoint["NALPath"].StringValue;
                 wqlResultObjectDp["SiteCode"].StringValue = distributionPoint["SiteCode"].StringValue;
+                bServerFound = true;
+            }
+            if (!bServerFound)
+            {
+                log.Error(string.Format("Unable to retrieve the distribution point \"{0}\"", sDistributionPointName));
+                return 1;
             }
 
             wqlResultObjectDp.Put();
