@@ -98,7 +98,7 @@ namespace IXVEVO.Server.MIK.SDKCore
             {
                 var dps = GetAllDistributionPoints();
                 // If no distribution point is found, dpName stays empty. DistributeApplication
-                // then matches no server, and Put runs with no NAL path or site code.
+                // then matches no server and returns 1.
                 var dpName = "";
 
                 if (dps != null)
@@ -111,9 +111,12 @@ namespace IXVEVO.Server.MIK.SDKCore
                     }
                 }
 
-                // The return code from DistributeApplication is ignored, so this method returns 0
-                // even when distribution fails.
-                DistributeApplication(sAppTitle, dpName);
+                // A failure code from DistributeApplication is returned to the caller.
+                int iDistResult = DistributeApplication(sAppTitle, dpName);
+                if (iDistResult != 0)
+                {
+                    return iDistResult;
+                }
             }
             catch (Exception e)
             {
@@ -160,8 +163,12 @@ namespace IXVEVO.Server.MIK.SDKCore
                     }
                 }
 
-                // The distribution result is not checked here either.
-                DistributeApplication(sAppTitle, dpName);
+                // A failure code from DistributeApplication is returned to the caller.
+                int iDistResult = DistributeApplication(sAppTitle, dpName);
+                if (iDistResult != 0)
+                {
+                    return iDistResult;
+                }
             }
             catch (Exception e)
             {
