@@ -121,8 +121,10 @@ namespace IXVEVO.Server.MIK.SDKCore
                     }
                     else
                     {
-                        // Retrigger Hardware Inventory so that the Software String has been updated
-                        RetriggerHardwareInventoryDeployment(configurationBaseline);
+                        // Retrigger Hardware Inventory so that the Software String has been updated.
+                        // A baseline given by name is new and has no assignments to redeploy to.
+                        if (!(configurationBaseline is string))
+                            RetriggerHardwareInventoryDeployment(configurationBaseline);
 
                         log.Info(string.Format("Successfully stored the Configuration Item \"{0}\" and linked it to Configuration Baseline \"{1}\"", sPluginName, baselineName));
                     }
