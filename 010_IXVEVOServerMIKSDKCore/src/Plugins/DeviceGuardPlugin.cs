@@ -168,8 +168,8 @@ namespace IXVEVO.Server.MIK.SDKCore.Plugins
 
 
                 // Only these three names get firmware get/put scripts. "FeatureType", "Unmanage"
-                // and every setting of an unmanaged plugin get write-back scripts instead. Any
-                // other name is skipped without producing a setting.
+                // and every setting of an unmanaged plugin but the password entries get write-back
+                // scripts instead. Any other name is skipped without producing a setting.
                 if (settingName.Equals("ActivateDeviceGuard") || settingName.Equals("Vtx") || settingName.Equals("HyperV"))// Special cases where propertyname and code name diffrent
                 {
                     string get_put_uniqueID = string.Empty;
@@ -280,7 +280,7 @@ namespace IXVEVO.Server.MIK.SDKCore.Plugins
                     //
                     ciPropertiesDictionary.Add(get_put_uniqueID, property);
                 }
-                else if ((settingName.Equals("FeatureType") || settingName.Equals("Unmanage")) || isUnmanage )
+                else if ((settingName.Equals("FeatureType") || settingName.Equals("Unmanage")) || (isUnmanage && !pluginPropertiesIgnoreList.ContainsKey(settingName)))
                 {
                     // Unmanage Use Case, this is a wierd as it passes code to remediate and comapre string value in the script file its a writeback of current value, 
                     //there is a limitation in the CI SDK that does not allow a ConstantValue as a disocvery script or a remediation script. 
