@@ -474,9 +474,10 @@ namespace IXVEVO.Server.MIK.SDKCore.Plugins
            
 
             byte[] p21Signature;
-            // The result is ignored here, unlike in de-provision. If signing fails, p21Signature
-            // may be null, and the Base64 call below throws.
-            p21Utils.SignP21Data(P21Data.sP21CertificateKEKey, p21DataBlob, out p21Signature);
+            // As in de-provision, a signing failure is returned.
+            rResult = p21Utils.SignP21Data(P21Data.sP21CertificateKEKey, p21DataBlob, out p21Signature);
+            if (rResult != MIKResult.SUCCESS)
+                return rResult;
 
             string p21SignatureBase64 = Convert.ToBase64String(p21Signature);
             
@@ -522,7 +523,9 @@ namespace IXVEVO.Server.MIK.SDKCore.Plugins
             
 
             byte[] p21Signature;
-            p21Utils.SignP21Data(P21Data.sP21CertificateKEKey, p21DataBlob, out p21Signature);
+            rResult = p21Utils.SignP21Data(P21Data.sP21CertificateKEKey, p21DataBlob, out p21Signature);
+            if (rResult != MIKResult.SUCCESS)
+                return rResult;
 
             string p21SignatureBase64 = Convert.ToBase64String(p21Signature);
             
