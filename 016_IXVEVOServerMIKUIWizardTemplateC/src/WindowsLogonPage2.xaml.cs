@@ -392,11 +392,11 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.ClientSecurity
 					}
 				}
 
-				// This loop tests the tertiary slot for "No credential at all", unlike the two
-				// loops above, which test the secondary slot.
+				// Like the two loops above, this loop removes the standalone entry, whose
+				// secondary slot is "No credential at all".
 				foreach (CredentialTuple ctuple in allowedCredentials)
 				{
-					if (ctuple.Primary.Equals(obj.Tertiary) && ctuple.Tertiary.Equals("No credential at all"))
+					if (ctuple.Primary.Equals(obj.Tertiary) && ctuple.Secondary.Equals("No credential at all"))
 					{
 						this.allowedCredentials.CredentialList.Remove(ctuple);
 						break;
