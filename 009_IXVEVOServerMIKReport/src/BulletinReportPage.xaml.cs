@@ -114,6 +114,10 @@ namespace IXVEVO.Server.MIK.Report
             catch (Exception ex)
             {
                 LogService.GetInstance().Error(ex);
+                StatusMessageHelper.WriteMessage("");
+                System.Windows.MessageBox.Show(ex.Message, Properties.Resources.ErrorMessageTitle);
+                btnBuildNewReport.IsEnabled = true;
+                return;
             }
             StatusMessageHelper.WriteMessage("");
             tbcReportTab.SelectedIndex = 1;
