@@ -134,7 +134,9 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.GALRIREX
         {
 
             // The combo boxes use these same lists as ItemsSource, so SelectedIndex is a position
-            // in the matching list. This needs a selection in both boxes.
+            // in the matching list. Without a selection in both boxes nothing is deployed.
+            if (dpComboBox.SelectedIndex < 0 || collectionComboBox.SelectedIndex < 0)
+                return;
             var selectedDP = distributionPointsList.ElementAt(dpComboBox.SelectedIndex);
             var selectedCollection = collectionList.ElementAt(collectionComboBox.SelectedIndex);
             // disable deploy button 
