@@ -60,6 +60,8 @@ namespace Security.Tests.Mfa
         [InlineData("DefinitionName=\"BtFactor\"", "DefinitionName=\"NoFactor\"", "Factor declared but not defined: Phone")]
         [InlineData("Value=\"5\"", "Value=\"9\"", "Parameter instance (retries) value (9) out of range defined in parameter definition (1 : 5).")]
         [InlineData("DefinitionName=\"retries\" Value=\"5\"", "DefinitionName=\"pinMinLength\" Value=\"5\"", "Overriding enrollment parameter in a factor instance. Instance:Pin, param: pinMinLength")]
+        [InlineData("DefinitionName=\"pinMinLength\" Value=\"6\"", "DefinitionName=\"retries\" Value=\"4\"", "Overriding non-enrollment parameter in a factor declaration. Declaration: Pin, param:retries")]
+        [InlineData("1.3.6.1", "x1.3.6.1", "x1.3.6.1 : Name doesn't meet format rules.")]
         [InlineData("ForceContinuous=\"false\"", "ForceContinuous=\"true\"", "ForceContinuous cannot be true in a FactorSet")]
         [InlineData("Default=\"4\" Min=\"4\"", "Default=\"4\" Min=\"3\"", "PtdFactor pinMinLength minimum length must be less than 4 but is 3.")]
         [InlineData("Default=\"3\"", "Default=\"x\"", "Parameter error. Parameter retries defined as NUMERIC but assigned mismatched value x.")]

@@ -73,6 +73,7 @@ namespace Security.Tests.Sdk
 
             Assert.Equal(0, core.CreateApplicationAndDeploymentType("Security Script", "Sets security", Path.Combine(folder, "install.ps1")));
             Assert.Equal("powershell.exe -ExecutionPolicy Bypass -file \".\\install.ps1\"", StoredInstaller("Security Script", false).InstallCommandLine);
+            Assert.IsType<ScriptInstaller>(StoredInstaller("Security Script", false));
 
             Assert.Equal(0, core.DistributeApplication("Security Script", DistributionPoint));
             IResultObject content = connection.QueryProcessor.ExecuteQuery("SELECT * FROM SMS_ObjectContentInfo").Cast<IResultObject>().Single();
@@ -138,6 +139,9 @@ namespace Security.Tests.Sdk
 
             Assert.Equal(2, core.CreateApplicationAndDeploymentType("No Content", "", Path.Combine(folder, "missing", "install.ps1")));
             Assert.Equal(1, core.DistributeApplication("No such application", DistributionPoint));
+            Assert.Equal(0, core.CreateApplicationAndDeploymentType("Security Script", "", Path.Combine(folder, "install.ps1")));
+            Assert.Equal(1, core.DistributeApplication("Security Script", "nodp.example.net"));
+            Assert.Empty(connection.QueryProcessor.ExecuteQuery("SELECT * FROM SMS_DistributionPoint").Cast<IResultObject>());
             Assert.Equal(1, core.DeployApplication("No Content", "No such collection"));
         }
     }

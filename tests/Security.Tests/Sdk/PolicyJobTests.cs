@@ -197,6 +197,34 @@ namespace Security.Tests.Sdk
         }
 
         [Fact]
+        public void PolicyCreatedInANewBaselineGivenByNameSucceeds()
+        {
+            using (Lab(out WqlConnectionManager connection, out MIKCore core, out BaselineConfigurationItem baseline))
+            {
+                Assert.Equal(MIKResult.SUCCESS, core.CreatePolicy(FeatureType.WORK_WISE_POLICY, "Fresh", Input(FeatureType.WORK_WISE_POLICY, "Enable")));
+                Assert.Equal(MIKResult.SUCCESS, core.RetrievePluginProperties(FeatureType.WORK_WISE_POLICY, core.GetSpecificConfigurationBaseline("Fresh"), out Dictionary<string, object> retrieved));
+                Assert.Equal("Enable", retrieved["Keyboard Backlight"]);
+            }
+        }
+
+        [Fact]
+        public void UnmanagedDeviceGuardPolicyStoresNoPasswordSetting()
+        {
+            using (Lab(out WqlConnectionManager connection, out MIKCore core, out BaselineConfigurationItem baseline))
+            {
+                Dictionary<string, object> input = Input(FeatureType.DEVICE_GUARD_POLICY, "Enable");
+                input["withPassword"] = "Secret1";
+                input["withPasswordPlainText"] = "Secret1";
+                input["Unmanage"] = "True";
+
+                Assert.Equal(MIKResult.SUCCESS, core.CreatePolicy(FeatureType.DEVICE_GUARD_POLICY, baseline, input));
+                var settings = core.GetSpecificConfigurationItemFromBaseline(FeatureType.DEVICE_GUARD_POLICY, baseline).configurationItem.Settings.ChildSimpleSettings;
+                Assert.Contains(settings, s => s.Name == "ActivateDeviceGuard");
+                Assert.DoesNotContain(settings, s => s.Name.StartsWith("withPassword"));
+            }
+        }
+
+        [Fact]
         public void UnmanageTakesTheProviderOutOfManagedModeAndModifyBringsItBack()
         {
             using (Lab(out WqlConnectionManager connection, out MIKCore core, out BaselineConfigurationItem baseline))

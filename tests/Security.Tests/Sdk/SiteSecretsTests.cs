@@ -69,6 +69,9 @@ namespace Security.Tests.Sdk
             Assert.Equal(MIKResult.SUCCESS, core.RetrieveNextIAPolicyVersion(out string next));
             Assert.Equal("9", next);
             Assert.Equal("8", SdkServer.SiteProperty(connection, "IAPolicyVersion")["Value1"].StringValue);
+            // An empty value clears the property.
+            Assert.Equal(MIKResult.SUCCESS, core.StoreIAPolicyVersion(""));
+            Assert.Null(SdkServer.SiteProperty(connection, "IAPolicyVersion"));
         }
 
         [Fact]

@@ -68,6 +68,9 @@ namespace Security.Tests.Sdk
             Assert.Equal(MIKResult.FAILED_TO_CREATE_POLICY, core.CreateTSPolicy(FeatureType.DLTS, "Other", new Dictionary<string, object>(), out _));
             Assert.Equal(MIKResult.INVALID_INPUT, core.ModifyTS(FeatureType.DLTS, "Image updates", new Dictionary<string, object>()));
             Assert.Equal(MIKResult.INVALID_PACKAGE_ID, core.RetrievePluginSettings(FeatureType.DLTS, "No such sequence", out _));
+            // A feature with no task sequence plugin is refused.
+            Assert.Equal(MIKResult.UNABLE_TO_INSTANTIATE_CLASS, core.ModifyTS(FeatureType.SURE_START_POLICY, "Image updates", ImageAssistantSettings(@"LAB\admin")));
+            Assert.Equal(MIKResult.UNABLE_TO_INSTANTIATE_CLASS, core.RetrievePluginSettings(FeatureType.SURE_START_POLICY, "Image updates", out _));
             Assert.Equal(MIKResult.FAILED, core.DeployTSPackage(FeatureType.DLTS, "ABC99999", "Finance", "dp1.example.net"));
         }
     }

@@ -64,5 +64,20 @@ namespace Security.Tests.UI
             Assert.Empty(Packages(server));
             Assert.Empty(manager.SavedPackages);
         }
+
+        [Fact]
+        public void SavingAgainInOneSessionRecordsTheLatestPackageAndKeepsTheDefaults()
+        {
+            var server = SdkServer.Connect();
+            MIKCore core = SdkServer.Core(server);
+            Dictionary<string, object> defaults = Settings("admin");
+            var manager = new RecordingManager(defaults);
+            manager.SetDictionary(Settings("operator"), imageAssistant);
+            Assert.Same(defaults, manager.GetDefaultDictionary(imageAssistant));
+
+            Assert.True(manager.SavePolicy(core, "Driver updates", Map(manager[imageAssistant]), out List<string> failed, false));
+            Assert.True(manager.SavePolicy(core, "Driver updates", Map(manager[imageAssistant]), out failed, false));
+            Assert.Equal(Packages(server).Last()["PackageID"].StringValue, manager.SavedPackages["Driver updates"]);
+        }
     }
 }

@@ -27,6 +27,9 @@ namespace Security.Tests.Wizards
             Assert.Equal(new[] { "Password", "Intel PIN+Fingerprint+Password" }, credentials.Select(c => c.ToString()));
             Assert.Equal("1,8195", CredentialConverter2.ConvertCredentialListToString(credentials));
             Assert.Equal("Password or Intel PIN+Fingerprint+Password", CredentialConverter2.ConvertCredentialListToPropertyString(credentials));
+            // A saved policy with a space after its commas, or with no credential at all, reads back.
+            Assert.Equal(credentials.Select(c => c.ToString()), CredentialConverter2.ConvertStringToCredentialList2("1, 8195", true).Select(c => c.ToString()));
+            Assert.Empty(CredentialConverter2.ConvertStringToCredentialList("", true));
             // The first converter knows two-factor credentials only: a third factor is lost.
             Assert.Equal("1,8193,8192", CredentialConverter.ConvertCredentialListToString(CredentialConverter.ConvertStringToCredentialList("1,8193,8195", true)));
         }
@@ -39,6 +42,7 @@ namespace Security.Tests.Wizards
         // Only the second validator knows three-factor credentials.
         [InlineData("Password+PIN+Fingerprint", "Password+PIN", CredentialValidationResult.SUCCESS, CredentialValidationResult.PRIMARY_PRESENT_IN_COMBINATION)]
         [InlineData("Password+PIN", "Password+PIN+Fingerprint", CredentialValidationResult.SUCCESS, CredentialValidationResult.PRIMARY_PRESENT_ALONE)]
+        [InlineData("Password+PIN+Fingerprint", "Fingerprint", CredentialValidationResult.SUCCESS, CredentialValidationResult.PRIMARY_PRESENT_IN_COMBINATION)]
         [InlineData("Smart Card", "Password", CredentialValidationResult.SUCCESS, CredentialValidationResult.SUCCESS)]
         public void ACredentialIsAddedOnlyWhenNoAllowedCredentialCoversIt(string allowed, string added, CredentialValidationResult first, CredentialValidationResult second)
         {
