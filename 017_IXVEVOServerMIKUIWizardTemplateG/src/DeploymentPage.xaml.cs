@@ -134,7 +134,9 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.GALRIREX
         {
 
             // The combo boxes use these same lists as ItemsSource, so SelectedIndex is a position
-            // in the matching list. This needs a selection in both boxes.
+            // in the matching list. Without a selection in both boxes nothing is deployed.
+            if (dpComboBox.SelectedIndex < 0 || collectionComboBox.SelectedIndex < 0)
+                return;
             var selectedDP = distributionPointsList.ElementAt(dpComboBox.SelectedIndex);
             var selectedCollection = collectionList.ElementAt(collectionComboBox.SelectedIndex);
             // disable deploy button 
@@ -172,12 +174,16 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.GALRIREX
             }
         }
         /// <summary>
-        /// Both combo boxes share this handler. Any change of distribution point or collection
-        /// clears the status and re-enables Deploy, so a new deployment can follow a successful
-        /// one.
+        /// Both combo boxes share this handler. Any change of distribution point or collection,
+        /// made while no deployment is running, clears the status and re-enables Deploy, so a new
+        /// deployment can follow a successful one.
         /// </summary>
         private void collectionComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            if (worker.IsBusy)
+            {
+                return;
+            }
             buttonDeploy.IsEnabled = true;
             statusPanel.Prompt = string.Empty;
             statusPanel.Animate = false;
