@@ -13,8 +13,8 @@ using IXVEVO.Server.MIK.SDK.Plugins;
 namespace IXVEVO.Server.MIK.SDKCore
 {
     /// <summary>
-    /// The recipe members of the older SDK's MIKCore (007 MIKCore.cs and MIKCore.10.cs) and its MSI
-    /// and EXE application members (007 MIKCore.2.cs and MIKCore.cs), carried verbatim so that
+    /// The recipe members of the older SDK's MIKCore (007 MIKCore.cs and MIKCore.BaselineLookups.cs) and its MSI
+    /// and EXE application members (007 MIKCore.Applications.cs and MIKCore.cs), carried verbatim so that
     /// callers reach them on the one MIKCore.
     /// </summary>
     public partial class MIKCore
