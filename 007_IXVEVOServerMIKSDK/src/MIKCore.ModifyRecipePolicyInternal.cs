@@ -41,29 +41,29 @@ public partial class MIKCore
 		{
 			MIKCore.log.Info(string.Format("\t{0} => {1}", item.Key, item.Value));
 		}
-		string text = "";
-		string text2 = "";
-		Dictionary<string, dynamic> dictionary2 = default(Dictionary<string, dynamic>);
+		string policyGUID = "";
+		string policyVersion = "";
+		Dictionary<string, dynamic> storedProperties = default(Dictionary<string, dynamic>);
 		// Reads the properties already stored on the baseline to find the existing policy's GUID
 		// and version.
-		val = (MIKResult)RetrievePluginProperties(recipePlugin, configurationBaseline, out dictionary2, false);
+		val = (MIKResult)RetrievePluginProperties(recipePlugin, configurationBaseline, out storedProperties, false);
 		if (val != MIKResult.SUCCESS)
 		{
 			return val;
 		}
-		if (dictionary2.ContainsKey("PolicyGUID"))
+		if (storedProperties.ContainsKey("PolicyGUID"))
 		{
-			text = (string)dictionary2["PolicyGUID"];
+			policyGUID = (string)storedProperties["PolicyGUID"];
 		}
-		if (dictionary2.ContainsKey("PolicyVersion"))
+		if (storedProperties.ContainsKey("PolicyVersion"))
 		{
-			text2 = (string)dictionary2["PolicyVersion"];
+			policyVersion = (string)storedProperties["PolicyVersion"];
 		}
 		// The stored GUID and version are passed on only when both are present. If either is
 		// missing, both go in as empty strings.
-		if (text != "" && text2 != "")
+		if (policyGUID != "" && policyVersion != "")
 		{
-			if (recipePlugin.InitializeCISettingsDictionary(dictionary, text, text2) == ReturnType.FAILED)
+			if (recipePlugin.InitializeCISettingsDictionary(dictionary, policyGUID, policyVersion) == ReturnType.FAILED)
 			{
 				MIKCore.log.Error((object)"Unable to initialize CISettingsDictionary", "ModifyPolicyInternalCall", "C:\\PROG\\SCCM-SDK\\IXVEVO.Server.MIK.SDK\\MIKCore.cs", 2388);
 				return MIKResult.FAILED_TO_CREATE_POLICY;

@@ -349,12 +349,12 @@ namespace IXVEVO.Server.MIK.SDK
             Rule rule = new Rule("MyRuleId", NoncomplianceSeverity.None, null, expression);
 
             // let's finally merge all of this in an enhanced detection method
-            DeploymentType adeploymentTypeMsi = new DeploymentType(installer, "Script", "Native");
+            DeploymentType adeploymentTypeScript = new DeploymentType(installer, "Script", "Native");
 
             // This title carries an " Installer" suffix, which sets it apart from the deployment
             // type titled with the bare application name.
-            adeploymentTypeMsi.Title = sAppTitle + " Installer";
-            adeploymentTypeMsi.Description = sAppDescription;
+            adeploymentTypeScript.Title = sAppTitle + " Installer";
+            adeploymentTypeScript.Description = sAppDescription;
             enhancedDetectionMethod.Rule = rule;
 
             // merge this enhanced detection method in our Script Installer instance
@@ -411,7 +411,7 @@ namespace IXVEVO.Server.MIK.SDK
             adeploymentType.Title = sAppTitle;
             adeploymentType.Description = sAppDescription;
             log.Info("Successfully created the deployment type");
-            return adeploymentTypeMsi;
+            return adeploymentTypeScript;
         }
 
         /// create an application Deployment Type based on an EXE file

@@ -106,21 +106,21 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.ClientSecurity
             else
                 ret = mikCore.CreatePolicy((FeatureType.AC), configurationBaseline, dictionaryMap[FeatureType.AC]);
 
-            if (ret != 0)     // Policies not matched as above
+            if (ret != MIKResult.Success)     // Policies not matched as above
             {
                 failedPolicies.Add(MIKPlugin.GetPluginName(FeatureType.AC));
             }
 
-            MIKResult newd;
+            MIKResult biosPwdOrDamResult;
 
             // BIOSPwd checks the baseline itself rather than editFlag, so an edit can add it and a
             // new baseline can reuse one already present.
             if (BaselineHelper.IsPolicyPresent(FeatureType.BIOSPwd, configurationBaseline, mikCore))
-                newd = mikCore.ModifyPolicy((FeatureType.BIOSPwd), configurationBaseline, dictionaryMap[FeatureType.BIOSPwd]);
+                biosPwdOrDamResult = mikCore.ModifyPolicy((FeatureType.BIOSPwd), configurationBaseline, dictionaryMap[FeatureType.BIOSPwd]);
             else
-                newd = mikCore.CreatePolicy((FeatureType.BIOSPwd), configurationBaseline, dictionaryMap[FeatureType.BIOSPwd]);
+                biosPwdOrDamResult = mikCore.CreatePolicy((FeatureType.BIOSPwd), configurationBaseline, dictionaryMap[FeatureType.BIOSPwd]);
 
-            if (newd != 0)     // Policies not matched as above
+            if (biosPwdOrDamResult != MIKResult.Success)     // Policies not matched as above
             {
                 failedPolicies.Add(MIKPlugin.GetPluginName(FeatureType.BIOSPwd));
             }
@@ -138,17 +138,17 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.ClientSecurity
 
 
                 if (BaselineHelper.IsPolicyPresent(FeatureType.DAM, configurationBaseline, mikCore))
-                    newd = mikCore.ModifyPolicy((FeatureType.DAM), configurationBaseline, dictionaryMap[FeatureType.DAM]);
+                    biosPwdOrDamResult = mikCore.ModifyPolicy((FeatureType.DAM), configurationBaseline, dictionaryMap[FeatureType.DAM]);
                 else
-                    newd = mikCore.CreatePolicy((FeatureType.DAM), configurationBaseline, dictionaryMap[FeatureType.DAM]);
+                    biosPwdOrDamResult = mikCore.CreatePolicy((FeatureType.DAM), configurationBaseline, dictionaryMap[FeatureType.DAM]);
 
-                if (newd != 0)     // Policies not matched as above
+                if (biosPwdOrDamResult != MIKResult.Success)     // Policies not matched as above
                 {
                     failedPolicies.Add(MIKPlugin.GetPluginName(FeatureType.DAM));
                 }
             }
 
-            MIKResult dam;
+            MIKResult attestationOrPxeResult;
 
             LogService.GetInstance().Info("Saving {0} Feature  =", MIKPlugin.GetPluginName(FeatureType.Attestation));
 
@@ -162,22 +162,22 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.ClientSecurity
             // modify. Any other result is left as it is.
             if (editFlag)
             {
-                dam = mikCore.ModifyPolicy((FeatureType.Attestation), configurationBaseline, dictionaryMap[FeatureType.Attestation]);
-                if (dam == MIKResult.Failure)
+                attestationOrPxeResult = mikCore.ModifyPolicy((FeatureType.Attestation), configurationBaseline, dictionaryMap[FeatureType.Attestation]);
+                if (attestationOrPxeResult == MIKResult.Failure)
                 {
-                    dam = mikCore.CreatePolicy((FeatureType.Attestation), configurationBaseline, dictionaryMap[FeatureType.Attestation]);
+                    attestationOrPxeResult = mikCore.CreatePolicy((FeatureType.Attestation), configurationBaseline, dictionaryMap[FeatureType.Attestation]);
                 }
             }
             else
             {
-                dam = mikCore.CreatePolicy((FeatureType.Attestation), configurationBaseline, dictionaryMap[FeatureType.Attestation]);
-                if (dam == MIKResult.ExistingPolicyDetected)
+                attestationOrPxeResult = mikCore.CreatePolicy((FeatureType.Attestation), configurationBaseline, dictionaryMap[FeatureType.Attestation]);
+                if (attestationOrPxeResult == MIKResult.ExistingPolicyDetected)
                 {
-                    dam = mikCore.ModifyPolicy((FeatureType.Attestation), configurationBaseline, dictionaryMap[FeatureType.Attestation]);
+                    attestationOrPxeResult = mikCore.ModifyPolicy((FeatureType.Attestation), configurationBaseline, dictionaryMap[FeatureType.Attestation]);
                 }
             }
             // Any non-zero result, including one left after the retry, counts as a failure.
-            if (dam != 0)     // Policies not matched as above
+            if (attestationOrPxeResult != MIKResult.Success)     // Policies not matched as above
             {
                 failedPolicies.Add(MIKPlugin.GetPluginName(FeatureType.Attestation));
             }
@@ -185,21 +185,21 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.ClientSecurity
 
             if (editFlag)
             {
-                dam = mikCore.ModifyPolicy((FeatureType.PXE), configurationBaseline, dictionaryMap[FeatureType.PXE]);
-                if (dam == MIKResult.Failure)
+                attestationOrPxeResult = mikCore.ModifyPolicy((FeatureType.PXE), configurationBaseline, dictionaryMap[FeatureType.PXE]);
+                if (attestationOrPxeResult == MIKResult.Failure)
                 {
-                    dam = mikCore.CreatePolicy((FeatureType.PXE), configurationBaseline, dictionaryMap[FeatureType.PXE]);
+                    attestationOrPxeResult = mikCore.CreatePolicy((FeatureType.PXE), configurationBaseline, dictionaryMap[FeatureType.PXE]);
                 }
             }
             else
             {
-                dam = mikCore.CreatePolicy((FeatureType.PXE), configurationBaseline, dictionaryMap[FeatureType.PXE]);
-                if (dam == MIKResult.ExistingPolicyDetected)
+                attestationOrPxeResult = mikCore.CreatePolicy((FeatureType.PXE), configurationBaseline, dictionaryMap[FeatureType.PXE]);
+                if (attestationOrPxeResult == MIKResult.ExistingPolicyDetected)
                 {
-                    dam = mikCore.ModifyPolicy((FeatureType.PXE), configurationBaseline, dictionaryMap[FeatureType.PXE]);
+                    attestationOrPxeResult = mikCore.ModifyPolicy((FeatureType.PXE), configurationBaseline, dictionaryMap[FeatureType.PXE]);
                 }
             }
-            if (dam != 0)     // Policies not matched as above
+            if (attestationOrPxeResult != MIKResult.Success)     // Policies not matched as above
             {
                 failedPolicies.Add(MIKPlugin.GetPluginName(FeatureType.PXE));
             }
@@ -232,21 +232,21 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.ClientSecurity
 
             MIKResult ret = mikCore.RetrievePluginProperties(FeatureType.AC, baselineConfigurationItem, out pluginKeyVal);
 
-            Dictionary<string, object> Att;
+            Dictionary<string, object> attestation;
 
-            MIKResult ret1 = mikCore.RetrievePluginProperties(FeatureType.Attestation, baselineConfigurationItem, out Att);
+            MIKResult attestationResult = mikCore.RetrievePluginProperties(FeatureType.Attestation, baselineConfigurationItem, out attestation);
 
             // The manifest is stored Base64-encoded and shown as UTF-8 text. If decoding fails the
             // stored value is kept unchanged.
-            if (ret1 == MIKResult.Success)
+            if (attestationResult == MIKResult.Success)
             {
-                if (Att.ContainsKey("Manifest"))
+                if (attestation.ContainsKey("Manifest"))
                 {
                     try
                     {
-                        byte[] base64EncodedBytes = Convert.FromBase64String(Att["Manifest"] as string);
+                        byte[] base64EncodedBytes = Convert.FromBase64String(attestation["Manifest"] as string);
                         string manifestvalue = Encoding.UTF8.GetString(base64EncodedBytes);
-                        Att["Manifest"] = manifestvalue;
+                        attestation["Manifest"] = manifestvalue;
                     }
                     catch { }
                 }
@@ -254,22 +254,22 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.ClientSecurity
 
             Dictionary<string, object> PXE;
 
-            MIKResult ret2 = mikCore.RetrievePluginProperties(FeatureType.PXE, baselineConfigurationItem, out PXE);
+            MIKResult pxeResult = mikCore.RetrievePluginProperties(FeatureType.PXE, baselineConfigurationItem, out PXE);
 
             Dictionary<string, object> DAM;
 
-            MIKResult ret3 = mikCore.RetrievePluginProperties(FeatureType.DAM, baselineConfigurationItem, out DAM);
+            MIKResult damResult = mikCore.RetrievePluginProperties(FeatureType.DAM, baselineConfigurationItem, out DAM);
 
             Dictionary<string, object> BIOSPwd;
 
-            MIKResult retd = mikCore.RetrievePluginProperties(FeatureType.BIOSPwd, baselineConfigurationItem, out BIOSPwd);
+            MIKResult biosPwdResult = mikCore.RetrievePluginProperties(FeatureType.BIOSPwd, baselineConfigurationItem, out BIOSPwd);
 
             // Set before the AC check, so the DAM flags are updated even when this method returns
             // false.
-            DAMPolicyRetrieved = (ret3 == MIKResult.Success);
+            DAMPolicyRetrieved = (damResult == MIKResult.Success);
             SaveDAMPolicy = DAMPolicyRetrieved;
 
-            if (ret != 0)     // Policies not matched as above
+            if (ret != MIKResult.Success)     // Policies not matched as above
             {
                 failedPolicies.Add(MIKPlugin.GetPluginName(FeatureType.AC));
                 return false;
@@ -282,25 +282,25 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.ClientSecurity
             base[FeatureType.AC] = pluginKeyVal;
 
             //IF present then set back to default or else default will be empty.
-            if (ret3 == MIKResult.Success)
+            if (damResult == MIKResult.Success)
             {
                 DAM.Remove("FeatureType");
                 base[FeatureType.DAM] = DAM;
             }
 
-            if (ret1 == MIKResult.Success)
+            if (attestationResult == MIKResult.Success)
             {
-                Att.Remove("FeatureType");
-                base[FeatureType.Attestation] = Att;
+                attestation.Remove("FeatureType");
+                base[FeatureType.Attestation] = attestation;
             }
 
-            if (retd == MIKResult.Success)
+            if (biosPwdResult == MIKResult.Success)
             {
                 BIOSPwd.Remove("FeatureType");
                 base[FeatureType.BIOSPwd] = BIOSPwd;
             }
 
-            if (ret2 == MIKResult.Success)
+            if (pxeResult == MIKResult.Success)
             {
                 PXE.Remove("FeatureType");
                 base[FeatureType.PXE] = PXE;

@@ -48,32 +48,32 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.ClientSecurity
         /// </summary>
         public static string ConvertCredentialListToString(List<CredentialTuple> authPairs)
         {
-            string actipro = "";
+            string outputString = "";
             foreach (CredentialTuple pair in authPairs)
             {
                 uint policyNum = ConvertCredentialPairToInt(pair,factorPairListIAEnabled);
                 if (policyNum != 0)
                 {
-                    actipro = actipro + policyNum.ToString() + ",";
+                    outputString = outputString + policyNum.ToString() + ",";
                 }
             }
-            actipro = actipro.Trim(new char[] { ',' });
-            return actipro;
+            outputString = outputString.Trim(new char[] { ',' });
+            return outputString;
         }
 
         public static string ConvertCredentialListToString(System.Collections.ObjectModel.ObservableCollection<CredentialTuple> authPairs)
         {
-            string actipro = "";
+            string outputString = "";
             foreach (CredentialTuple pair in authPairs)
             {
                 uint policyNum = ConvertCredentialPairToInt(pair, factorPairListIAEnabled);
                 if (policyNum != 0)
                 {
-                    actipro = actipro + policyNum.ToString() + ",";
+                    outputString = outputString + policyNum.ToString() + ",";
                 }
             }
-            actipro = actipro.Trim(new char[] { ',' });
-            return actipro;
+            outputString = outputString.Trim(new char[] { ',' });
+            return outputString;
         }
 
         public static System.Collections.ObjectModel.ObservableCollection<CredentialTuple> ConvertStringToCredentialList2(string credString, bool isIntelAuthEnabled)

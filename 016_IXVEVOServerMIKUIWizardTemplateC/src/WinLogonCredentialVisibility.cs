@@ -70,21 +70,21 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.ClientSecurity
             // The loop is not deduplicated as it runs: each primary adds its own candidates to one
             // shared list, and only the final Distinct at the end removes repeats across
             // primaries.
-            foreach (string ele in selectedCredntialLst)
+            foreach (string selectedCredentialName in selectedCredntialLst)
             {
                 // This fresh list is always replaced before the method returns, so it only
                 // satisfies the out-parameter rule; the result is built in
                 // updateLoginPolicyAuxiliaryCredentialsList.
                 newlyAddedCreds = new List<string>();
 
-                if ("Bluetooth" == ele)
+                if ("Bluetooth" == selectedCredentialName)
                 {
-                    foreach (string auxList in winLoginPolicyAuxiliaryCredentialsList)
+                    foreach (string auxiliaryCredential in winLoginPolicyAuxiliaryCredentialsList)
                     {
-                        if (validateEntryToAdd(auxList, ele))
+                        if (validateEntryToAdd(auxiliaryCredential, selectedCredentialName))
                         {
-                            if ("PIN" == auxList)
-                                updateLoginPolicyAuxiliaryCredentialsList.Add(auxList);
+                            if ("PIN" == auxiliaryCredential)
+                                updateLoginPolicyAuxiliaryCredentialsList.Add(auxiliaryCredential);
                         }
                     }
                     // Stops processing further primaries only when Bluetooth is first in the
@@ -94,22 +94,22 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.ClientSecurity
                         break;
                     }
                 }
-                else if ("Intel Bluetooth" == ele)
+                else if ("Intel Bluetooth" == selectedCredentialName)
                 {
-                    foreach (string auxList in winLoginPolicyAuxiliaryCredentialsList)
+                    foreach (string auxiliaryCredential in winLoginPolicyAuxiliaryCredentialsList)
                     {
-                        if (validateEntryToAdd(auxList, ele))
+                        if (validateEntryToAdd(auxiliaryCredential, selectedCredentialName))
                         {
-                            updateLoginPolicyAuxiliaryCredentialsList.Add(auxList);
+                            updateLoginPolicyAuxiliaryCredentialsList.Add(auxiliaryCredential);
                         }
                     }
                 }
-                else if ("Spare Key" == ele)
+                else if ("Spare Key" == selectedCredentialName)
                 {
-                    foreach (string auxList in winLoginPolicyAuxiliaryCredentialsList)
+                    foreach (string auxiliaryCredential in winLoginPolicyAuxiliaryCredentialsList)
                     {
-                        if ("No credential at all" == auxList)
-                            updateLoginPolicyAuxiliaryCredentialsList.Add(auxList);
+                        if ("No credential at all" == auxiliaryCredential)
+                            updateLoginPolicyAuxiliaryCredentialsList.Add(auxiliaryCredential);
                     }
                     // A leading Spare Key ends the loop here, so the result is just "No credential
                     // at all" regardless of later selections.
@@ -118,25 +118,25 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.ClientSecurity
                         break;
                     }
                 }
-                else if ("Intel Face" == ele)
+                else if ("Intel Face" == selectedCredentialName)
                 {
-                    foreach (string auxList in winLoginPolicyAuxiliaryCredentialsList)
+                    foreach (string auxiliaryCredential in winLoginPolicyAuxiliaryCredentialsList)
                     {
-                        if (validateEntryToAdd(auxList, ele))
+                        if (validateEntryToAdd(auxiliaryCredential, selectedCredentialName))
                         {
-                            updateLoginPolicyAuxiliaryCredentialsList.Add(auxList);
+                            updateLoginPolicyAuxiliaryCredentialsList.Add(auxiliaryCredential);
                         }
                     }
                 }
                 else
                 {
                     /* Primary Cred except Spare Key does not puts "NCAA" in Auxiliary Cred list */
-                    foreach (string primList in winLoginPolicyPrimaryCredentialsList)
+                    foreach (string primaryCredential in winLoginPolicyPrimaryCredentialsList)
                     {
-                        if ("Spare Key" != primList)
+                        if ("Spare Key" != primaryCredential)
                         {
-                            if (validateEntryToAdd(primList, ele))
-                                updateLoginPolicyAuxiliaryCredentialsList.Add(primList);
+                            if (validateEntryToAdd(primaryCredential, selectedCredentialName))
+                                updateLoginPolicyAuxiliaryCredentialsList.Add(primaryCredential);
                         }
                     }
                 }
@@ -146,7 +146,7 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.ClientSecurity
                 {
                     // With the Intel feature off, a Spare Key at any position ends the loop before
                     // PIN and Proximity Card are added for that pass.
-                    if ("Spare Key" == ele)
+                    if ("Spare Key" == selectedCredentialName)
                     {
                         break;
                     }
@@ -200,11 +200,11 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.ClientSecurity
             InitializePrimaryCredentials();
             newlyAddedCreds = new List<string>();
 
-            foreach (string auxList in winLoginPolicyAuxiliaryCredentialsList)
+            foreach (string auxiliaryCredential in winLoginPolicyAuxiliaryCredentialsList)
             {
-                if (!winLoginPolicyPrimaryCredentialsList.Contains(auxList) && ("No credential at all" != auxList))
+                if (!winLoginPolicyPrimaryCredentialsList.Contains(auxiliaryCredential) && ("No credential at all" != auxiliaryCredential))
                 {
-                    newlyAddedCreds.Add(auxList);
+                    newlyAddedCreds.Add(auxiliaryCredential);
                 }
             }
         }

@@ -317,8 +317,8 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.ClientSecurity
             List<string> credentialStrings;
             // Removals below go to the live CredentialList while the loops run over this copy, so
             // the collection being enumerated is never changed during a foreach.
-            List<CredentialTuple> temp1 = allowedCredentials.CredentialList.ToList();
-            CredentialValidationResult ret = CredentialValidator2.IsAddAllowed(temp1, obj, out credentialStrings);
+            List<CredentialTuple> credentialSnapshot = allowedCredentials.CredentialList.ToList();
+            CredentialValidationResult ret = CredentialValidator2.IsAddAllowed(credentialSnapshot, obj, out credentialStrings);
 
             // Runs the validator again on the current list and only replaces entries if it still
             // reports the same overlap the user just confirmed; any other result adds nothing and
@@ -327,7 +327,7 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.ClientSecurity
             {
                 // Each of these loops removes only the first match because of the break, so at
                 // most one standalone entry per factor is taken out.
-                foreach (CredentialTuple item in temp1)
+                foreach (CredentialTuple item in credentialSnapshot)
                 {
                     if (item.Primary.Equals(obj.Primary))
                     {
@@ -340,7 +340,7 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.ClientSecurity
                         }
                     }
                 }
-                foreach (CredentialTuple item in temp1)
+                foreach (CredentialTuple item in credentialSnapshot)
                 {
                     if (item.Primary.Equals(obj.Secondary))
                     {
@@ -351,7 +351,7 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.ClientSecurity
                         }
                     }
                 }
-                foreach (CredentialTuple item in temp1)
+                foreach (CredentialTuple item in credentialSnapshot)
                 {
                     if (item.Primary.Equals(obj.Tertiary))
                     {
@@ -365,7 +365,7 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.ClientSecurity
                 // Drops every entry that shares any two of the new entry's factors in any order,
                 // but only if that entry has no third factor. Unlike the loops above there is no
                 // break, so every matching entry in the snapshot is removed.
-                foreach (CredentialTuple item in temp1)
+                foreach (CredentialTuple item in credentialSnapshot)
                 {
                     if ((item.Primary.Equals(obj.Primary) && (item.Secondary.Equals(obj.Secondary) || item.Tertiary.Equals(obj.Tertiary))) ||
                         (item.Primary.Equals(obj.Primary) && (item.Secondary.Equals(obj.Tertiary) || item.Tertiary.Equals(obj.Secondary))) ||
@@ -392,8 +392,8 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.ClientSecurity
         public CredentialValidationResult AddCredentialForPrimaryPresentInCombination(CredentialTuple obj)
         {
             List<string> credentialStrings;
-            List<CredentialTuple> temp1 = allowedCredentials.CredentialList.ToList();
-            CredentialValidationResult ret = CredentialValidator2.IsAddAllowed(temp1, obj, out credentialStrings);
+            List<CredentialTuple> credentialSnapshot = allowedCredentials.CredentialList.ToList();
+            CredentialValidationResult ret = CredentialValidator2.IsAddAllowed(credentialSnapshot, obj, out credentialStrings);
             if (ret == CredentialValidationResult.PRIMARY_PRESENT_IN_COMBINATION)
             {
                 // Walks the snapshot by index and removes each match from both the live list and
@@ -402,22 +402,22 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.ClientSecurity
                 // three, any entry holding the new primary as its primary or secondary is dropped.
                 // Otherwise an entry is dropped only if it contains both the new primary and the
                 // new secondary in any of its three slots.
-                for (int i = 0; i < temp1.Count; i++)
+                for (int i = 0; i < credentialSnapshot.Count; i++)
                 {
                     if (credentialStrings.Count % 3 != 0)
                     {
-                        if (temp1[i].Primary.Equals(obj.Primary) || temp1[i].Secondary.Equals(obj.Primary))
+                        if (credentialSnapshot[i].Primary.Equals(obj.Primary) || credentialSnapshot[i].Secondary.Equals(obj.Primary))
                         {
-                            allowedCredentials.CredentialList.Remove(temp1[i]);
-                            temp1.RemoveAt(i);
+                            allowedCredentials.CredentialList.Remove(credentialSnapshot[i]);
+                            credentialSnapshot.RemoveAt(i);
                             i--;
                         }
                     }
-                    else if ((temp1[i].Primary.Equals(obj.Primary) || temp1[i].Secondary.Equals(obj.Primary) || temp1[i].Tertiary.Equals(obj.Primary))
-                        && (temp1[i].Primary.Equals(obj.Secondary) || temp1[i].Secondary.Equals(obj.Secondary) || temp1[i].Tertiary.Equals(obj.Secondary)))
+                    else if ((credentialSnapshot[i].Primary.Equals(obj.Primary) || credentialSnapshot[i].Secondary.Equals(obj.Primary) || credentialSnapshot[i].Tertiary.Equals(obj.Primary))
+                        && (credentialSnapshot[i].Primary.Equals(obj.Secondary) || credentialSnapshot[i].Secondary.Equals(obj.Secondary) || credentialSnapshot[i].Tertiary.Equals(obj.Secondary)))
                     {
-                        allowedCredentials.CredentialList.Remove(temp1[i]);
-                        temp1.RemoveAt(i);
+                        allowedCredentials.CredentialList.Remove(credentialSnapshot[i]);
+                        credentialSnapshot.RemoveAt(i);
                         i--;
                     }
                 }
