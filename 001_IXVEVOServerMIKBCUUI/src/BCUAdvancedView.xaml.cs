@@ -1154,7 +1154,7 @@ namespace IXVEVO.Server.MIK.BCU.UI
                     // unknown name leaves everything unchanged.
                     if (obj.Name == settingName)
                     {
-                        string resultString = (string)CascadeHelper.GetValueLabelString(obj.Settings[0], valueName);
+                        string resultString = CascadeHelper.GetValueLabelString(obj.Settings[0], valueName);
                         obj.Settings[0].SelectedValue = resultString;
 
                         break;
@@ -1181,7 +1181,7 @@ namespace IXVEVO.Server.MIK.BCU.UI
                 {
                     if (obj.Name == settingName)
                     {
-                        string resultString = (string)CascadeHelper.ComputeValueFromRegex(completeValue, regEx);
+                        string resultString = CascadeHelper.ComputeValueFromRegex(completeValue, regEx);
                         obj.Settings[0].SelectedValue = resultString;
 
                         break;

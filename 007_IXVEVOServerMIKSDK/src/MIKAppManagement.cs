@@ -70,7 +70,7 @@ namespace IXVEVO.Server.MIK.SDK
 		
                 package["Name"].StringValue = packageName;
                 package["Description"].StringValue = packageDescription;
-                package["PkgSourceFlag"].IntegerValue = (int)2;
+                package["PkgSourceFlag"].IntegerValue = 2;
                 package["PkgFlags"].IntegerValue = 16777216;
                 package["PkgSourcePath"].StringValue = packageSourcePath;
                 

@@ -117,8 +117,7 @@ namespace IXVEVO.Server.MIK.SDKCore
 
         private SignatureConfign RetrieveSignatureConfign()
         {
-            SignatureConfign signatureConfign = new SignatureConfign(1,0,"xyz");
-            return signatureConfign;
+            return new SignatureConfign(1,0,"xyz");
         }
 
         private void SaveSignatureConfign(SignatureConfign signatureConfign)
@@ -134,8 +133,7 @@ namespace IXVEVO.Server.MIK.SDKCore
             byte[] certificateBytes;
             if(RetrieveSignKey(out certificateBytes) == MIKResult.SUCCESS)
             {
-                CertificateServiceProvider certificateServiceProvider = new CertificateServiceProvider(certificateBytes, "");
-                return certificateServiceProvider;
+                return new CertificateServiceProvider(certificateBytes, "");
             }
             return null;
         }

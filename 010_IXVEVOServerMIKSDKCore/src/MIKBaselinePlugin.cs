@@ -27,15 +27,13 @@ namespace IXVEVO.Server.MIK.SDKCore
 
         public override MIKResult RetrievePluginSettings(FeatureType featureType, object pluginName, out Dictionary<string, object> pluginDictionary)
         {
-            MIKResult ret = BaselineRetrieveSettings(featureType, pluginName, out pluginDictionary);
-            return ret;
+            return BaselineRetrieveSettings(featureType, pluginName, out pluginDictionary);
         }
 
         public override MIKResult CreatePluginSettings(Dictionary<string, object> pluginDictionary, string policyVersion = "",
                                     string policyGUID = "")
         {
-            MIKResult ret = BaselineSavePluginSettings(pluginDictionary, policyVersion, policyGUID);
-            return ret;
+            return BaselineSavePluginSettings(pluginDictionary, policyVersion, policyGUID);
         }
 
         #region sccm application specific

@@ -782,8 +782,7 @@ namespace IXVEVO.Server.MIK.SDKCore
             Microsoft.SystemsManagementServer.DesiredConfigurationManagement.Expressions.RuleExpression allWindowsPlatform = new Microsoft.SystemsManagementServer.DesiredConfigurationManagement.Expressions.RuleExpression("Windows/All_Windows_Client_Server");
             ruleExpressions.Add(allWindowsPlatform);
             Microsoft.SystemsManagementServer.DesiredConfigurationManagement.Expressions.OperatingSystemExpression operatingSystemExpression = new Microsoft.SystemsManagementServer.DesiredConfigurationManagement.Expressions.OperatingSystemExpression(expressionOperator, ruleExpressions);
-            Microsoft.SystemsManagementServer.DesiredConfigurationManagement.Rules.PlatformApplicabilityConditionRule platformApplicabilityConditionRule = new Microsoft.SystemsManagementServer.DesiredConfigurationManagement.Rules.PlatformApplicabilityConditionRule(operatingSystemExpression);
-            return platformApplicabilityConditionRule;
+            return new Microsoft.SystemsManagementServer.DesiredConfigurationManagement.Rules.PlatformApplicabilityConditionRule(operatingSystemExpression);
         }
 
 
@@ -804,8 +803,7 @@ namespace IXVEVO.Server.MIK.SDKCore
             try
             {
                 String wqlQuery = String.Format("select * from SMS_ConfigurationItem");
-                IResultObject resObj = this.m_MIKSCCM.RunQuery(wqlQuery);
-                return resObj;
+                return this.m_MIKSCCM.RunQuery(wqlQuery);
             }
             catch (Exception ex)
             {
@@ -1045,11 +1043,11 @@ namespace IXVEVO.Server.MIK.SDKCore
                 {
                     return null;
                 }
-                string ciUniqueID = (string)resObj["CI_UniqueID"].StringValue;
+                string ciUniqueID = resObj["CI_UniqueID"].StringValue;
                 string[] s = ciUniqueID.Split('/');
                 string authoringScope = s[0];
                 string logicalName = s[1];
-                Int32 packageVersion = (Int32)resObj["CIVersion"].IntegerValue;
+                Int32 packageVersion = resObj["CIVersion"].IntegerValue;
                 configItem = consoleDcmConnection.GetConfigurationItem(authoringScope, logicalName, packageVersion);
             }
             catch (Exception ex)

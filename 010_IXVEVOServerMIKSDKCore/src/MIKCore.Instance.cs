@@ -80,7 +80,7 @@ namespace IXVEVO.Server.MIK.SDKCore
 
                 // Both connections must open; if either fails the instance is dropped and null is
                 // returned.
-                if ((core.mikSCCM.OpenConnection() != ReturnType.MIK_SUCCESS) || ((int)core.mikSCCM2.OpenConnection() != (int)Common.ReturnType.SDK_SUCCESS))
+                if ((core.mikSCCM.OpenConnection() != ReturnType.MIK_SUCCESS) || (core.mikSCCM2.OpenConnection() != ReturnType.SDK_SUCCESS))
                 {
                     log.Error(String.Format("Unable to connect to \"{0}\" SCCM Server", core.mikSCCM.GetSiteServerName()));
                     return null;

@@ -93,8 +93,7 @@ namespace IXVEVO.Server.MIK.SDKCore
             string logicalName = idSplit[1];
             // Version 0 is passed as the package version, and the result is cast directly, so a
             // configuration item that is not a baseline throws InvalidCastException here.
-            BaselineConfigurationItem ConfigurationBaseline = (BaselineConfigurationItem)this.GetConfigurationItem(authoringScope, logicalName, 0);
-            return ConfigurationBaseline;
+            return (BaselineConfigurationItem)this.GetConfigurationItem(authoringScope, logicalName, 0);
         }
 
         public ConfigurationItem GetConfigurationItem(string configurationItemName)
@@ -251,13 +250,12 @@ namespace IXVEVO.Server.MIK.SDKCore
 
             // Settings are rebuilt from the cloned dictionary first; ModifyPluginSettings runs
             // only when that succeeds, and its result is returned unchanged.
-            if (iPluginBase.CreatePluginSettings((Dictionary<string, object>)iPluginBase.sPluginPropertiesDictionary, "", "") != IXVEVO.Server.MIK.SDKCore.MIKResult.SUCCESS)
+            if (iPluginBase.CreatePluginSettings(iPluginBase.sPluginPropertiesDictionary, "", "") != IXVEVO.Server.MIK.SDKCore.MIKResult.SUCCESS)
             {
                 log.Error("Failed to modify the task sequence steps.");
                 return IXVEVO.Server.MIK.SDKCore.MIKResult.FAILED_TO_MODIFY_POLICY;
             }
-            IXVEVO.Server.MIK.SDKCore.MIKResult Result =  iPluginBase.ModifyPluginSettings();
-            return Result;
+            return iPluginBase.ModifyPluginSettings();
 
         }
 
@@ -282,8 +280,7 @@ namespace IXVEVO.Server.MIK.SDKCore
             }
             iPluginBase.PluginID = tsPackageID;
 
-            IXVEVO.Server.MIK.SDKCore.MIKResult result =  iPluginBase.RetrievePluginSettings(featureType, pluginName, out pluginPropertiesDictionary);
-            return result;
+            return iPluginBase.RetrievePluginSettings(featureType, pluginName, out pluginPropertiesDictionary);
         }
     }
 

@@ -35,7 +35,7 @@ namespace IXVEVO.Server.MIK.SDKCore
                 // The plugin is chosen by the task sequence name, while deployment below is given
                 // the package ID.
                 IXVEVO.Server.MIK.SDK.IPluginBase plugin = MIKPluginFactory.GetTSPlugin(mikSCCM2, featureType, pluginName);
-                IXVEVO.Server.MIK.SDKCore.MIKResult returnResult = plugin.DeployPlugin((object)pluginID, collectionName, distributionPoint);
+                IXVEVO.Server.MIK.SDKCore.MIKResult returnResult = plugin.DeployPlugin(pluginID, collectionName, distributionPoint);
 
                 if (returnResult == IXVEVO.Server.MIK.SDKCore.MIKResult.SUCCESS)
                 {

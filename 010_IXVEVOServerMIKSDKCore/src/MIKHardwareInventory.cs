@@ -206,7 +206,7 @@ namespace IXVEVO.Server.MIK.SDKCore
         {
             // A registry value overrides the built-in inbox path. When the value is absent, the
             // read gives null and the default is kept.
-            string sValue = (string)WinRegistry.Read(Microsoft.Win32.RegistryHive.LocalMachine, @"SOFTWARE\IXVEVO\MIK\Paths", "HardwareInventoryInboxPath");
+            string sValue = WinRegistry.Read(Microsoft.Win32.RegistryHive.LocalMachine, @"SOFTWARE\IXVEVO\MIK\Paths", "HardwareInventoryInboxPath");
             string sPath = sHardwareInventoryInboxPath;
             if (sValue != null)
             {
@@ -512,12 +512,12 @@ namespace IXVEVO.Server.MIK.SDKCore
             // Get client setting id from name provided
             foreach (IResultObject client in resultObject)
             {
-                string sName = (string)client["Name"].StringValue;
+                string sName = client["Name"].StringValue;
                 // Names are compared exactly and are case-sensitive. The first matching setting
                 // wins.
                 if (sName.Equals(sClientSettingsName))
                 {
-                    iClientSettingsID = (int)client["SettingsID"].IntegerValue;
+                    iClientSettingsID = client["SettingsID"].IntegerValue;
                     break;
                 }
             }

@@ -185,8 +185,7 @@ namespace IXVEVO.Server.MIK.SDKCore
         {
             // Returns null when the value is absent, which OpenConnection treats as a failed
             // lookup.
-            object sKeyValue = WinRegistry.Read(RegistryHive.CurrentUser, @"Software\Microsoft\ConfigMgr10\AdminUI\MRU\1", sValueName);
-            return sKeyValue;
+            return WinRegistry.Read(RegistryHive.CurrentUser, @"Software\Microsoft\ConfigMgr10\AdminUI\MRU\1", sValueName);
         }
 
         /// <summary>
@@ -198,8 +197,7 @@ namespace IXVEVO.Server.MIK.SDKCore
         {
             if (m_SCCMConnection != null)
             {
-                object sKeyValue = m_SCCMConnection.NamedValueDictionary[sValueName];
-                return sKeyValue;
+                return m_SCCMConnection.NamedValueDictionary[sValueName];
             }
             else
             {

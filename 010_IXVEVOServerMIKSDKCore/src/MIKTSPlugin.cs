@@ -47,7 +47,7 @@ namespace IXVEVO.Server.MIK.SDKCore
         public override MIKResult CreatePluginSettings(Dictionary<string, object> pluginDictionary, string policyVersion = "", string policyGUID = "")
         {
             MIKResult res =  InitializeTSSettings(pluginDictionary, policyVersion, policyGUID);
-            if (res != 0)
+            if (res != MIKResult.SUCCESS)
             {
                 log.Error ("Unable to create steps. Due to {0}", res.ToString());
             }
@@ -147,8 +147,7 @@ namespace IXVEVO.Server.MIK.SDKCore
         {
             // The result of CreateTSPackage is returned, so a failed save is reported;
             // PluginID stays empty in that case.
-            MIKResult res = CreateTSPackage(tsObject);
-            return res;
+            return CreateTSPackage(tsObject);
         }
         public override MIKResult ModifyPluginSettings()
         {

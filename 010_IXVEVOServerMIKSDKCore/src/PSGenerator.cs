@@ -664,8 +664,7 @@ namespace IXVEVO.Server.MIK.SDKCore
             // The character class also contains '|', so a backslash, pipe, asterisk, slash, colon,
             // question mark, double quote or angle bracket each becomes "-"; for example "A/B:C"
             // becomes "A-B-C".
-            string sValidInputFolder = Regex.Replace(sLogFolder, @"[\\|*|/|:|?|""|<|>|]", "-");
-            return sValidInputFolder;
+            return Regex.Replace(sLogFolder, @"[\\|*|/|:|?|""|<|>|]", "-");
         }
 
         public string GetClientLogFolder(string sConfigurationItemName)

@@ -31,8 +31,7 @@ namespace IXVEVO.Server.MIK.SDKCore
                 if (rcp != null)
                 {
                     var p = rcp.ExportParameters(false);
-                    byte[] modulus = p.Modulus;
-                    return modulus;
+                    return p.Modulus;
                 }
             }
             catch (Exception ex)

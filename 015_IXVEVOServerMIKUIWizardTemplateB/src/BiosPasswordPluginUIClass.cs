@@ -200,7 +200,7 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.BiosPasswordPlugin
         {
             try
             {
-                return (string)propertyDisplayNames[propertyName];
+                return propertyDisplayNames[propertyName];
             }
             catch
             {

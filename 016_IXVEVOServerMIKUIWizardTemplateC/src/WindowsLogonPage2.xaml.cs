@@ -56,8 +56,7 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.ClientSecurity
 		{
 			get
 			{
-				string returnValue = CredentialConverter2.ConvertCredentialListToPropertyString(allowedCredentials.CredentialList);
-				return returnValue;
+				return CredentialConverter2.ConvertCredentialListToPropertyString(allowedCredentials.CredentialList);
 			}
 		}// LogonSettingSumaryString
 

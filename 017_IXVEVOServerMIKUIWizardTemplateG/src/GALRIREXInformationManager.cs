@@ -107,7 +107,7 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.GALRIREX
                     // Creation reads the settings from pluginDictionaryMap held by this manager,
                     // not from the dictionaryMap argument that was just logged; editing uses the
                     // argument instead.
-                    result = mikCore.CreateTSPolicy(SDKCore.FeatureType.DLTS, baseline, ((Dictionary<FeatureType, Dictionary<string, object>>)pluginDictionaryMap)[FeatureType.HPIAOS], out tsPackageId);
+                    result = mikCore.CreateTSPolicy(SDKCore.FeatureType.DLTS, baseline, pluginDictionaryMap[FeatureType.HPIAOS], out tsPackageId);
                 }
             }
             // Recorded only on success; saving the same baseline again on one manager instance

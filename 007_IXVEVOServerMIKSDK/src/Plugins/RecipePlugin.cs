@@ -500,7 +500,7 @@ namespace IXVEVO.Server.MIK.SDK.Plugins
             {
                 string providerXMLObjectName = item.Key;
                 dynamic providerXMLObject = item.Value;
-                string xmlString = (string) FormatXMLString(providerXMLObject.GetXMLString());
+                string xmlString = FormatXMLString(providerXMLObject.GetXMLString());
                 // Add throws if this provider class name was already stored by an earlier call on
                 // this instance.
                 providerCompleteXMLStringDictionary.Add(providerXMLObjectName, xmlString);
@@ -531,8 +531,7 @@ namespace IXVEVO.Server.MIK.SDK.Plugins
                 // Double quotes become single quotes so the XML can be put into the generated
                 // PowerShell text. Code that needs double quotes keeps them, as the SIAM V2
                 // branch does.
-                string formattedXmlString = keepDoubleQuotes ? sReader.ReadToEnd() : sReader.ReadToEnd().Replace("\"", "'");
-                return formattedXmlString;
+                return keepDoubleQuotes ? sReader.ReadToEnd() : sReader.ReadToEnd().Replace("\"", "'");
             }
             catch (Exception) { return xmlString; }
         }

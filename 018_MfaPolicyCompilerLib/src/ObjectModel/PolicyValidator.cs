@@ -400,8 +400,7 @@ namespace MfaPolicyCompilerLib.ObjectModel
 
         protected internal void CheckValidOid(string name)
         {
-            // This limit of 128 is the same as MaxLengthOid.
-            if (string.IsNullOrWhiteSpace(name) || name.Length > 128)
+            if (string.IsNullOrWhiteSpace(name) || name.Length > MaxLengthOid)
                 throw new MfaPolicyCompilerLibException("{0} : Name doesn't meet format rules. Name is null, empty or too long.", name);
 
             // The first alternative accepts arcs starting with 0 or 1, such as "1.3.6". The second
