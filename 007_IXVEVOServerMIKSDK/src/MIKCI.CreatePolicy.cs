@@ -17,7 +17,7 @@ namespace IXVEVO.Server.MIK.SDK
     {
         #region Public Members
 
-        #region Task 2 - Create Configuration Baselines and CI functions
+        #region Create Configuration Baselines and CI functions
 
         /// <summary>
         /// This is API Function to create a new configuration item

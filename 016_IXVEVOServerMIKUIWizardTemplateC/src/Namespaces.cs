@@ -1,4 +1,4 @@
-// Namespaces the first-commit files import that hold no type of this part: the wizard's view
+// Namespaces the part's files import that hold no type of this part: the wizard's view
 // models are HEPApplications and Category (namespace ClientSecurity), its logging is
 // IXVEVO.Server.MIK.Logger.
 namespace IXVEVO.Server.MIK.UIWizardTemplate.ClientSecurity.ModelView
