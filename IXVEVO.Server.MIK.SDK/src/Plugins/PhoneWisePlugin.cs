@@ -223,7 +223,7 @@ namespace IXVEVO.Server.MIK.SDK.Plugins
 		/// </summary>
 		/// <param name="value">The value to escape.</param>
 		/// <returns>The escaped value.</returns>
-		private static String EscapePowerShellString(String value)
+		internal static String EscapePowerShellString(String value)
 		{
 			// A null value becomes an empty string, so the format call never receives null.
 			if (String.IsNullOrEmpty(value))

@@ -306,7 +306,7 @@ namespace IXVEVO.Server.MIK.SDKCore.Plugins
 
                         if (bIsBaselineUnmanaged)
                         {
-                            sScriptContent = $"Write-Host \"{EscapeForPSDoubleQuoted((string)value)}\"";
+                            sScriptContent = $"Write-Host \"{IXVEVO.Server.MIK.SDK.Plugins.PhoneWisePlugin.EscapePowerShellString((string)value)}\"";
                             iaBlob = "Write-Output \"0\"\r\n[System.Environment]::Exit(0)";
                         }
                         else
@@ -388,11 +388,6 @@ namespace IXVEVO.Server.MIK.SDKCore.Plugins
             }
 
             return ReturnType.SUCCESS;
-        }
-
-        private static string EscapeForPSDoubleQuoted(string s)
-        {
-            return s.Replace("`", "``").Replace("\"", "`\"").Replace("$", "`$");
         }
 
         /// <summary>
