@@ -74,7 +74,7 @@ namespace Microsoft.Graph
     public class CollectionPage<T> : List<T>
     {
         /// <summary>The request for the page after this one; null on the last page.</summary>
-        public GraphRequest<CollectionPage<T>> NextPageRequest { get; set; }
+        public GraphRequest<CollectionPage<T>> NextPageRequest { get; }
     }
 
     public class GraphServiceClient
