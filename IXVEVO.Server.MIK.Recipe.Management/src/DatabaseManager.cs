@@ -146,6 +146,9 @@ namespace IXVEVO.Server.MIK.Recipe.Management
                     return;
                 }
                 HashSet<string> onServer = new HashSet<string>(new MIKTaskSequence(core.mikSCCM.GetConnectionObject()).GetAllTaskSequencePackages().Select(x => x["PackageID"].StringValue));
+                // The core owns the connection and closes it when finalized, so it is kept alive
+                // until the query is done.
+                GC.KeepAlive(core);
                 Use(db =>
                 {
                     ILiteCollection<Package> packages = db.GetCollection<Package>(PackageCollection);
