@@ -98,8 +98,8 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.SureStart
             _biosSettingsProtection = new FeatureGroupData(Properties.Resources.BiosSettingsProtection_Label1, Properties.Resources.BiosSettingsProtection_Label2,"");
             _firmwareRuntime = new FeatureGroupData(Properties.Resources.FirmwareRuntime_Label1, Properties.Resources.FirmwareRuntime_Label2,"");
             _sureStartSecurityEvent = new FeatureGroupData(Properties.Resources.SureStartSecurityEvent_Label1, Properties.Resources.SureStartSecurityEvent_Label2,"");
-            _logEvent = new FeatureGroupData(Properties.Resources.SureStartSecurityEvent_Label1, Properties.Resources.SureStartSecurityEvent_Label2,"");
-            _powerOffSystem = new FeatureGroupData(Properties.Resources.LogEvent_Label, "","");
+            _logEvent = new FeatureGroupData(Properties.Resources.LogEvent_Label, "","");
+            _powerOffSystem = new FeatureGroupData(Properties.Resources.PowerOffSystem_Label, "","");
             _biosDataRecovery = new FeatureGroupData(Properties.Resources.BiosDataRecovery_label1, Properties.Resources.BiosDataRecovery_label2,"");
             _networkController = new FeatureGroupData(Properties.Resources.NetworkController_Label1, Properties.Resources.NetworkController_Label2,"");
             _saveRestoreHardDrive = new FeatureGroupData(Properties.Resources.SaveRestoreHardDrive_label1, Properties.Resources.SaveRestoreHardDrive_label2,"");
