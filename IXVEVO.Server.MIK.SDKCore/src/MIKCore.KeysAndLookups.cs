@@ -145,7 +145,7 @@ namespace IXVEVO.Server.MIK.SDKCore
         }
 
         /// <summary>
-        /// Check if there is a key enforcement certificate.
+        /// Check if there is a signing certificate.
         /// </summary>
         /// <returns>Returns status for the operation.</returns>
         public MIKResult CheckForP21SigningKey()
@@ -156,7 +156,7 @@ namespace IXVEVO.Server.MIK.SDKCore
                 MIKSiteControlFile siteControlFile = new MIKSiteControlFile(mikSCCM);
                 // Only the returned status is used to report presence. The retrieved certificate
                 // bytes are not kept.
-                return siteControlFile.RetrievePfxCertificateFromSCCM(P21Data.sP21CertificateKEKey, out binaryData);
+                return siteControlFile.RetrievePfxCertificateFromSCCM(P21Data.sP21CertificateSKKey, out binaryData);
 
             }
             catch (Exception ex)

@@ -81,9 +81,11 @@ namespace Security.Tests.Sdk
             MIKCore core = SdkServer.Core(connection);
 
             Assert.Equal(MIKResult.FAILED, core.CheckForP21Keys());
-            Assert.Equal(MIKResult.SUCCESS, core.StoreP21Certificate(P21Certificate.SIGN, pfxPath, Password("Secret1")));
-            Assert.Equal(MIKResult.FAILED, core.CheckForP21Keys());
             Assert.Equal(MIKResult.SUCCESS, core.StoreP21Certificate(P21Certificate.KEY_ENFORCEMENT, pfxPath, Password("Secret1")));
+            Assert.Equal(MIKResult.FAILED, core.CheckForP21Keys());
+            // The key enforcement certificate alone is no signing key.
+            Assert.Equal(MIKResult.FAILED, core.CheckForP21SigningKey());
+            Assert.Equal(MIKResult.SUCCESS, core.StoreP21Certificate(P21Certificate.SIGN, pfxPath, Password("Secret1")));
             Assert.Equal(MIKResult.SUCCESS, core.CheckForP21SigningKey());
             Assert.Equal(MIKResult.SUCCESS, core.CheckForP21Keys());
             Assert.Equal("CN=Site Signing", StoredCertificate(connection, "P21SignKey").Subject);
