@@ -72,8 +72,8 @@ namespace IXVEVO.Server.MIK.SDKCore
                 // handed this counter manager.
                 replayCounterMgr.InitCounters();
 
-                // If the certificate could not be retrieved the generator stays null, yet isInit
-                // is still set to true.
+                // A certificate that could not be retrieved has already thrown
+                // MIKCertificateFetchException, so isInit stays false and the next call tries again.
                 if (signatureConfign != null && certificateServiceProvider != null)
                 {
                     signatureGenerator = new BEAMSignatureGenerator(signatureConfign, certificateServiceProvider, replayCounterMgr);
@@ -135,7 +135,7 @@ namespace IXVEVO.Server.MIK.SDKCore
             {
                 return new CertificateServiceProvider(certificateBytes, "");
             }
-            return null;
+            throw new MIKCertificateFetchException();
         }
 
         public void SaveCounters()
