@@ -173,9 +173,8 @@ namespace IXVEVO.Server.MIK.SDKCore
         }
 
         /// <summary>
-        /// Returns SUCCESS when a task sequence package was created, and also when
-        /// CreatePluginSettings failed, because only the success branch checks for a PluginID;
-        /// callers should check tsID as well as the result.
+        /// Returns SUCCESS when a task sequence package was created; when CreatePluginSettings
+        /// fails, its result is returned and tsID stays null.
         /// </summary>
         public IXVEVO.Server.MIK.SDKCore.MIKResult CreateTSPolicy(IXVEVO.Server.MIK.SDKCore.FeatureType featureType, string pluginName, Dictionary<string, object> recievedPropertiesDictionary, out string tsID)
         {
@@ -221,7 +220,7 @@ namespace IXVEVO.Server.MIK.SDKCore
                 }
                 log.Info(string.Format("Successfully created task sequence package for {0}", pluginName));
             }
-            return IXVEVO.Server.MIK.SDKCore.MIKResult.SUCCESS;
+            return result;
 
         }
 

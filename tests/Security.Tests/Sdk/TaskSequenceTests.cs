@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using IXVEVO.Server.MIK.SDK;
 using IXVEVO.Server.MIK.SDKCore;
+using IXVEVO.Server.MIK.SDKCore.Plugins;
 using Microsoft.ConfigurationManagement.ManagementProvider;
 using Microsoft.ConfigurationManagement.ManagementProvider.WqlQueryEngine;
 using Xunit;
@@ -66,6 +67,12 @@ namespace Security.Tests.Sdk
             // The wizard refuses a second sequence of the same name by its package ID.
             Assert.Equal(tsId, core.GetTSPackageID("Image updates"));
             Assert.Equal(MIKResult.FAILED_TO_CREATE_POLICY, core.CreateTSPolicy(FeatureType.DLTS, "Other", new Dictionary<string, object>(), out _));
+            // Steps that cannot be built (a chosen machine whose SoftPaq list was never set) fail the create, with no package.
+            Dictionary<string, object> unbuildable = ImageAssistantSettings(@"LAB\admin");
+            unbuildable["BaselineDriverConfiguration"] = new BaselineDriverManagementSetting { SelectedMachines = new List<MachineDetails> { new MachineDetails { MachineName = "PC1", MachineID = "8715" } } };
+            Assert.Equal(MIKResult.BIOS_ADD_UPDATE_FIELD, core.CreateTSPolicy(FeatureType.DLTS, "Other", unbuildable, out string otherId));
+            Assert.Null(otherId);
+            Assert.Null(core.GetTSPackageID("Other"));
             Assert.Equal(MIKResult.INVALID_INPUT, core.ModifyTS(FeatureType.DLTS, "Image updates", new Dictionary<string, object>()));
             Assert.Equal(MIKResult.INVALID_PACKAGE_ID, core.RetrievePluginSettings(FeatureType.DLTS, "No such sequence", out _));
             // A feature with no task sequence plugin is refused.
