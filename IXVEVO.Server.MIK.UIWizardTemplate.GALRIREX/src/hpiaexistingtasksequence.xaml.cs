@@ -302,11 +302,11 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.GALRIREX
                     dgExistingTS.IsEnabled = true;
                 }
                 // The row is removed only when DeleteTaskSequence reported success; otherwise the
-                // list is left as it was.
+                // list is left as it was. The list is enabled again in both cases.
+                progressBar.Animate = false;
+                dgExistingTS.IsEnabled = true;
                 if (bDeleted)
                 {
-                    progressBar.Animate = false;
-                    dgExistingTS.IsEnabled = true;
                     ExistingTSList.Remove(tsc);
                 }
                 // The view is refreshed in both cases so the active name filter is applied again.
