@@ -182,6 +182,30 @@ namespace Security.Tests.Sdk
         }
 
         [Fact]
+        public void SureRecoverRefusesACustomImageKeyThatHoldsNoModulus()
+        {
+            using (Lab(out WqlConnectionManager connection, out MIKCore core, out BaselineConfigurationItem baseline))
+            {
+                StoreSigningKeys(core);
+                string pemPath = Path.Combine(Path.GetTempPath(), "short-" + Guid.NewGuid().ToString("N") + ".pem");
+                File.WriteAllText(pemPath, "-----BEGIN RSA PUBLIC KEY-----\nMAoCAwEAAQIDAQAB\n-----END RSA PUBLIC KEY-----\n");
+                try
+                {
+                    Dictionary<string, object> input = Input(FeatureType.PLATFORM_RECOVERY_POLICY, "Enable");
+                    input["RecoveryImageLocation"] = PRRecoveryImageLocation.Custom_Server;
+                    input["CustomRecoveryLocation"] = "http://images.example";
+                    input["CustomKeyForRecoveryPath"] = pemPath;
+
+                    Assert.Equal(MIKResult.FAILED_TO_CREATE_POLICY, core.CreatePolicy(FeatureType.PLATFORM_RECOVERY_POLICY, baseline, input));
+                }
+                finally
+                {
+                    File.Delete(pemPath);
+                }
+            }
+        }
+
+        [Fact]
         public void PolicyCreatedByBaselinePropertiesJoinsThatBaseline()
         {
             using (Lab(out WqlConnectionManager connection, out MIKCore core, out BaselineConfigurationItem baseline))

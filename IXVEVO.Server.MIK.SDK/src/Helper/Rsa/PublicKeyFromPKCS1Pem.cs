@@ -23,8 +23,8 @@ namespace IXVEVO.Server.MIK.SDK.Helper.Rsa
 
         public byte[] modulus()
         {
-            // Returned even when markers are missing or decoding fails, so callers get a 256-byte
-            // array rather than null.
+            // Null is returned when markers are missing or decoding fails, as the other key
+            // readers do, so callers can tell that the key is not valid.
             byte[] modulus = new byte[256];
             int start = content.IndexOf(keyHeader);
             int end = content.IndexOf(keyFooter);
@@ -37,8 +37,9 @@ namespace IXVEVO.Server.MIK.SDK.Helper.Rsa
                                                                             end - start - keyHeader.Length).Trim());
 
                     // Needs at least 9 + 256 = 265 decoded bytes; a shorter key throws, the
-                    // exception is swallowed, and the buffer is returned as allocated.
+                    // exception is swallowed, and null is returned.
                     Buffer.BlockCopy(key, 9, modulus, 0, modulus.Length);
+                    return modulus;
                 }
             }
             catch (Exception)
@@ -46,7 +47,7 @@ namespace IXVEVO.Server.MIK.SDK.Helper.Rsa
                 
             }
 
-            return modulus;
+            return null;
         }
     }
 }
