@@ -280,12 +280,12 @@ namespace IXVEVO.Server.MIK.Report
                 return;
             }
 
-            // An invalid report is first refreshed from the editor and combo box, since the user
-            // may have edited criteria without generating.
+            // The collection is always taken from the combo box. An invalid report is also
+            // refreshed from the editor, since the user may have edited criteria without generating.
+            string collectionID = cboCollection.SelectedItem as string;
+            hinvReport.CollectionName = collectionID;
             if (!this.Report.IsValid)
             {
-                string collectionID = cboCollection.SelectedItem as string;
-                hinvReport.CollectionName = collectionID;
                 hinvReport.CriteriaList = reportEditor.ConditionStatements;
                 if (!hinvReport.IsValid)
                 {
