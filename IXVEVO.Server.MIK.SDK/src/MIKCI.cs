@@ -78,8 +78,8 @@ namespace IXVEVO.Server.MIK.SDK
         /// <summary>
         /// Adds one setting and its compliance rule to the configuration item, choosing WQL or
         /// script by the runtime type name of settingPair.Value.ciSetting. A type with any other
-        /// name adds nothing and logs nothing. Every exception is logged and swallowed, so the
-        /// caller cannot tell whether the item was changed.
+        /// name adds nothing and logs nothing. Every exception is logged and thrown again, so the
+        /// caller does not store an item that is missing the setting or its rule.
         /// </summary>
         private void CreateSettingAndComplianceRule(ref ConfigurationItem configurationItem, dynamic settingPair)
         {
@@ -164,6 +164,7 @@ namespace IXVEVO.Server.MIK.SDK
             catch (Exception ex)
             {
                 log.Error("Exception occurred", ex);
+                throw;
             }
         }
 

@@ -125,8 +125,7 @@ namespace IXVEVO.Server.MIK.SDKCore
                 cpCITest.Name = configurationItemName;
 
                 // Each entry adds one setting and, when the rule can be built, one compliance
-                // rule. An entry that fails is logged inside the helper and skipped, so the stored
-                // item can hold fewer settings than the dictionary has entries.
+                // rule. An entry that fails throws to the catch below, so nothing is stored.
                 foreach (var x in mikPlugin.ciPropertiesDictionary)
                 {
                     this.CreateSettingAndComplianceRule(ref cpCITest,x);
@@ -150,8 +149,8 @@ namespace IXVEVO.Server.MIK.SDKCore
         /// <summary>
         /// Chooses the setting kind from the runtime type name of settingPair.Value.ciSetting.
         /// Types other than WQLCISetting and ScriptCISetting add nothing. settingPair is dynamic,
-        /// so member names are resolved only at run time, and a missing member throws here and is
-        /// caught below.
+        /// so member names are resolved only at run time, and a missing member throws here; the
+        /// exception is logged below and thrown again to the caller.
         /// </summary>
         private void CreateSettingAndComplianceRule(ref ConfigurationItem configurationItem, dynamic settingPair)
         {
@@ -210,6 +209,7 @@ namespace IXVEVO.Server.MIK.SDKCore
             catch(Exception ex)
             {
                 log.Error("Exception occurred", ex);
+                throw;
             }
         }
 
@@ -575,8 +575,8 @@ namespace IXVEVO.Server.MIK.SDKCore
             collectionSettings.Clear();
             foreach (var x in mikPlugin.ciPropertiesDictionary)
             {                
-                // A failure for a single entry is logged inside the helper and does not stop the
-                // store below.
+                // A failure for a single entry is logged inside the helper and thrown to the
+                // caller, so the store below does not run.
                 this.CreateSettingAndComplianceRule(ref ci, x);                
             }
             // An exception thrown while storing is not caught here and reaches the caller.
