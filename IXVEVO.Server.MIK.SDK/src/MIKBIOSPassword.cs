@@ -244,7 +244,7 @@ namespace IXVEVO.Server.MIK.SDK
             }
 
             // Construct the arguments for the IXVEVO Password utility
-            string hpPasswordUtilityArgs = String.Format("/s /p\"{0}\" /f\"{1}\"", password, passwordBinFile);
+            string hpPasswordUtilityArgs = String.Format("/s /p\"{0}\" /f\"{1}\"", SDKCore.MIKBIOSPassword.QuoteArgumentContent(password), SDKCore.MIKBIOSPassword.QuoteArgumentContent(passwordBinFile));
 
             // Invoke the password utility
             try

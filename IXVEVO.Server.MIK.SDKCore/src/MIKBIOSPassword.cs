@@ -328,7 +328,7 @@ namespace IXVEVO.Server.MIK.SDKCore
         /// Escapes quotes and the backslashes before them so the value stays within its quoted argument.
         /// </summary>
         /// <param name="value">Argument content</param>
-        private static string QuoteArgumentContent(string value)
+        internal static string QuoteArgumentContent(string value)
         {
             StringBuilder sb = new StringBuilder();
             int backslashes = 0;
