@@ -490,11 +490,9 @@ namespace IXVEVO.Server.MIK.SDKCore.Plugins
             }
             else
             {
-                // BIOS also maps to "Drivers", so BIOS plus Driver adds Drivers twice and yields
-                // Drivers,Drivers on the command line.
                 if (string.Equals(admSettings.Categories.BIOS, "Enabled"))
                 {
-                    admCollection.Add("Category", "Drivers");
+                    admCollection.Add("Category", "BIOS");
                 }
 
                 if (string.Equals(admSettings.Categories.Driver, "Enabled"))

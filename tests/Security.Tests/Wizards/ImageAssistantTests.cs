@@ -110,7 +110,7 @@ namespace Security.Tests.Wizards
             Assert.True(edited.SavePolicy(core, "Driver updates", new Dictionary<FeatureType, Dictionary<string, object>> { [FeatureType.HPImageAssistant] = settings }, out failed, true));
             package = core.GetTSPackageObject("Driver updates");
             steps = SdkServer.Steps(package);
-            Assert.Contains("/Category:Drivers,Firmware /Selection:All /Action:Install /Debug /SoftpaqDownloadFolder", steps[1]["CommandLine"].StringValue);
+            Assert.Contains("/Category:BIOS,Firmware /Selection:All /Action:Install /Debug /SoftpaqDownloadFolder", steps[1]["CommandLine"].StringValue);
             Assert.Equal(@"LAB\operator", steps[1]["UserName"].StringValue);
             Assert.Equal("", JObject.Parse(package["ISVString"].StringValue)["UserAccount"]["UserPassword"].ToString());
 
