@@ -43,11 +43,11 @@ namespace IXVEVO.Server.MIK.UIWizardTemplate.SureStart.Properties
 
         public static string LogEvent_Label => ResourceManager.GetString("LogEvent_Label");
 
-        public static string PowerOffSystem_Label => ResourceManager.GetString("PowerOffSystem_Label");
-
         public static string NetworkController_Label1 => ResourceManager.GetString("NetworkController_Label1");
 
         public static string NetworkController_Label2 => ResourceManager.GetString("NetworkController_Label2");
+
+        public static string PowerOffSystem_Label => ResourceManager.GetString("PowerOffSystem_Label");
 
         public static string RuntimeScanning_Label1 => ResourceManager.GetString("RuntimeScanning_Label1");
 
